@@ -1,0 +1,443 @@
+using System;
+using System.Runtime.InteropServices;
+namespace LordeMex
+{
+  [ComVisible(false)]
+  public sealed class SheetPacker : StockCutter
+  {
+    private IntList bestIndexes = new IntList();
+    private int stripHeight;
+    private int stripLimit;
+    private int stripStart;
+    private long stripArea;
+    private long placedArea;
+
+    public SheetPacker()
+    {
+    }
+
+    private void UpdateStripHeight()
+    {
+      this.stripHeight = (int) Math.Round(this.GetCurrentSheet().GetHeight() / this.precisionScale);
+      // Area in scaled units; long avoids overflow when strip height times the end bound exceeds
+      // int range.
+      this.stripArea = (long) this.stripHeight * (long) this.GetEndBound();
+    }
+
+    private bool ValidateParts()
+    {
+      this.UpdateStripHeight();
+      if (this.gclass41_0.Length <= 0)
+      {
+        this.ErrorMessage = "There are no parts to calculate.";
+        return false;
+      }
+      for (int index = 0; index < this.gclass41_0.Length; ++index)
+      {
+        int width = this.gclass41_0[index].Width;
+        int height = this.gclass41_0[index].Height;
+        // A part fails when it cannot fit lying either way across the strip, or when its height
+        // exceeds the strip height.
+        if (width > this.stripHeight & (long) width > (long) this.GetEndBound() | height > this.stripHeight)
+        {
+          this.ErrorMessage = string.Format("The part {0} exceeds the stock sizes.", (object) ((CutLine) this.GetParts().method_11(index)).method_27());
+          return false;
+        }
+      }
+      return true;
+    }
+
+    protected override bool IsCoil()
+    {
+      return true;
+    }
+
+    /// <summary>
+    /// Looks for a part for a free run of runLength: an exact-width fit wins, otherwise an upright
+    /// fit or the tallest rotatable fallback, by the mode flags.
+    /// </summary>
+    protected override bool IsSegmentAllowed(int runLength)
+    {
+      int bestIndex = -1;
+      int fallbackIndex = -1;
+      int fallbackHeight = -1;
+      bool rotate = false;
+      for (int index = 0; index < this.gclass41_0.Length; ++index)
+      {
+        NestPart part = this.gclass41_0[index];
+        // Only unplaced parts that still end within the current strip are considered.
+        if (!part.Placed && this.minHeight + part.Height <= this.stripLimit)
+        {
+          if (part.Width > runLength)
+          {
+            if (part.CanRotate() && this.minHeight + part.Width <= this.stripLimit)
+            {
+              // With allowMirror a rotated part must match the run exactly; without it, it must
+              // span the whole width.
+              if (this.allowMirror && part.Height == runLength || !this.allowMirror && part.Height == this.GetEndBound())
+              {
+                bestIndex = index;
+                rotate = true;
+                break;
+              }
+              if (part.Height < runLength)
+              {
+                if (fallbackIndex != -1)
+                {
+                  if (fallbackHeight < part.Height)
+                    fallbackIndex = index;
+                }
+                else
+                  fallbackIndex = index;
+                fallbackHeight = this.gclass41_0[fallbackIndex].Height;
+              }
+            }
+          }
+          else
+          {
+            if (part.Width == runLength | fallbackIndex == -1)
+            {
+              bestIndex = index;
+              break;
+            }
+            // Before finishing, favour the fallback by height against width; once finished, by
+            // area. allowRotation inverts the choice.
+            bool preferFallback = !this.isFinished & part.Width <= this.gclass41_0[fallbackIndex].Height | this.isFinished & part.GetArea() <= this.gclass41_0[fallbackIndex].GetArea();
+            if (this.allowRotation ^ preferFallback && part.CanRotate())
+            {
+              bestIndex = fallbackIndex;
+              rotate = true;
+              break;
+            }
+            bestIndex = index;
+            break;
+          }
+        }
+      }
+      return this.SelectSegment(fallbackIndex, bestIndex, rotate);
+    }
+
+    protected override void OnSegmentPlaced()
+    {
+      base.OnSegmentPlaced();
+      this.placedArea += this.gclass41_1.GetArea();
+    }
+
+    protected override void OnSegmentRemoved()
+    {
+      base.OnSegmentRemoved();
+      this.placedArea -= this.gclass41_1.GetArea();
+    }
+
+    private void FillStrip()
+    {
+      // Repeats until all parts are placed or the lowest run spans the whole width with nothing
+      // placed, meaning the strip cannot take more.
+      while (this.PlacedCount > 0)
+      {
+        bool flag = false;
+        this.FindLowestRunCount();
+        while (this.minRunLength > 0)
+        {
+          if (this.IsSegmentAllowed(this.minRunLength))
+          {
+            flag = true;
+            if (this.genum5_0 != StockCutter.CutMode.None)
+              this.PlaceSegmentByDirection((sbyte) this.genum5_0);
+            else
+              this.PlaceSegmentAtStart();
+          }
+          else
+          {
+            if (!flag && this.minRunLength == this.GetEndBound())
+              return;
+            // An unfillable run is raised to its lowest neighbour so the next pass sees a wider
+            // run.
+            this.FillRunWithLowest();
+            this.minRunLength = 0;
+          }
+        }
+      }
+    }
+
+    /// <summary>
+    /// Tries laying the last tall part flat; keeps the move while the highest extent does not grow,
+    /// else restores the previous position and orientation.
+    /// </summary>
+    private void RotateLastParts()
+    {
+      int previousExtent;
+      int previousY;
+      int previousX;
+      int nextIndex = 0;
+      do
+      {
+        this.FindLastSelectedEnd(ref this.lastIndex, ref this.maxExtent);
+        if (this.lastIndex == -1)
+          return;
+        this.gclass41_1 = this.gclass41_0[this.lastIndex];
+        // Stops when the last part is already wide, could not span the width when rotated, or may
+        // not rotate.
+        if (this.gclass41_1.Height <= this.gclass41_1.Width || this.gclass41_1.Height > this.GetEndBound() || !this.gclass41_1.CanRotate())
+          return;
+        this.RebuildProfile();
+        previousExtent = this.maxExtent;
+        previousY = this.gclass41_1.Y;
+        previousX = this.gclass41_1.X;
+        this.RemoveSegment(ref this.gclass41_1);
+        this.FindLastSelectedEnd(ref nextIndex, ref this.maxExtent);
+        this.gclass41_1.Rotate();
+        while (true)
+        {
+          this.FindLowestRun();
+          if (this.minRunLength >= this.gclass41_1.Width)
+          {
+            if (this.genum5_0 != StockCutter.CutMode.None)
+              this.PlaceSegmentByDirection((sbyte) this.genum5_0);
+            else
+              this.PlaceSegmentAtStart();
+            break;
+          }
+          this.FillRunWithLowest();
+        }
+      }
+      while (this.maxExtent <= previousExtent);
+      // The loop leaves only after a rotation raised the extent, so the previous values are put
+      // back and the rotation undone.
+      this.maxExtent = previousExtent;
+      this.gclass41_1.Y = previousY;
+      this.gclass41_1.X = previousX;
+      this.gclass41_1.Rotate();
+    }
+
+    private void ResetStripParts()
+    {
+      for (int index = 0; index < this.GetParts().method_12(); ++index)
+      {
+        NestPart part = this.gclass41_0[index];
+        if (part.Placed && part.Y >= this.stripStart)
+        {
+          part.Reset();
+          ++this.PlacedCount;
+        }
+      }
+    }
+
+    private void StoreBestLayout()
+    {
+      this.bestIndexes.SetCount(0);
+      // Stored positions are relative to the strip start so each strip begins at y 0 on its sheet.
+      double stripOffset = (double) this.stripStart * this.precisionScale;
+      for (int index = 0; index < this.GetParts().method_12(); ++index)
+      {
+        NestPart part = this.gclass41_0[index];
+        if (part.Placed && part.Y >= this.stripStart)
+        {
+          CutLine cutLine = (CutLine) this.GetParts().method_11(index);
+          // Brings the part back to its initial orientation before applying the rotation this
+          // layout uses.
+          if (this.initialStates[index] != cutLine.method_29())
+            cutLine.method_26();
+          cutLine.SetX((double) part.X * this.precisionScale);
+          cutLine.SetY((double) part.Y * this.precisionScale - stripOffset);
+          cutLine.method_31(this.GetSelectedIndex());
+          if (part.IsRotated())
+            cutLine.method_26();
+          this.bestIndexes.Add(index);
+          cutLine.method_35(this.BuildKey(part.X, part.Y, part.Width, part.Height));
+        }
+      }
+    }
+
+    /// <summary>
+    /// Packs the strip from scratch in one mode and keeps the layout only when it places strictly
+    /// more area than the best so far.
+    /// </summary>
+    private void EvaluateMode(StockCutter.CutMode mode, ref long bestArea)
+    {
+      this.genum5_0 = mode;
+      this.ResetProfile();
+      this.ResetStripParts();
+      this.placedArea = 0L;
+      long num = -1L;
+      // Repeats fill and rotate passes while each pass adds placed area.
+      while (num < this.placedArea)
+      {
+        num = this.placedArea;
+        this.FillStrip();
+        this.RotateLastParts();
+      }
+      if (this.placedArea <= bestArea)
+        return;
+      bestArea = this.placedArea;
+      this.StoreBestLayout();
+    }
+
+    private void ResetProfile()
+    {
+      for (int index = this.GetStartBound(); index < this.GetEndBound(); ++index)
+        this.profile[index] = this.stripStart;
+    }
+
+    private void ApplyBestLayout()
+    {
+      this.ResetStripParts();
+      for (int index = 0; index < this.bestIndexes.GetCount(); ++index)
+        this.gclass41_0[this.bestIndexes.Values[index]].Placed = true;
+      // ResetStripParts counted these parts as unplaced, so they are subtracted back here.
+      this.PlacedCount -= this.bestIndexes.GetCount();
+    }
+
+    /// <summary>
+    /// Twelve runs: three directions for each combination of allowRotation and isFinished; later
+    /// runs replace earlier ones only on strictly more area.
+    /// </summary>
+    private void EvaluateAllModes(ref long bestArea)
+    {
+      this.allowRotation = false;
+      this.isFinished = false;
+      this.EvaluateMode(StockCutter.CutMode.None, ref bestArea);
+      this.EvaluateMode(StockCutter.CutMode.Left, ref bestArea);
+      this.EvaluateMode(StockCutter.CutMode.Right, ref bestArea);
+      this.isFinished = true;
+      this.EvaluateMode(StockCutter.CutMode.None, ref bestArea);
+      this.EvaluateMode(StockCutter.CutMode.Left, ref bestArea);
+      this.EvaluateMode(StockCutter.CutMode.Right, ref bestArea);
+      this.allowRotation = true;
+      this.isFinished = false;
+      this.EvaluateMode(StockCutter.CutMode.None, ref bestArea);
+      this.EvaluateMode(StockCutter.CutMode.Left, ref bestArea);
+      this.EvaluateMode(StockCutter.CutMode.Right, ref bestArea);
+      this.isFinished = true;
+      this.EvaluateMode(StockCutter.CutMode.None, ref bestArea);
+      this.EvaluateMode(StockCutter.CutMode.Left, ref bestArea);
+      this.EvaluateMode(StockCutter.CutMode.Right, ref bestArea);
+    }
+
+    private void PackStrip()
+    {
+      int placedCount = this.PlacedCount;
+      long bestArea = 0;
+      this.bestIndexes.SetCount(0);
+      this.allowMirror = true;
+      this.EvaluateAllModes(ref bestArea);
+      // The non-mirror pass is skipped for uniform widths and for more than 200 parts to bound
+      // running time.
+      if (!this.uniformWidth && this.GetParts().method_12() <= 200)
+      {
+        this.allowMirror = false;
+        this.EvaluateAllModes(ref bestArea);
+      }
+      this.ApplyBestLayout();
+      // Marks the sheet as used only when this strip placed at least one part.
+      this.GetCurrentSheet().SetCanRotate(placedCount > this.PlacedCount);
+    }
+
+    private bool PackAllStrips()
+    {
+      base.PlaceParts();
+      if (!this.ValidateParts())
+        return false;
+      this.SelectedIndex = 0;
+      this.stripStart = 0;
+      this.stripLimit = 0;
+      this.PlacedCount = this.gclass41_0.Length;
+      this.InitializeProfile();
+      this.SelectStock(this.StepCount);
+      while (this.PlacedCount > 0)
+      {
+        this.UpdateStripHeight();
+        this.stripLimit = this.stripStart + this.stripHeight;
+        this.PackStrip();
+        if (this.GetCurrentSheet().GetCanRotate())
+        {
+          this.GetCurrentSheet().method_33(this.BuildIdSequence(this.SelectedIndex));
+          this.GetCurrentSheet().method_35(this.SumLengthAtLevel(this.SelectedIndex));
+          ++this.SelectedIndex;
+          this.stripStart += this.stripHeight;
+        }
+        if (!this.TryNextStock())
+        {
+          // Running out of stock with parts left is an error only when minimum width is enforced;
+          // otherwise the layout is kept partial.
+          if (this.PlacedCount <= 0 || !this.IsMinWidthEnforced())
+            break;
+          this.ErrorMessage = "Could not place all parts";
+          return false;
+        }
+      }
+      return true;
+    }
+
+    protected bool TryStockSize(int stockIndex)
+    {
+      bool flag = false;
+      // Large sentinel so any cutting result counts as fewer strips than an unset nesting result.
+      this.SavedSelectedIndex = 2000000000;
+      this.StepCount = stockIndex;
+      if (this.IsNestingEnabled())
+      {
+        this.RotateParts();
+        base.PlaceParts();
+        if (this.PackAllStrips())
+          flag = true;
+        this.RotateParts();
+        if (flag && this.IsCuttingEnabled())
+          this.SaveState();
+      }
+      if (this.IsCuttingEnabled())
+      {
+        base.PlaceParts();
+        if (this.PackAllStrips())
+        {
+          flag = true;
+          // Keeps the nesting layout when it used fewer strips than the cutting pass.
+          if ((double) this.SavedSelectedIndex < this.GetSelectedIndex())
+            this.RestoreState();
+        }
+        else if (flag)
+          this.RestoreState();
+      }
+      return flag;
+    }
+
+    protected override bool PlaceParts()
+    {
+      bool flag = false;
+      int bestIndex = -1;
+      double bestWaste = 1E+10;
+      this.GetStocks().SetItemsFlag(true);
+      this.TryResizeBuffer();
+      IntList breaks = this.CollectStripBreaks();
+      int num1 = this.GetParts().method_12();
+      // Stock sizes are compared only with several stocks, several strip breaks and a bounded
+      // stock-width product; otherwise stock 0 is used.
+      if (this.GetStocks().GetCount() > 1 && (long) this.GetStocks().GetCount() * (long) this.GetEndBound() < 10000000L && breaks.GetCount() > 1)
+      {
+        int stockIndex = 0;
+        while (stockIndex < this.GetStocks().GetCount())
+        {
+          // A candidate counts only if it places no fewer parts than the best try so far.
+          if (this.TryStockSize(stockIndex) && this.PlacedCount <= num1)
+          {
+            this.ComputeWaste();
+            if (this.GetWasteRatio() < bestWaste)
+            {
+              bestIndex = stockIndex;
+              bestWaste = this.GetWasteRatio();
+              flag = true;
+            }
+            num1 = this.PlacedCount;
+          }
+          if (!this.TryFindNextPosition(ref stockIndex, breaks))
+            break;
+        }
+        if (flag)
+          this.TryStockSize(bestIndex);
+      }
+      else
+        flag = this.TryStockSize(0);
+      return flag;
+    }
+  }
+}

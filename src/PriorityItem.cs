@@ -1,0 +1,37 @@
+using System.Runtime.InteropServices;
+
+
+/// <summary>
+/// An item that also loads and saves an integer priority under the key "Priority".
+/// </summary>
+[ComVisible(false)]
+public sealed class PriorityItem : ItemBase
+{
+	private int priority;
+
+	public PriorityItem()
+	{
+	}
+
+	protected override void LoadFields()
+	{
+		base.LoadFields();
+		priority = method_3("Priority");
+	}
+
+	protected override void SaveFields()
+	{
+		base.SaveFields();
+		method_5("Priority", priority);
+	}
+
+	public int GetPriority()
+	{
+		return priority;
+	}
+
+	public void SetPriority(int value)
+	{
+		priority = value;
+	}
+}

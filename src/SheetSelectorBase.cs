@@ -1,0 +1,76 @@
+[System.Runtime.InteropServices.ComVisible(false)]
+public abstract class SheetSelectorBase
+{
+	public NestPart[] Parts;
+
+	public int PositionX;
+
+	public int PositionY;
+
+	public int Kerf;
+
+	public IntList WorkList1;
+
+	public IntList WorkList2;
+
+	public IntList WorkList3;
+
+	public IntList WorkList4;
+
+	public IntList WorkList5;
+
+	public IntList UsedCounts;
+
+	protected int SelectedIndex;
+
+	protected bool Rotated;
+
+	protected abstract bool Select();
+
+	protected SheetSelectorBase()
+	{
+	}
+
+	/// <summary>
+	/// A part can be chosen only if it is not yet placed and has no recorded uses.
+	/// </summary>
+	protected bool IsUsable(int index)
+	{
+		if (this.Parts[index].Placed)
+		{
+			return false;
+		}
+		return this.UsedCounts.Get(index) <= 0;
+	}
+
+	/// <summary>
+	/// If the kerf is positive, the space left in each direction must be either zero (an exact fit)
+	/// or at least one kerf wide. A thinner strip could not be separated by a cut. For example,
+	/// with PositionX 100, Kerf 3, and width 98, the remainder is 2, which is rejected.
+	/// </summary>
+	protected bool FitsWithKerf(int width, int height)
+	{
+		if (this.Kerf > 0)
+		{
+			int num = this.PositionX - width;
+			int num2 = this.PositionY - height;
+			return (num == 0 || num >= this.Kerf) && (num2 == 0 || num2 >= this.Kerf);
+		}
+		return true;
+	}
+
+	public bool SelectSheet()
+	{
+		return this.Select();
+	}
+
+	public int GetSelectedIndex()
+	{
+		return this.SelectedIndex;
+	}
+
+	public bool IsRotated()
+	{
+		return this.Rotated;
+	}
+}
