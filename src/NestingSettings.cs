@@ -292,7 +292,7 @@ public class NestingSettings : XmlDocumentSerializer
 		// The new sheet is the last one in the layout, so its index is matched against the hole's
 		// sheet number.
 		int sheetIndex = layout.GetCount() - 1;
-		for (int i = 0; i < GetHoles().GetCount() - 1; i++)
+		for (int i = 0; i < GetHoles().GetCount(); i++)
 		{
 			SheetPlacement hole = GetHoles().GetHole(i);
 			if (hole.GetSheetNumber() == sheetIndex)

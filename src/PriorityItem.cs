@@ -16,13 +16,13 @@ public sealed class PriorityItem : ItemBase
 	protected override void LoadFields()
 	{
 		base.LoadFields();
-		priority = method_3("Priority");
+		priority = ReadInt("Priority");
 	}
 
 	protected override void SaveFields()
 	{
 		base.SaveFields();
-		method_5("Priority", priority);
+		WriteInt("Priority", priority);
 	}
 
 	public int GetPriority()

@@ -64,21 +64,21 @@ public sealed class RouteSet
             switch (node.Kind)
             {
                 case SegmentKind.Line:
-                    this.seriesA.method_1(this.currentIndex, node.Start.X, node.Start.Y, node.End.X, node.End.Y);
+                    this.seriesA.AddLine(this.currentIndex, node.Start.X, node.Start.Y, node.End.X, node.End.Y);
                     break;
                 case SegmentKind.Arc:
-                    this.seriesB.method_1(this.currentIndex, node.Start.X, node.Start.Y, node.End.X, node.End.Y);
+                    this.seriesB.AddLine(this.currentIndex, node.Start.X, node.Start.Y, node.End.X, node.End.Y);
                     break;
                 case SegmentKind.Text:
                     {
-                        GuideLines lines = this.profiles.method_1(this.currentIndex);
+                        GuideLines lines = this.profiles.GetItem(this.currentIndex);
                         // Grows the profile to depth + 1 levels so the index depth is always valid
                         // before writing to it.
-                        if (lines.method_7() <= node.depth)
+                        if (lines.GetSheetCount() <= node.depth)
                         {
-                            lines.method_8(node.depth + 1);
+                            lines.SetSheetCount(node.depth + 1);
                         }
-                        lines.method_1(node.depth, node.Start.X, node.Start.Y, node.End.X, node.End.Y);
+                        lines.AddLine(node.depth, node.Start.X, node.Start.Y, node.End.X, node.End.Y);
                         break;
                     }
             }
@@ -95,12 +95,12 @@ public sealed class RouteSet
 
     private void Rebuild()
     {
-        this.seriesA.method_6();
-        this.seriesB.method_6();
-        this.profiles.method_0();
-        this.seriesA.method_8(this.GetNodeCount());
-        this.seriesB.method_8(this.GetNodeCount());
-        this.profiles.method_3(this.GetNodeCount());
+        this.seriesA.Clear();
+        this.seriesB.Clear();
+        this.profiles.Clear();
+        this.seriesA.SetSheetCount(this.GetNodeCount());
+        this.seriesB.SetSheetCount(this.GetNodeCount());
+        this.profiles.SetCount(this.GetNodeCount());
         for (int i = 0; i < this.GetNodeCount(); i++)
         {
             this.currentIndex = i;
@@ -110,16 +110,16 @@ public sealed class RouteSet
             // node.
             if (RouteNode.SeriesAValues.GetCount() == this.GetNodeCount() && RouteNode.SeriesBValues.GetCount() == this.GetNodeCount())
             {
-                this.seriesA.method_2(i, RouteNode.SeriesAValues.Get(i), RouteNode.SeriesBValues.Get(i), RouteNode.TotalSpan);
+                this.seriesA.SetSheetInfo(i, RouteNode.SeriesAValues.Get(i), RouteNode.SeriesBValues.Get(i), RouteNode.TotalSpan);
             }
         }
     }
 
     private void ClearCaches()
     {
-        this.seriesA.method_6();
-        this.seriesB.method_6();
-        this.profiles.method_0();
+        this.seriesA.Clear();
+        this.seriesB.Clear();
+        this.profiles.Clear();
     }
 
     public int AddNode(RouteNode node)
@@ -318,7 +318,7 @@ public sealed class RouteSet
     /// </summary>
     public GuideLines GetSeriesA()
     {
-        if (this.seriesA.method_7() == 0)
+        if (this.seriesA.GetSheetCount() == 0)
         {
             this.Rebuild();
         }
@@ -327,7 +327,7 @@ public sealed class RouteSet
 
     public GuideLines GetSeriesB()
     {
-        if (this.seriesB.method_7() == 0)
+        if (this.seriesB.GetSheetCount() == 0)
         {
             this.Rebuild();
         }
@@ -336,7 +336,7 @@ public sealed class RouteSet
 
     public SeriesCollection GetProfiles()
     {
-        if (this.profiles.method_2() == 0)
+        if (this.profiles.GetCount() == 0)
         {
             this.Rebuild();
         }

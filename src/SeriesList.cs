@@ -54,7 +54,7 @@ public sealed class SeriesList : Piece {
   public void ResetItems() {
     // After the reset no item passes GetCanRotate, so SelectFirstActive returns false until flags
     // are set again.
-    for (int i = 0; i < items.method_12(); i++) {
+    for (int i = 0; i < items.GetCount(); i++) {
       RouteGroup item = GetItem(i);
       item.SetCanRotate(false);
       item.SetLabel("");
@@ -68,7 +68,7 @@ public sealed class SeriesList : Piece {
   //
   public bool SelectFirstActive() {
 
-    for (int i = 0; i < items.method_12(); i++) {
+    for (int i = 0; i < items.GetCount(); i++) {
       if (GetItem(i).GetCanRotate()) {
         SelectItem(i);
         return true;
@@ -84,7 +84,7 @@ public sealed class SeriesList : Piece {
   public bool SelectNextActive() {
     // Starting from -1 when nothing is selected scans from item 0, which matches
     // SelectFirstActive.
-    for (int i = GetSelectedIndex() + 1; i < items.method_12(); i++) {
+    for (int i = GetSelectedIndex() + 1; i < items.GetCount(); i++) {
       if (GetItem(i).GetCanRotate()) {
         SelectItem(i);
         return true;
@@ -99,7 +99,7 @@ public sealed class SeriesList : Piece {
   //
   public void ClearItems() {
     selectedIndex = -1;
-    items.method_0();
+    items.Clear();
     // Extents drop to zero because AddItemDetailed only ever grows them.
     SetWidth(0f);
     SetHeight(0f);
@@ -111,7 +111,7 @@ public sealed class SeriesList : Piece {
   //
   public RouteGroup AddItem(double width, double height) {
     // The default label is the item's position at the time it is added, e.g. "0" for the first.
-    return AddItemDetailed(width, height, false, 0, items.method_12().ToString());
+    return AddItemDetailed(width, height, false, 0, items.GetCount().ToString());
   }
 
 
@@ -122,7 +122,7 @@ public sealed class SeriesList : Piece {
                             bool canRotate, int index, String label) {
     RouteGroup item = new RouteGroup(width, height, index, label);
     item.SetCanRotate(canRotate);
-    items.method_1(item);
+    items.Add(item);
     // The list's own size tracks the largest width and height seen, each taken separately.
     if (GetWidth() < width) {
       SetWidth(width);
@@ -139,7 +139,7 @@ public sealed class SeriesList : Piece {
   // после очередного добавления интервала
   //
   public void SetItemsFlag(bool sorted) {
-    items.method_7(sorted);
+    items.SetAutoSort(sorted);
   }
 
 
@@ -147,7 +147,7 @@ public sealed class SeriesList : Piece {
   // Сортирует список статистик по убыванию площади
   //
   public void SortByArea(bool descending) {
-    items.method_10(new AreaComparer(descending));
+    items.Sort(new AreaComparer(descending));
   }
 
 
@@ -155,7 +155,7 @@ public sealed class SeriesList : Piece {
   // Сортирует список статистик по приоритету
   //
   public void SortByPriority() {
-    items.method_10(new PriorityComparer());
+    items.Sort(new PriorityComparer());
   }
 
 
@@ -164,9 +164,9 @@ public sealed class SeriesList : Piece {
   //
   public override void SwapDimensions() {
     base.SwapDimensions();
-    for (int i = 0; i < items.method_12(); i++) {
+    for (int i = 0; i < items.GetCount(); i++) {
       // Every item is swapped along with the list so their orientation stays consistent.
-      items.method_11(i).SwapDimensions();
+      items.GetItem(i).SwapDimensions();
     }
   }
 
@@ -180,7 +180,7 @@ public sealed class SeriesList : Piece {
     // nothing qualifies.
     double maxWidth = 0; // максимальная ширина
     int result = -1; // порядковый номер интервала с максимальной шириной
-    for (int i = 0; i < items.method_12(); i++) {
+    for (int i = 0; i < items.GetCount(); i++) {
       RouteGroup item = GetItem(i);
       if (item.GetCanRotate() || !onlyActive) {
         if (item.GetWidth() > maxWidth) {
@@ -208,7 +208,7 @@ public sealed class SeriesList : Piece {
     selectedIndex = index;
     // Copies the selected item's data into this list's own fields, so the list then carries that
     // item's values.
-    CopyFrom(items.method_11(selectedIndex));
+    CopyFrom(items.GetItem(selectedIndex));
   }
 
 
@@ -216,7 +216,7 @@ public sealed class SeriesList : Piece {
   // Возвращает интервал с заданным порядковым номером
   //
   public RouteGroup GetItem(int index) {
-    return (RouteGroup)items.method_11(index);
+    return (RouteGroup)items.GetItem(index);
   }
 
 
@@ -225,8 +225,8 @@ public sealed class SeriesList : Piece {
   //
   public double GetTotalValue() {
     double total = 0;
-    for (int i = 0; i < items.method_12(); i++) {
-      total = total + items.method_11(i).GetArea();
+    for (int i = 0; i < items.GetCount(); i++) {
+      total = total + items.GetItem(i).GetArea();
     }
     return total;
   }
@@ -239,7 +239,7 @@ public sealed class SeriesList : Piece {
     RouteGroup item;
     double total = 0;
     for (int i = 0; i < GetCount(); i++) {
-      item = (RouteGroup)items.method_11(i);
+      item = (RouteGroup)items.GetItem(i);
       if (item.GetCanRotate()) {
         // This sums total length, not area, of the rotatable items.
         total = total + item.GetTotalLength();
@@ -253,7 +253,7 @@ public sealed class SeriesList : Piece {
   // Возвращает число столбцов в группе
   //
   public int GetCount() {
-    return items.method_12();
+    return items.GetCount();
   }
 
 
@@ -263,7 +263,7 @@ public sealed class SeriesList : Piece {
   public int GetActiveCount() {
     int count = 0; // порядковый номер столбца
     for (int i = 0; i < GetCount(); i++) {
-      if (items.method_11(i).GetCanRotate()) {
+      if (items.GetItem(i).GetCanRotate()) {
         count = count + 1;
       } // if
     } // if

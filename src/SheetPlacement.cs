@@ -20,17 +20,17 @@ public sealed class SheetPlacement : ItemBase
 	protected override void LoadFields()
 	{
 		base.LoadFields();
-		sheetNumber = method_3("SheetNo");
-		positionX = method_9("X");
-		positionY = method_9("Y");
+		sheetNumber = ReadInt("SheetNo");
+		positionX = ReadDouble("X");
+		positionY = ReadDouble("Y");
 	}
 
 	protected override void SaveFields()
 	{
 		base.SaveFields();
-		method_5("SheetNo", sheetNumber);
-		method_11("X", positionX);
-		method_11("Y", positionY);
+		WriteInt("SheetNo", sheetNumber);
+		WriteDouble("X", positionX);
+		WriteDouble("Y", positionY);
 	}
 
 	/// <summary>

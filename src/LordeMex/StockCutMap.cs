@@ -30,9 +30,9 @@ namespace LordeMex
       this.cellSize = cellSize;
       // One slot per part, indexed like the parts list, so Format, GetOffset and GetValue take
       // part indexes.
-      this.slots = new StockCutMap.PartSlot[this.gclass8_0.method_12()];
-      for (int index = 0; index < this.gclass8_0.method_12(); ++index)
-        this.slots[index] = new StockCutMap.PartSlot(this.cellSize, (CutLine) this.gclass8_0.method_11(index));
+      this.slots = new StockCutMap.PartSlot[this.rule.GetCount()];
+      for (int index = 0; index < this.rule.GetCount(); ++index)
+        this.slots[index] = new StockCutMap.PartSlot(this.cellSize, (CutLine) this.rule.GetItem(index));
       // With active stock entries each rotatable stock gets its own map; otherwise a single map is
       // built from width and height as stock 0.
       if (stocks.GetActiveCount() > 0)
@@ -168,9 +168,9 @@ namespace LordeMex
       this.ClearEdgeMarks();
       // Parts are processed in list order, so a segment is omitted only against parts earlier in
       // the list on the same stock.
-      for (int index = 0; index < this.gclass8_0.method_12(); ++index)
+      for (int index = 0; index < this.rule.GetCount(); ++index)
       {
-        if (((CutLine) this.gclass8_0.method_11(index)).method_36())
+        if (((CutLine) this.rule.GetItem(index)).IsPlaced())
         {
           this.currentSlot = this.slots[index];
           if (this.currentSlot.id == stockIndex)
@@ -246,8 +246,8 @@ namespace LordeMex
         this.firstRow = (int) Math.Round(part.GetY() / cellSize);
         this.lastColumn = (int) Math.Round((part.GetX() + part.GetWidth()) / cellSize) - 1;
         this.lastRow = (int) Math.Round((part.GetY() + part.GetHeight()) / cellSize) - 1;
-        this.id = part.method_30();
-        this.name = part.method_27();
+        this.id = part.GetSheetIndex();
+        this.name = part.GetName();
       }
 
       /// <summary>
