@@ -11,8 +11,6 @@ public sealed class CapacityRule
 
 	private bool autoSort;
 
-	private IComparer<Piece> comparer;
-
 	public CapacityRule()
 	{
 	}
@@ -23,16 +21,12 @@ public sealed class CapacityRule
 	}
 
 	/// <summary>
-	/// While the sort flag is on, the list is sorted again with the last comparer after each
-	/// addition.
+	/// Appends, whatever the sort flag says: SeriesList.CopyFrom adds an empty item and fills it
+	/// afterwards, so sorting here would scramble the copy.
 	/// </summary>
 	public void Add(Piece item)
 	{
 		items.Add(item);
-		if (autoSort && comparer != null)
-		{
-			items.Sort(comparer);
-		}
 	}
 
 	public void RemoveAt(int index)
@@ -50,7 +44,6 @@ public sealed class CapacityRule
 
 	public void Sort(IComparer<Piece> value)
 	{
-		comparer = value;
 		items.Sort(value);
 	}
 

@@ -9,9 +9,9 @@ public sealed class ScheduleBuilder : StockCutter
     int rotatedCandidate = -1;
     int candidateHeight = -1;
     bool rotate = false;
-    for (int index = this.changeMarker; index < this.segments.Length; ++index)
+    for (int index = this.changeMarker; index < this.nestParts.Length; ++index)
     {
-      NestPart part = this.segments[index];
+      NestPart part = this.nestParts[index];
       if (part.Placed)
         continue;
       if (part.Width > runLength)
@@ -33,7 +33,7 @@ public sealed class ScheduleBuilder : StockCutter
             }
             else
               rotatedCandidate = index;
-            candidateHeight = this.segments[rotatedCandidate].Height;
+            candidateHeight = this.nestParts[rotatedCandidate].Height;
           }
         }
       }
@@ -44,7 +44,7 @@ public sealed class ScheduleBuilder : StockCutter
           chosen = index;
           break;
         }
-        bool preferCandidate = !this.isFinished && part.Width <= this.segments[rotatedCandidate].Height || this.isFinished && !(part.GetArea() > this.segments[rotatedCandidate].GetArea());
+        bool preferCandidate = !this.isFinished && part.Width <= this.nestParts[rotatedCandidate].Height || this.isFinished && !(part.GetArea() > this.nestParts[rotatedCandidate].GetArea());
         if (this.allowRotation ^ preferCandidate && part.CanRotate())
         {
           chosen = rotatedCandidate;
@@ -69,8 +69,8 @@ public sealed class ScheduleBuilder : StockCutter
       {
         if (this.IsSegmentAllowed(this.minRunLength))
         {
-          if (this.cutMode != StockCutter.CutMode.None)
-            this.PlaceSegmentByDirection((sbyte) this.cutMode);
+          if (this.preferredMode != StockCutter.CutMode.None)
+            this.PlaceSegmentByDirection((sbyte) this.preferredMode);
           else
             this.PlaceSegmentAtStart();
         }
@@ -94,23 +94,23 @@ public sealed class ScheduleBuilder : StockCutter
       this.FindLastSelectedEnd(ref this.lastIndex, ref this.maxExtent);
       if (this.lastIndex == -1)
         return;
-      this.currentSegment = this.segments[this.lastIndex];
-      if (this.currentSegment.Height <= this.currentSegment.Width || this.currentSegment.Height > this.GetEndBound() || !this.currentSegment.CanRotate())
+      this.currentPart = this.nestParts[this.lastIndex];
+      if (this.currentPart.Height <= this.currentPart.Width || this.currentPart.Height > this.GetEndBound() || !this.currentPart.CanRotate())
         return;
       this.RebuildProfile();
       savedExtent = this.maxExtent;
-      savedY = this.currentSegment.Y;
-      savedX = this.currentSegment.X;
-      this.RemoveSegment(ref this.currentSegment);
+      savedY = this.currentPart.Y;
+      savedX = this.currentPart.X;
+      this.RemoveSegment(ref this.currentPart);
       this.FindLastSelectedEnd(ref scratch, ref this.maxExtent);
-      this.currentSegment.Rotate();
+      this.currentPart.Rotate();
       while (true)
       {
         this.FindLowestRun();
-        if (this.minRunLength >= this.currentSegment.Width)
+        if (this.minRunLength >= this.currentPart.Width)
         {
-          if (this.cutMode != StockCutter.CutMode.None)
-            this.PlaceSegmentByDirection((sbyte) this.cutMode);
+          if (this.preferredMode != StockCutter.CutMode.None)
+            this.PlaceSegmentByDirection((sbyte) this.preferredMode);
           else
             this.PlaceSegmentAtStart();
           break;
@@ -120,14 +120,14 @@ public sealed class ScheduleBuilder : StockCutter
     }
     while (this.maxExtent <= savedExtent);
     this.maxExtent = savedExtent;
-    this.currentSegment.Y = savedY;
-    this.currentSegment.X = savedX;
-    this.currentSegment.Rotate();
+    this.currentPart.Y = savedY;
+    this.currentPart.X = savedX;
+    this.currentPart.Rotate();
   }
 
   private void RunWithMode(StockCutter.CutMode mode)
   {
-    this.cutMode = mode;
+    this.preferredMode = mode;
     this.BuildLayout();
     this.ImproveByRotation();
     if ((double) this.maxExtent * this.precisionScale >= this.GetCurrentSheet().GetHeight())
@@ -140,21 +140,21 @@ public sealed class ScheduleBuilder : StockCutter
     this.allowRotation = false;
     this.isFinished = false;
     this.RunWithMode(StockCutter.CutMode.None);
-    this.RunWithMode(StockCutter.CutMode.Backward);
-    this.RunWithMode(StockCutter.CutMode.Forward);
+    this.RunWithMode(StockCutter.CutMode.Left);
+    this.RunWithMode(StockCutter.CutMode.Right);
     this.isFinished = true;
     this.RunWithMode(StockCutter.CutMode.None);
-    this.RunWithMode(StockCutter.CutMode.Backward);
-    this.RunWithMode(StockCutter.CutMode.Forward);
+    this.RunWithMode(StockCutter.CutMode.Left);
+    this.RunWithMode(StockCutter.CutMode.Right);
     this.allowRotation = true;
     this.isFinished = false;
     this.RunWithMode(StockCutter.CutMode.None);
-    this.RunWithMode(StockCutter.CutMode.Backward);
-    this.RunWithMode(StockCutter.CutMode.Forward);
+    this.RunWithMode(StockCutter.CutMode.Left);
+    this.RunWithMode(StockCutter.CutMode.Right);
     this.isFinished = true;
     this.RunWithMode(StockCutter.CutMode.None);
-    this.RunWithMode(StockCutter.CutMode.Backward);
-    this.RunWithMode(StockCutter.CutMode.Forward);
+    this.RunWithMode(StockCutter.CutMode.Left);
+    this.RunWithMode(StockCutter.CutMode.Right);
   }
 
   protected override bool PlaceParts()

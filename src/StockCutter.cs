@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
+using LordeMex;
 
 [System.Runtime.InteropServices.ComVisible(false)]
 /// <summary>
@@ -130,23 +131,23 @@ public partial class StockCutter : CuttingOptimizerBase {
 	/// </summary>
 	private void PreparePartOrientation() {
 		CutLine line;
-		for (int i = 0; i < GetParts().method_12(); i++) {
-			line = (CutLine)(GetParts().method_11(i));
-			line.method_37(false);
-			if (line.GetHeight() > line.GetWidth() && line.method_32()) {
-				line.method_26();
+		for (int i = 0; i < GetParts().GetCount(); i++) {
+			line = (CutLine)(GetParts().GetItem(i));
+			line.SetPlaced(false);
+			if (line.GetHeight() > line.GetWidth() && line.IsRotatable()) {
+				line.Rotate();
 			}
 		}
 
-		GetParts().method_7(false);
-		this.initialStates = new BitArray(GetParts().method_12());
-		for (int i = 0; i < GetParts().method_12(); i++) {
-			line = (CutLine)(GetParts().method_11(i));
-			this.initialStates.Set(i, line.method_29());
+		GetParts().SetAutoSort(false);
+		this.initialStates = new BitArray(GetParts().GetCount());
+		for (int i = 0; i < GetParts().GetCount(); i++) {
+			line = (CutLine)(GetParts().GetItem(i));
+			this.initialStates.Set(i, line.IsRotated());
 		}
 	}
 	private void SortStocks() {
-		GetStocks().method_34(true);
+		GetStocks().SortByArea(true);
 	}
 
 	private void ComputePrecisionScale() {
@@ -156,22 +157,22 @@ public partial class StockCutter : CuttingOptimizerBase {
 		double scale = Math.Pow(10, this.decimalDigits);
 		int width = 1;
 		int height = 1;
-		for (int i = 0; i < GetParts().method_12(); i++) {
-			line = (CutLine)(GetParts().method_11(i));
+		for (int i = 0; i < GetParts().GetCount(); i++) {
+			line = (CutLine)(GetParts().GetItem(i));
 			line.RoundDimensions(this.decimalDigits, ref height, ref width);
-			stream.method_1(height);
-			stream.method_1(width);
+			stream.Add(height);
+			stream.Add(width);
 		}
 
 		if (IsCoil()) {
 			RouteGroup group;
 			Piece piece;
-			for (int i = 0; i < GetStocks().method_42(); i++) {
-				group = GetStocks().method_39(i);
+			for (int i = 0; i < GetStocks().GetCount(); i++) {
+				group = GetStocks().GetItem(i);
 
 				group.RoundDimensions(this.decimalDigits, ref height, ref width);
-				stream.method_1(height);
-				stream.method_1(width);
+				stream.Add(height);
+				stream.Add(width);
 
 				for (int k = 0; k < group.GetItemCount(); k++) {
 					piece = group.GetItem(k);
@@ -179,17 +180,17 @@ public partial class StockCutter : CuttingOptimizerBase {
 					height = (int)Math.Floor(piece.GetX() * scale);
 					// A zero trim is skipped and never added to the builder.
 					if (height > 0) {
-						stream.method_1(height);
+						stream.Add(height);
 					}
 
 					height = (int)Math.Floor(piece.GetY() * scale);
 					if (height > 0) {
-						stream.method_1(height);
+						stream.Add(height);
 					}
 
 					piece.RoundDimensions(this.decimalDigits, ref height, ref width);
-					stream.method_1(height);
-					stream.method_1(width);
+					stream.Add(height);
+					stream.Add(width);
 				}
 			}
 		}
@@ -197,10 +198,10 @@ public partial class StockCutter : CuttingOptimizerBase {
 		// Derived classes supply extra cut values through this loop. These values also take part
 		// in choosing the precision scale.
 		while (HasNextCut(scale, ref height)) {
-			stream.method_1(height);
+			stream.Add(height);
 		}
 
-		int factor = stream.method_3();
+		int factor = stream.GetFactor();
 		// The value from the builder is a whole multiple of the smallest unit. Example: with
 		// decimalDigits 3 and a factor of 5, every real size is divided by 0.005 to get integer
 		// units.
@@ -224,8 +225,8 @@ public partial class StockCutter : CuttingOptimizerBase {
 		double height = 0;
 		double width = 0;
 		RouteGroup group;
-		for (int i = 0; i < GetStocks().method_42(); i++) {
-			group = GetStocks().method_39(i);
+		for (int i = 0; i < GetStocks().GetCount(); i++) {
+			group = GetStocks().GetItem(i);
 			// Width is compared to the stored height and height to the stored width, because each
 			// local holds the other's value. The first stock is always a break unless its sizes
 			// are approximately 0.
@@ -251,11 +252,11 @@ public partial class StockCutter : CuttingOptimizerBase {
 	protected string BuildIdSequence(int level) {
 		CutLine line;
 		StringBuilder stringBuilder = new StringBuilder();
-		for (int i = 0; i < GetParts().method_12(); i++) {
+		for (int i = 0; i < GetParts().GetCount(); i++) {
 			if (this.nestParts[i].Placed) {
-				line = (CutLine)(GetParts().method_11(i));
-				if (line.method_30() == level) {
-					stringBuilder.Append(line.method_34());
+				line = (CutLine)(GetParts().GetItem(i));
+				if (line.GetSheetIndex() == level) {
+					stringBuilder.Append(line.GetRegion());
 					stringBuilder.Append('_');
 				}
 			}
@@ -270,10 +271,10 @@ public partial class StockCutter : CuttingOptimizerBase {
 	protected double SumLengthAtLevel(int level) {
 		CutLine line;
 		double width = 0;
-		for (int i = 0; i < GetParts().method_12(); i++) {
+		for (int i = 0; i < GetParts().GetCount(); i++) {
 			if (this.nestParts[i].Placed) {
-				line = (CutLine)(GetParts().method_11(i));
-				if (line.method_30() == level) {
+				line = (CutLine)(GetParts().GetItem(i));
+				if (line.GetSheetIndex() == level) {
 					width += line.GetArea();
 				}
 			}
@@ -327,17 +328,17 @@ public partial class StockCutter : CuttingOptimizerBase {
 	}
 
 	private void CreateNestParts() {
-		this.nestParts = new NestPart[GetParts().method_12()];
+		this.nestParts = new NestPart[GetParts().GetCount()];
 
 		NestPart part;
 		CutLine line;
 		int i;
-		for (i = 0; i < GetParts().method_12(); i++) {
-			line = (CutLine)(GetParts().method_11(i));
-			line.method_37(false);
+		for (i = 0; i < GetParts().GetCount(); i++) {
+			line = (CutLine)(GetParts().GetItem(i));
+			line.SetPlaced(false);
 
 			part = new NestPart((int)System.Math.Round((line.GetWidth() / this.precisionScale)), (int)System.Math.Round((line.GetHeight() / this.precisionScale)));
-			part.SetCanRotate(line.method_32());
+			part.SetCanRotate(line.IsRotatable());
 
 			this.nestParts[i] = part;
 		}
@@ -352,9 +353,9 @@ public partial class StockCutter : CuttingOptimizerBase {
 	/// </summary>
 	protected void ApplySegmentSelection() {
 		CutLine line;
-		for (int i = 0; i < GetParts().method_12(); i++) {
-			line = (CutLine)(GetParts().method_11(i));
-			line.method_37(this.nestParts[i].Placed);
+		for (int i = 0; i < GetParts().GetCount(); i++) {
+			line = (CutLine)(GetParts().GetItem(i));
+			line.SetPlaced(this.nestParts[i].Placed);
 		}
 	}
 
@@ -504,22 +505,22 @@ public partial class StockCutter : CuttingOptimizerBase {
 	}
 	protected void ApplyResults() {
 		NestPart part;
-		for (int i = 0; i < GetParts().method_12(); i++) {
+		for (int i = 0; i < GetParts().GetCount(); i++) {
 			part = this.nestParts[i];
 			if (part.Placed) {
-				CutLine rect = (CutLine)(GetParts().method_11(i));
+				CutLine rect = (CutLine)(GetParts().GetItem(i));
 				// First returns the part to its orientation from before nesting. The turn for the
 				// nested rotation is applied after the coordinates are set.
-				if (this.initialStates[i] != rect.method_29()) {
-					rect.method_26();
+				if (this.initialStates[i] != rect.IsRotated()) {
+					rect.Rotate();
 				}
 				rect.SetX(part.X * precisionScale);
 				rect.SetY(part.Y * precisionScale);
-				rect.method_31(0);
+				rect.SetSheetIndex(0);
 
 				// restore any part rotation
 				if (part.IsRotated()) {
-					rect.method_26();
+					rect.Rotate();
 				}
 			}
 		}
@@ -802,8 +803,8 @@ public partial class StockCutter : CuttingOptimizerBase {
 	protected override void RestoreState() {
 		base.RestoreState();
 
-		for (int i = 0; i < GetParts().method_12(); i++) {
-			this.nestParts[i].Placed = ((CutLine)(GetParts().method_11(i))).method_36();
+		for (int i = 0; i < GetParts().GetCount(); i++) {
+			this.nestParts[i].Placed = ((CutLine)(GetParts().GetItem(i))).IsPlaced();
 		}
 	}
 
@@ -822,8 +823,8 @@ public partial class StockCutter : CuttingOptimizerBase {
 
 		int k;
 		int j = 0;
-		for (int i = 0; i < GetStocks().method_42(); i++) {
-			k = (int)Math.Round(GetStocks().method_39(i).GetHeight() / this.precisionScale);
+		for (int i = 0; i < GetStocks().GetCount(); i++) {
+			k = (int)Math.Round(GetStocks().GetItem(i).GetHeight() / this.precisionScale);
 			// A j of 0 means no stock has been read yet. Any two different stock heights clear the
 			// flag.
 			if (j > 0 && k != j) {
@@ -848,11 +849,11 @@ public partial class StockCutter : CuttingOptimizerBase {
 	protected override bool PlaceParts() {
 		PreparePartOrientation();
 
-		GetStocks().method_27();
+		GetStocks().ResetItems();
 		SortStocks();
 		// Stocks are reset and sorted before the sheet is picked. The buffer is sized from that
 		// sheet before any nest parts are built.
-		this.gclass11_0 = GetStocks().method_39(GetStocks().method_36(false));
+		this.CurrentSheet = GetStocks().GetItem(GetStocks().FindLargestItemIndex(false));
 		if (!TryResizeBuffer()) {
 			return false;
 		}
@@ -885,10 +886,10 @@ public partial class StockCutter : CuttingOptimizerBase {
 	/// <summary>Creates the result map.</summary>
 	protected override void BuildResult() {
 		if (GetCurrentSheet() != null) {
-			gclass6_0 = new StockCutMap(GetParts(), GetStocks(), GetCurrentSheet().GetWidth(), GetCurrentSheet().GetHeight(), this.precisionScale);
+			Evaluator = new StockCutMap(GetParts(), GetStocks(), GetCurrentSheet().GetWidth(), GetCurrentSheet().GetHeight(), this.precisionScale);
 		} else {
 			// just a preview
-			gclass6_0 = new StockCutMap(GetParts(), GetStocks(), 0, 0, this.precisionScale);
+			Evaluator = new StockCutMap(GetParts(), GetStocks(), 0, 0, this.precisionScale);
 		}
 	}
 

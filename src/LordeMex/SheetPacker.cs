@@ -27,20 +27,20 @@ namespace LordeMex
     private bool ValidateParts()
     {
       this.UpdateStripHeight();
-      if (this.gclass41_0.Length <= 0)
+      if (this.nestParts.Length <= 0)
       {
         this.ErrorMessage = "There are no parts to calculate.";
         return false;
       }
-      for (int index = 0; index < this.gclass41_0.Length; ++index)
+      for (int index = 0; index < this.nestParts.Length; ++index)
       {
-        int width = this.gclass41_0[index].Width;
-        int height = this.gclass41_0[index].Height;
+        int width = this.nestParts[index].Width;
+        int height = this.nestParts[index].Height;
         // A part fails when it cannot fit lying either way across the strip, or when its height
         // exceeds the strip height.
         if (width > this.stripHeight & (long) width > (long) this.GetEndBound() | height > this.stripHeight)
         {
-          this.ErrorMessage = string.Format("The part {0} exceeds the stock sizes.", (object) ((CutLine) this.GetParts().method_11(index)).method_27());
+          this.ErrorMessage = string.Format("The part {0} exceeds the stock sizes.", (object) ((CutLine) this.GetParts().GetItem(index)).GetName());
           return false;
         }
       }
@@ -62,9 +62,9 @@ namespace LordeMex
       int fallbackIndex = -1;
       int fallbackHeight = -1;
       bool rotate = false;
-      for (int index = 0; index < this.gclass41_0.Length; ++index)
+      for (int index = 0; index < this.nestParts.Length; ++index)
       {
-        NestPart part = this.gclass41_0[index];
+        NestPart part = this.nestParts[index];
         // Only unplaced parts that still end within the current strip are considered.
         if (!part.Placed && this.minHeight + part.Height <= this.stripLimit)
         {
@@ -89,7 +89,7 @@ namespace LordeMex
                 }
                 else
                   fallbackIndex = index;
-                fallbackHeight = this.gclass41_0[fallbackIndex].Height;
+                fallbackHeight = this.nestParts[fallbackIndex].Height;
               }
             }
           }
@@ -102,7 +102,7 @@ namespace LordeMex
             }
             // Before finishing, favour the fallback by height against width; once finished, by
             // area. allowRotation inverts the choice.
-            bool preferFallback = !this.isFinished & part.Width <= this.gclass41_0[fallbackIndex].Height | this.isFinished & part.GetArea() <= this.gclass41_0[fallbackIndex].GetArea();
+            bool preferFallback = !this.isFinished & part.Width <= this.nestParts[fallbackIndex].Height | this.isFinished & part.GetArea() <= this.nestParts[fallbackIndex].GetArea();
             if (this.allowRotation ^ preferFallback && part.CanRotate())
             {
               bestIndex = fallbackIndex;
@@ -120,13 +120,13 @@ namespace LordeMex
     protected override void OnSegmentPlaced()
     {
       base.OnSegmentPlaced();
-      this.placedArea += this.gclass41_1.GetArea();
+      this.placedArea += this.currentPart.GetArea();
     }
 
     protected override void OnSegmentRemoved()
     {
       base.OnSegmentRemoved();
-      this.placedArea -= this.gclass41_1.GetArea();
+      this.placedArea -= this.currentPart.GetArea();
     }
 
     private void FillStrip()
@@ -142,8 +142,8 @@ namespace LordeMex
           if (this.IsSegmentAllowed(this.minRunLength))
           {
             flag = true;
-            if (this.genum5_0 != StockCutter.CutMode.None)
-              this.PlaceSegmentByDirection((sbyte) this.genum5_0);
+            if (this.preferredMode != StockCutter.CutMode.None)
+              this.PlaceSegmentByDirection((sbyte) this.preferredMode);
             else
               this.PlaceSegmentAtStart();
           }
@@ -175,25 +175,25 @@ namespace LordeMex
         this.FindLastSelectedEnd(ref this.lastIndex, ref this.maxExtent);
         if (this.lastIndex == -1)
           return;
-        this.gclass41_1 = this.gclass41_0[this.lastIndex];
+        this.currentPart = this.nestParts[this.lastIndex];
         // Stops when the last part is already wide, could not span the width when rotated, or may
         // not rotate.
-        if (this.gclass41_1.Height <= this.gclass41_1.Width || this.gclass41_1.Height > this.GetEndBound() || !this.gclass41_1.CanRotate())
+        if (this.currentPart.Height <= this.currentPart.Width || this.currentPart.Height > this.GetEndBound() || !this.currentPart.CanRotate())
           return;
         this.RebuildProfile();
         previousExtent = this.maxExtent;
-        previousY = this.gclass41_1.Y;
-        previousX = this.gclass41_1.X;
-        this.RemoveSegment(ref this.gclass41_1);
+        previousY = this.currentPart.Y;
+        previousX = this.currentPart.X;
+        this.RemoveSegment(ref this.currentPart);
         this.FindLastSelectedEnd(ref nextIndex, ref this.maxExtent);
-        this.gclass41_1.Rotate();
+        this.currentPart.Rotate();
         while (true)
         {
           this.FindLowestRun();
-          if (this.minRunLength >= this.gclass41_1.Width)
+          if (this.minRunLength >= this.currentPart.Width)
           {
-            if (this.genum5_0 != StockCutter.CutMode.None)
-              this.PlaceSegmentByDirection((sbyte) this.genum5_0);
+            if (this.preferredMode != StockCutter.CutMode.None)
+              this.PlaceSegmentByDirection((sbyte) this.preferredMode);
             else
               this.PlaceSegmentAtStart();
             break;
@@ -205,16 +205,16 @@ namespace LordeMex
       // The loop leaves only after a rotation raised the extent, so the previous values are put
       // back and the rotation undone.
       this.maxExtent = previousExtent;
-      this.gclass41_1.Y = previousY;
-      this.gclass41_1.X = previousX;
-      this.gclass41_1.Rotate();
+      this.currentPart.Y = previousY;
+      this.currentPart.X = previousX;
+      this.currentPart.Rotate();
     }
 
     private void ResetStripParts()
     {
-      for (int index = 0; index < this.GetParts().method_12(); ++index)
+      for (int index = 0; index < this.GetParts().GetCount(); ++index)
       {
-        NestPart part = this.gclass41_0[index];
+        NestPart part = this.nestParts[index];
         if (part.Placed && part.Y >= this.stripStart)
         {
           part.Reset();
@@ -228,23 +228,23 @@ namespace LordeMex
       this.bestIndexes.SetCount(0);
       // Stored positions are relative to the strip start so each strip begins at y 0 on its sheet.
       double stripOffset = (double) this.stripStart * this.precisionScale;
-      for (int index = 0; index < this.GetParts().method_12(); ++index)
+      for (int index = 0; index < this.GetParts().GetCount(); ++index)
       {
-        NestPart part = this.gclass41_0[index];
+        NestPart part = this.nestParts[index];
         if (part.Placed && part.Y >= this.stripStart)
         {
-          CutLine cutLine = (CutLine) this.GetParts().method_11(index);
+          CutLine cutLine = (CutLine) this.GetParts().GetItem(index);
           // Brings the part back to its initial orientation before applying the rotation this
           // layout uses.
-          if (this.initialStates[index] != cutLine.method_29())
-            cutLine.method_26();
+          if (this.initialStates[index] != cutLine.IsRotated())
+            cutLine.Rotate();
           cutLine.SetX((double) part.X * this.precisionScale);
           cutLine.SetY((double) part.Y * this.precisionScale - stripOffset);
-          cutLine.method_31(this.GetSelectedIndex());
+          cutLine.SetSheetIndex(this.GetSelectedIndex());
           if (part.IsRotated())
-            cutLine.method_26();
+            cutLine.Rotate();
           this.bestIndexes.Add(index);
-          cutLine.method_35(this.BuildKey(part.X, part.Y, part.Width, part.Height));
+          cutLine.SetRegion(this.BuildKey(part.X, part.Y - this.stripStart, part.Width, part.Height));
         }
       }
     }
@@ -255,7 +255,7 @@ namespace LordeMex
     /// </summary>
     private void EvaluateMode(StockCutter.CutMode mode, ref long bestArea)
     {
-      this.genum5_0 = mode;
+      this.preferredMode = mode;
       this.ResetProfile();
       this.ResetStripParts();
       this.placedArea = 0L;
@@ -283,7 +283,7 @@ namespace LordeMex
     {
       this.ResetStripParts();
       for (int index = 0; index < this.bestIndexes.GetCount(); ++index)
-        this.gclass41_0[this.bestIndexes.Values[index]].Placed = true;
+        this.nestParts[this.bestIndexes.Values[index]].Placed = true;
       // ResetStripParts counted these parts as unplaced, so they are subtracted back here.
       this.PlacedCount -= this.bestIndexes.GetCount();
     }
@@ -323,7 +323,7 @@ namespace LordeMex
       this.EvaluateAllModes(ref bestArea);
       // The non-mirror pass is skipped for uniform widths and for more than 200 parts to bound
       // running time.
-      if (!this.uniformWidth && this.GetParts().method_12() <= 200)
+      if (!this.uniformWidth && this.GetParts().GetCount() <= 200)
       {
         this.allowMirror = false;
         this.EvaluateAllModes(ref bestArea);
@@ -341,7 +341,7 @@ namespace LordeMex
       this.SelectedIndex = 0;
       this.stripStart = 0;
       this.stripLimit = 0;
-      this.PlacedCount = this.gclass41_0.Length;
+      this.PlacedCount = this.nestParts.Length;
       this.InitializeProfile();
       this.SelectStock(this.StepCount);
       while (this.PlacedCount > 0)
@@ -351,8 +351,8 @@ namespace LordeMex
         this.PackStrip();
         if (this.GetCurrentSheet().GetCanRotate())
         {
-          this.GetCurrentSheet().method_33(this.BuildIdSequence(this.SelectedIndex));
-          this.GetCurrentSheet().method_35(this.SumLengthAtLevel(this.SelectedIndex));
+          this.GetCurrentSheet().SetLabel(this.BuildIdSequence(this.SelectedIndex));
+          this.GetCurrentSheet().SetTotalLength(this.SumLengthAtLevel(this.SelectedIndex));
           ++this.SelectedIndex;
           this.stripStart += this.stripHeight;
         }
@@ -383,7 +383,11 @@ namespace LordeMex
           flag = true;
         this.RotateParts();
         if (flag && this.IsCuttingEnabled())
+        {
+          // The placed flags go onto the parts first, so RestoreState brings them back.
+          this.ApplySegmentSelection();
           this.SaveState();
+        }
       }
       if (this.IsCuttingEnabled())
       {
@@ -409,7 +413,7 @@ namespace LordeMex
       this.GetStocks().SetItemsFlag(true);
       this.TryResizeBuffer();
       IntList breaks = this.CollectStripBreaks();
-      int num1 = this.GetParts().method_12();
+      int num1 = this.GetParts().GetCount();
       // Stock sizes are compared only with several stocks, several strip breaks and a bounded
       // stock-width product; otherwise stock 0 is used.
       if (this.GetStocks().GetCount() > 1 && (long) this.GetStocks().GetCount() * (long) this.GetEndBound() < 10000000L && breaks.GetCount() > 1)
