@@ -3,11 +3,11 @@ using System.Runtime.InteropServices;
 [ComVisible(false)]
 public sealed class BoundaryAdjuster : SolverBase3
 {
-	protected override void AdjustBoundaries()
+	protected override void Solve()
 	{
-		this.bool_0 = false;
-		int item = this.gclass82_0.method_26();
-		int boundary = this.gclass82_0.method_38() - 1;
+		this.exactMode = false;
+		int item = this.indexSet.GetFirstIndex();
+		int boundary = this.indexSet.GetWeightCount() - 1;
 		// Moves through the items in order; a negative or zero remaining amount closes the current
 		// boundary and opens a new one via method_17().
 		while (item != -1)
@@ -15,28 +15,28 @@ public sealed class BoundaryAdjuster : SolverBase3
 			int remaining;
 			if (boundary != -1)
 			{
-				remaining = this.gclass82_0.method_39() - this.gclass82_0.method_40().method_29(boundary) - this.gclass82_0.method_37().method_29(item);
+				remaining = this.indexSet.GetCapacity() - this.indexSet.GetCumulativeWeights().Get(boundary) - this.indexSet.GetScores().Get(item);
 			}
 			else
 			{
-				remaining = this.gclass82_0.method_39() - this.gclass82_0.method_37().method_29(item);
-				boundary = this.gclass82_0.method_17();
+				remaining = this.indexSet.GetCapacity() - this.indexSet.GetScores().Get(item);
+				boundary = this.indexSet.TakeFirst();
 			}
 			if (remaining == 0)
 			{
-				this.gclass82_0.method_10(item, boundary);
-				boundary = this.gclass82_0.method_17();
+				this.indexSet.Assign(item, boundary);
+				boundary = this.indexSet.TakeFirst();
 			}
 			else if (remaining < 0)
 			{
-				boundary = this.gclass82_0.method_17();
-				this.gclass82_0.method_10(item, boundary);
+				boundary = this.indexSet.TakeFirst();
+				this.indexSet.Assign(item, boundary);
 			}
 			else
 			{
-				this.gclass82_0.method_10(item, boundary);
+				this.indexSet.Assign(item, boundary);
 			}
-			item = this.gclass82_0.method_29(item);
+			item = this.indexSet.GetNext(item);
 		}
 	}
 }

@@ -12,7 +12,7 @@ public sealed class ChainSolver : ChainSolverBase
 
     public KnapsackLowerBound boundCalculator;
 
-    private LookaheadStep lookahead = new LookaheadStep();
+    private ReassignmentStep lookahead = new ReassignmentStep();
 
     private void TryLookahead()
     {

@@ -140,7 +140,7 @@ public sealed class CombinationSolver : SolverBase3 {
         }
     }
     private CombinationSolver.WeightComparer weightComparer;
-    private ReductionStep reduction = new ReductionStep();
+    private IterativeOptimizer reduction = new IterativeOptimizer();
     private KnapsackLowerBound boundCalculator = new KnapsackLowerBound();
     private ChainSolver chainSolver = new ChainSolver();
     private PairSelector pairSelector = new PairSelector();

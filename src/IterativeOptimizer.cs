@@ -4,12 +4,14 @@ using System.Runtime.InteropServices;
 public sealed class IterativeOptimizer : SolverBase3
 {
   private int startStamp;
-  private LookaheadStep lookahead = new LookaheadStep();
+  private ReassignmentStep lookahead = new ReassignmentStep();
   public int Iterations = 10;
 
   private bool FillBins(int passes)
   {
     this.indexSet.RollBack(this.startStamp);
+    // A fresh stamp, so the next roll back releases what this pass assigns.
+    this.indexSet.Advance();
     for (; passes > 0; --passes)
     {
       int item = this.indexSet.GetFirstIndex();
@@ -27,9 +29,9 @@ public sealed class IterativeOptimizer : SolverBase3
     return this.indexSet.GetFirstIndex() != -1;
   }
 
-  protected override void RunOptimization()
+  protected override void Solve()
   {
-    this.isDone = false;
+    this.exactMode = false;
     this.startStamp = this.indexSet.GetStamp();
     this.lookahead.indexSet = this.indexSet;
     for (int index = 1; index <= this.Iterations; ++index)

@@ -27,14 +27,14 @@ public sealed class KnapsackLowerBound : ChainSolverBase
     private void CalculateContinuousBound()
     {
         double total = 0.0;
-        int item = this.Problem.GetFirst();
+        int item = this.indexSet.GetFirstIndex();
         while (item != -1)
         {
-            total += (double)this.Problem.GetSizes().Get(item);
-            item = this.Problem.GetNext(item);
+            total += (double)this.indexSet.GetScores().Get(item);
+            item = this.indexSet.GetNext(item);
         }
-        total /= (double)this.Problem.GetCapacity();
-        this.bound = (int)Math.Ceiling(total) + this.Problem.GetUsedBinCount();
+        total /= (double)this.indexSet.GetCapacity();
+        this.bound = (int)Math.Ceiling(total) + this.indexSet.GetWeightCount();
     }
 
     /// <summary>
@@ -42,7 +42,7 @@ public sealed class KnapsackLowerBound : ChainSolverBase
     /// </summary>
     private void CalculateLargeItemsBound()
     {
-        this.bound = this.Problem.GetRemainingCount() + this.Problem.GetUsedBinCount();
+        this.bound = this.indexSet.GetActiveCount() + this.indexSet.GetWeightCount();
     }
 
     /// <summary>
@@ -55,8 +55,8 @@ public sealed class KnapsackLowerBound : ChainSolverBase
         itemCount = 0;
         while (item != -1 && item <= last)
         {
-            sum += this.Problem.GetSizes().Get(item);
-            item = this.Problem.GetNext(item);
+            sum += this.indexSet.GetScores().Get(item);
+            item = this.indexSet.GetNext(item);
             itemCount++;
         }
         return sum;
@@ -68,14 +68,14 @@ public sealed class KnapsackLowerBound : ChainSolverBase
     /// </summary>
     private int SumEqualSizes(ref int item)
     {
-        int size = this.Problem.GetSizes().Get(item);
+        int size = this.indexSet.GetScores().Get(item);
         int sum = 0;
         int current = item;
-        while (current != -1 && this.Problem.GetSizes().Get(current) == size)
+        while (current != -1 && this.indexSet.GetScores().Get(current) == size)
         {
             sum += size;
             item = current;
-            current = this.Problem.GetNext(current);
+            current = this.indexSet.GetNext(current);
         }
         return sum;
     }
@@ -86,22 +86,22 @@ public sealed class KnapsackLowerBound : ChainSolverBase
     /// </summary>
     private int EstimateBins(int sum)
     {
-        double bins = (double)(sum + this.pairedSum) / (double)this.Problem.GetCapacity() - (double)this.pairedCount;
+        double bins = (double)(sum + this.pairedSum) / (double)this.indexSet.GetCapacity() - (double)this.pairedCount;
         bins = Math.Ceiling(bins);
         return this.largeCount + (int)bins;
     }
 
     /// <summary>
-    /// Walks back while sizes stay at least minSize and returns the earliest such item. If the
-    /// starting item is already below minSize, it returns the starting item.
+    /// Walks back while sizes stay at most maxSize, so they still fit beside the starting item, and
+    /// returns the earliest such item.
     /// </summary>
-    private int FindLastAtLeast(int item, int minSize)
+    private int FindLastAtLeast(int item, int maxSize)
     {
         int result = item;
-        while (item != -1 && this.Problem.GetSizes().Get(item) >= minSize)
+        while (item != -1 && this.indexSet.GetScores().Get(item) <= maxSize)
         {
             result = item;
-            item = this.Problem.GetPrevious(item);
+            item = this.indexSet.GetPrev(item);
         }
         return result;
     }
@@ -109,35 +109,35 @@ public sealed class KnapsackLowerBound : ChainSolverBase
     private void CalculateSplitBound()
     {
         int smallCount = 0;
-        int firstSmall = this.Problem.FindFirstAtMost(this.Problem.GetItemCount(), this.Problem.GetCapacity() / 2);
+        int firstSmall = this.indexSet.SelectNext(this.indexSet.GetSlotCount(), this.indexSet.GetCapacity() / 2);
         if (firstSmall == -1)
         {
-            firstSmall = this.Problem.FindFirstAtMost(this.Problem.GetItemCount(), this.Problem.GetCapacity() / 2);
+            firstSmall = this.indexSet.SelectNext(this.indexSet.GetSlotCount(), this.indexSet.GetCapacity() / 2);
         }
-        this.largeCount = this.Problem.GetRank(firstSmall);
-        this.smallSum = this.SumSizes(firstSmall, this.Problem.GetItemCount() - 1, ref smallCount);
-        int paired = this.FindLastAtLeast(firstSmall, this.Problem.GetCapacity() - this.Problem.GetSizes().Get(firstSmall));
+        this.largeCount = this.indexSet.CountChain(firstSmall);
+        this.smallSum = this.SumSizes(firstSmall, this.indexSet.GetSlotCount() - 1, ref smallCount);
+        int paired = this.FindLastAtLeast(firstSmall, this.indexSet.GetCapacity() - this.indexSet.GetScores().Get(firstSmall));
         this.pairedSum = this.SumSizes(paired, firstSmall - 1, ref this.pairedCount);
         int current = firstSmall;
         this.runningSum = this.SumEqualSizes(ref current);
         int best = this.largeCount;
-        paired = this.Problem.GetPrevious(paired);
+        paired = this.indexSet.GetPrev(paired);
         // Each pass widens the small-item prefix by one run of equal sizes. It then draws in the
         // large items that fit beside the current small size and keeps the highest estimate.
         while (current != -1)
         {
             best = Math.Max(best, this.EstimateBins(this.runningSum));
-            current = this.Problem.GetNext(current);
+            current = this.indexSet.GetNext(current);
             if (current == -1)
             {
                 break;
             }
             this.runningSum += this.SumEqualSizes(ref current);
-            while (paired >= 0 && this.Problem.GetSizes().Get(paired) <= this.Problem.GetCapacity() - this.Problem.GetSizes().Get(current))
+            while (paired >= 0 && this.indexSet.GetScores().Get(paired) <= this.indexSet.GetCapacity() - this.indexSet.GetScores().Get(current))
             {
                 this.pairedCount++;
-                this.pairedSum += this.Problem.GetSizes().Get(paired);
-                paired = this.Problem.GetPrevious(paired);
+                this.pairedSum += this.indexSet.GetScores().Get(paired);
+                paired = this.indexSet.GetPrev(paired);
             }
             // Stops once the estimate using every small item can no longer raise best.
             if (this.EstimateBins(this.smallSum) <= best)
@@ -145,26 +145,26 @@ public sealed class KnapsackLowerBound : ChainSolverBase
                 break;
             }
         }
-        this.bound = best + this.Problem.GetUsedBinCount();
+        this.bound = best + this.indexSet.GetWeightCount();
     }
 
     /// <summary>
     /// The checks treat the first item as the largest and the last as the smallest. With nothing
     /// remaining, the bound is 0.
     /// </summary>
-    protected override void Calculate()
+    protected override void Solve()
     {
         this.bound = 0;
-        if (this.Problem.GetRemainingCount() == 0)
+        if (this.indexSet.GetActiveCount() == 0)
         {
             return;
         }
-        if (this.Problem.GetSizes().Get(this.Problem.GetFirst()) <= this.Problem.GetCapacity() / 2)
+        if (this.indexSet.GetScores().Get(this.indexSet.GetFirstIndex()) <= this.indexSet.GetCapacity() / 2)
         {
             this.CalculateContinuousBound();
             return;
         }
-        if (this.Problem.GetSizes().Get(this.Problem.GetLast()) > this.Problem.GetCapacity() / 2)
+        if (this.indexSet.GetScores().Get(this.indexSet.GetLastIndex()) > this.indexSet.GetCapacity() / 2)
         {
             this.CalculateLargeItemsBound();
             return;

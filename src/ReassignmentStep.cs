@@ -1,8 +1,8 @@
 using System.Runtime.InteropServices;
 
 /// <summary>
-/// One pass that moves each item from method_26 to the target found by method_22, or to method_17
-/// when none is found.
+/// One pass that moves each item from GetFirstIndex to the target found by GetValueAt, or to
+/// TakeFirst when none is found.
 /// </summary>
 [ComVisible(false)]
 public sealed class ReassignmentStep : SolverBase3
@@ -13,20 +13,20 @@ public sealed class ReassignmentStep : SolverBase3
 
 	protected override void Solve()
 	{
-		bool_0 = false;
-		int item = gclass82_0.method_26();
+		exactMode = false;
+		int item = indexSet.GetFirstIndex();
 		while (item != -1)
 		{
-			int target = gclass82_0.method_22(gclass82_0.method_37().method_29(item));
+			int target = indexSet.GetValueAt(indexSet.GetScores().Get(item));
 			if (target != -1)
 			{
-				gclass82_0.method_10(item, target);
+				indexSet.Assign(item, target);
 			}
 			else
 			{
-				gclass82_0.method_10(item, gclass82_0.method_17());
+				indexSet.Assign(item, indexSet.TakeFirst());
 			}
-			item = gclass82_0.method_29(item);
+			item = indexSet.GetNext(item);
 		}
 	}
 }

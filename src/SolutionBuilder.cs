@@ -17,25 +17,25 @@ public sealed class SolutionBuilder : SolverBase3
     /// </summary>
     private bool IsBetter()
     {
-        if (this.bestLoads.GetCount() == 0 || this.bestLoads.GetCount() > this.Problem.GetUsedBinCount())
+        if (this.bestLoads.GetCount() == 0 || this.bestLoads.GetCount() > this.indexSet.GetWeightCount())
         {
             return true;
         }
-        if (this.bestLoads.GetCount() < this.Problem.GetUsedBinCount())
+        if (this.bestLoads.GetCount() < this.indexSet.GetWeightCount())
         {
             return false;
         }
-        int bestMinimum = this.Problem.GetCapacity();
-        int currentMinimum = this.Problem.GetCapacity();
-        for (int i = 0; i < this.Problem.GetUsedBinCount(); i++)
+        int bestMinimum = this.indexSet.GetCapacity();
+        int currentMinimum = this.indexSet.GetCapacity();
+        for (int i = 0; i < this.indexSet.GetWeightCount(); i++)
         {
             if (this.bestLoads.Get(i) < bestMinimum)
             {
                 bestMinimum = this.bestLoads.Get(i);
             }
-            if (this.Problem.GetBinLoads().Get(i) < currentMinimum)
+            if (this.indexSet.GetCumulativeWeights().Get(i) < currentMinimum)
             {
-                currentMinimum = this.Problem.GetBinLoads().Get(i);
+                currentMinimum = this.indexSet.GetCumulativeWeights().Get(i);
             }
         }
         return currentMinimum < bestMinimum;
@@ -43,14 +43,14 @@ public sealed class SolutionBuilder : SolverBase3
 
     private void SaveBest()
     {
-        for (int i = 0; i < this.Problem.GetItemCount(); i++)
+        for (int i = 0; i < this.indexSet.GetSlotCount(); i++)
         {
-            this.bestAssignments.Set(i, this.Problem.GetAssignments().Get(i));
+            this.bestAssignments.Set(i, this.indexSet.GetAssigned().Get(i));
         }
-        this.bestLoads.SetCount(this.Problem.GetUsedBinCount());
-        for (int j = 0; j < this.Problem.GetUsedBinCount(); j++)
+        this.bestLoads.SetCount(this.indexSet.GetWeightCount());
+        for (int j = 0; j < this.indexSet.GetWeightCount(); j++)
         {
-            this.bestLoads.Set(j, this.Problem.GetBinLoads().Get(j));
+            this.bestLoads.Set(j, this.indexSet.GetCumulativeWeights().Get(j));
         }
     }
 
@@ -60,8 +60,8 @@ public sealed class SolutionBuilder : SolverBase3
     /// </summary>
     private void TryHeuristic(SolverBase3 solver)
     {
-        this.Problem.Reset();
-        solver.Problem = this.Problem;
+        this.indexSet.ResetAll();
+        solver.indexSet = this.indexSet;
         solver.Run();
         if (this.IsBetter())
         {
@@ -71,14 +71,14 @@ public sealed class SolutionBuilder : SolverBase3
 
     private void RestoreBest()
     {
-        for (int i = 0; i < this.Problem.GetItemCount(); i++)
+        for (int i = 0; i < this.indexSet.GetSlotCount(); i++)
         {
-            this.Problem.GetAssignments().Set(i, this.bestAssignments.Get(i));
+            this.indexSet.GetAssigned().Set(i, this.bestAssignments.Get(i));
         }
-        this.Problem.GetBinLoads().SetCount(this.bestLoads.GetCount());
-        for (int j = 0; j < this.Problem.GetUsedBinCount(); j++)
+        this.indexSet.GetCumulativeWeights().SetCount(this.bestLoads.GetCount());
+        for (int j = 0; j < this.indexSet.GetWeightCount(); j++)
         {
-            this.Problem.GetBinLoads().Set(j, this.bestLoads.Get(j));
+            this.indexSet.GetCumulativeWeights().Set(j, this.bestLoads.Get(j));
         }
     }
 
@@ -88,14 +88,14 @@ public sealed class SolutionBuilder : SolverBase3
     /// </summary>
     protected override void Solve()
     {
-        this.bestAssignments.Resize(this.Problem.GetItemCount());
+        this.bestAssignments.Resize(this.indexSet.GetSlotCount());
         this.bestAssignments.SetCount(0);
-        this.bestLoads.Resize(this.Problem.GetItemCount());
+        this.bestLoads.Resize(this.indexSet.GetSlotCount());
         this.bestLoads.SetCount(0);
         this.TryHeuristic(new BoundaryAdjuster());
         this.TryHeuristic(new ValueHeuristic());
         this.TryHeuristic(new WeightHeuristic());
-        this.TryHeuristic(new LookaheadStep());
+        this.TryHeuristic(new ReassignmentStep());
         // The last heuristic run need not be the best, so the saved result is written back.
         this.RestoreBest();
     }

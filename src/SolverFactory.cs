@@ -22,7 +22,7 @@ public sealed class SolverFactory {
 
     // В зависимости от числа элементов создаем
     // соответствующий решатель
-    if (items.GetCount() <= SmallSolver.int_8) {
+    if (items.GetCount() <= SmallSolver.MaxItems) {
       solver = new SmallSolver();
     } else {
       solver = new RandomizedSearchSolver();
