@@ -9,7 +9,7 @@ public sealed class BoundaryAdjuster : SolverBase3
 		int item = this.indexSet.GetFirstIndex();
 		int boundary = this.indexSet.GetWeightCount() - 1;
 		// Moves through the items in order; a negative or zero remaining amount closes the current
-		// boundary and opens a new one via method_17().
+		// boundary and opens a new one via TakeFirst().
 		while (item != -1)
 		{
 			int remaining;

@@ -45,12 +45,12 @@ public sealed class LayoutSolver : SolverBase
 		selector.PositionX = this.sheetWidth;
 		selector.PositionY = this.sheetHeight;
 		selector.Kerf = this.kerf;
-		selector.Quantities = this.quantities;
-		selector.RemainingQuantities = this.remainingQuantities;
-		selector.Widths = this.widths;
-		selector.Heights = this.heights;
-		selector.Priorities = this.priorities;
-		selector.Order = this.order;
+		selector.WorkList1 = this.quantities;
+		selector.WorkList2 = this.remainingQuantities;
+		selector.WorkList3 = this.widths;
+		selector.WorkList4 = this.heights;
+		selector.WorkList5 = this.priorities;
+		selector.UsedCounts = this.order;
 		return selector;
 	}
 	private void CreateSelectors()
@@ -848,7 +848,7 @@ public sealed class LayoutSolver : SolverBase
 				return false;
 			}
 		}
-		this.partitioner.Items = indexSet;
+		this.partitioner.indexSet = indexSet;
 		indexSet.SyncWeights();
 		this.partitioner.Run();
 		indexSet.CommitPending();
@@ -889,7 +889,7 @@ public sealed class LayoutSolver : SolverBase
 				ChainNode tail = tails[l];
 				tail.Next = new ChainNode();
 				tail = tail.Next;
-				tail.Vertical = vertical;
+				tail.IsVertical = vertical;
 				if (vertical)
 				{
 					tail.Tree = new SwappableTreeNode(space[l], this.sheetHeight);
@@ -951,7 +951,7 @@ public sealed class LayoutSolver : SolverBase
 		{
 			tail.Next = new ChainNode();
 			tail = tail.Next;
-			tail.Vertical = vertical;
+			tail.IsVertical = vertical;
 			if (vertical)
 			{
 				tail.Tree = new SwappableTreeNode(rest, this.sheetHeight);
@@ -1014,7 +1014,7 @@ public sealed class LayoutSolver : SolverBase
 		while (this.remainingCount > 0)
 		{
 			ChainNode segment = new ChainNode();
-			segment.Vertical = vertical;
+			segment.IsVertical = vertical;
 			if (!this.currentSelector.SelectSheet())
 			{
 				break;

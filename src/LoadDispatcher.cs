@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 [ComVisible(false)]
-public sealed class LoadDispatcher : DispatchBase
+public sealed class LoadDispatcher : SolverBase
 {
     private IntList rowWaste = new IntList();
 
@@ -14,22 +14,22 @@ public sealed class LoadDispatcher : DispatchBase
 
     private void PlanRows()
     {
-        // rowWaste and rowCounts are rebuilt so their index i always matches gclass2_3 index i;
+        // rowWaste and rowCounts are rebuilt so their index i always matches priorities index i;
         // later code reads them by the same index.
-        this.rowWaste.Resize(this.gclass2_3.GetCount());
+        this.rowWaste.Resize(this.priorities.GetCount());
         this.rowWaste.SetCount(0);
-        this.rowCounts.Resize(this.gclass2_3.GetCount());
+        this.rowCounts.Resize(this.priorities.GetCount());
         this.rowCounts.SetCount(0);
-        for (int item = 0; item < this.gclass2_3.GetCount(); item++)
+        for (int item = 0; item < this.priorities.GetCount(); item++)
         {
-            int quantity = this.gclass2_4.Get(item);
-            // Integer division gives how many parts fit across int_0; with int_0 = 1000 and width
+            int quantity = this.quantities.Get(item);
+            // Integer division gives how many parts fit across sheetWidth; with sheetWidth = 1000 and width
             // 300 that is 3, leaving a remainder of 100.
-            int perRow = this.int_0 / this.gclass2_1.Get(item);
-            int remainder = this.int_0 - this.gclass2_1.Get(item) * perRow;
-            // A nonzero remainder narrower than int_2 is too thin to keep, so one part is dropped
+            int perRow = this.sheetWidth / this.widths.Get(item);
+            int remainder = this.sheetWidth - this.widths.Get(item) * perRow;
+            // A nonzero remainder narrower than kerf is too thin to keep, so one part is dropped
             // to widen the strip; a remainder of exactly zero is kept.
-            if (remainder > 0 && remainder < this.int_2)
+            if (remainder > 0 && remainder < this.kerf)
             {
                 perRow--;
             }
@@ -37,24 +37,24 @@ public sealed class LoadDispatcher : DispatchBase
             // row; otherwise the item gets full-width waste and zero rows.
             if (perRow > 0 && perRow <= quantity)
             {
-                this.rowWaste.Add(this.int_0 - this.gclass2_1.Get(item) * perRow);
+                this.rowWaste.Add(this.sheetWidth - this.widths.Get(item) * perRow);
                 int rows = quantity / perRow;
-                // Rows are capped by how many part heights fit in int_1, and the quantity is then
+                // Rows are capped by how many part heights fit in sheetHeight, and the quantity is then
                 // cut down to whole rows only.
-                int maxRows = this.int_1 / this.gclass2_2.Get(item);
+                int maxRows = this.sheetHeight / this.heights.Get(item);
                 if (maxRows < rows)
                 {
                     rows = maxRows;
                 }
                 this.rowCounts.Add(rows);
                 quantity = perRow * rows;
-                this.gclass2_4.Set(item, quantity);
+                this.quantities.Set(item, quantity);
             }
             else
             {
-                this.rowWaste.Add(this.int_0);
+                this.rowWaste.Add(this.sheetWidth);
                 this.rowCounts.Add(0);
-                this.gclass2_4.Set(item, 0);
+                this.quantities.Set(item, 0);
             }
         }
     }
@@ -66,15 +66,15 @@ public sealed class LoadDispatcher : DispatchBase
     private void BalancePair(int index)
     {
         int maxSecondRows = this.rowCounts.Get(index + 1);
-        int firstPerRow = this.int_0 / this.gclass2_1.Get(index);
-        int secondPerRow = this.int_0 / this.gclass2_1.Get(index + 1);
+        int firstPerRow = this.sheetWidth / this.widths.Get(index);
+        int secondPerRow = this.sheetWidth / this.widths.Get(index + 1);
         int bestSecondRows = 0;
         int bestFirstRows = 0;
-        // Starts from the whole int_1 by int_0 area, so any real split scores lower than it.
-        int bestWaste = this.int_1 * this.int_0;
-        int pairTotal = this.gclass2_5.Get(index / 2);
-        int secondHeight = this.gclass2_2.Get(index + 1);
-        int firstHeight = this.gclass2_2.Get(index);
+        // Starts from the whole sheetHeight by sheetWidth area, so any real split scores lower than it.
+        int bestWaste = this.sheetHeight * this.sheetWidth;
+        int pairTotal = this.remainingQuantities.Get(index / 2);
+        int secondHeight = this.heights.Get(index + 1);
+        int firstHeight = this.heights.Get(index);
         for (int secondRows = 0; secondRows <= maxSecondRows; secondRows++)
         {
             int waste = this.rowWaste.Get(index + 1) * secondHeight * secondRows;
@@ -86,7 +86,7 @@ public sealed class LoadDispatcher : DispatchBase
             // partial row, but they are not added to the first item's row count.
             if (leftover > 0)
             {
-                waste += (this.int_0 - this.gclass2_1.Get(index) * leftover) * firstHeight;
+                waste += (this.sheetWidth - this.widths.Get(index) * leftover) * firstHeight;
             }
             // Strict less-than keeps the earliest (fewest second rows) split when two splits tie.
             if (waste < bestWaste)
@@ -97,38 +97,38 @@ public sealed class LoadDispatcher : DispatchBase
             }
         }
         this.rowCounts.Set(index, bestFirstRows);
-        this.gclass2_4.Set(index, bestFirstRows * firstPerRow);
+        this.quantities.Set(index, bestFirstRows * firstPerRow);
         this.rowCounts.Set(index + 1, bestSecondRows);
-        this.gclass2_4.Set(index + 1, bestSecondRows * secondPerRow);
+        this.quantities.Set(index + 1, bestSecondRows * secondPerRow);
     }
 
     /// <summary>
     /// A pair is an item with a non-negative id directly followed by one with a negative id; the
-    /// shared total is read from gclass2_5 at index / 2.
+    /// shared total is read from remainingQuantities at index / 2.
     /// </summary>
     private void CheckPair(int index)
     {
         // Adjacent-strip pair handling
-        if (index == this.gclass2_3.GetCount() - 1)
+        if (index == this.priorities.GetCount() - 1)
         {
             return;
         }
-        if (this.gclass2_3.Get(index) < 0)
+        if (this.priorities.Get(index) < 0)
         {
             return;
         }
-        if (this.gclass2_3.Get(index + 1) >= 0)
+        if (this.priorities.Get(index + 1) >= 0)
         {
             return;
         }
-        if (this.gclass2_4.Get(index) == 0 || this.gclass2_4.Get(index + 1) == 0)
+        if (this.quantities.Get(index) == 0 || this.quantities.Get(index + 1) == 0)
         {
             return;
         }
         int pairIndex = index / 2;
         // Balancing only runs when the two planned quantities together exceed the pair's shared
         // total.
-        if (this.gclass2_4.Get(index) + this.gclass2_4.Get(index + 1) > this.gclass2_5.Get(pairIndex))
+        if (this.quantities.Get(index) + this.quantities.Get(index + 1) > this.remainingQuantities.Get(pairIndex))
         {
             this.BalancePair(index);
         }
@@ -136,7 +136,7 @@ public sealed class LoadDispatcher : DispatchBase
 
     private void CheckAllPairs()
     {
-        for (int index = 0; index < this.gclass2_3.GetCount(); index++)
+        for (int index = 0; index < this.priorities.GetCount(); index++)
         {
             this.CheckPair(index);
         }
@@ -159,17 +159,17 @@ public sealed class LoadDispatcher : DispatchBase
         solver.SetWeights(new IntList());
         solver.SetValues(new IntList());
         // Each row becomes one solver item weighted by its height, with its used length (filled
-        // width times height) as its value, against the int_1 capacity.
-        solver.SetCapacity(this.int_1);
+        // width times height) as its value, against the sheetHeight capacity.
+        solver.SetCapacity(this.sheetHeight);
         IntList rowItems = new IntList();
-        for (int i = 0; i < this.gclass2_3.GetCount(); i++)
+        for (int i = 0; i < this.priorities.GetCount(); i++)
         {
             int rows = this.rowCounts.Get(i);
             if (rows != 0)
             {
-                int itemId = this.gclass2_3.Get(i);
-                int height = this.gclass2_2.Get(i);
-                int usedLength = (this.int_0 - this.rowWaste.Get(i)) * height;
+                int itemId = this.priorities.Get(i);
+                int height = this.heights.Get(i);
+                int usedLength = (this.sheetWidth - this.rowWaste.Get(i)) * height;
                 for (int j = 0; j < rows; j++)
                 {
                     solver.GetWeights().Add(height);
@@ -179,11 +179,11 @@ public sealed class LoadDispatcher : DispatchBase
             }
         }
         solver.Run();
-        // If the gap left after selection is nonzero but narrower than int_2, the capacity is
-        // lowered by int_2; the solver is not run again afterwards.
-        if (this.int_2 > 0 && solver.GetCapacity() - solver.GetSelectedSum() < this.int_2)
+        // If the gap left after selection is nonzero but narrower than kerf, the capacity is
+        // lowered by kerf; the solver is not run again afterwards.
+        if (this.kerf > 0 && solver.GetCapacity() - solver.GetSelectedSum() < this.kerf)
         {
-            solver.SetCapacity(this.int_1 - this.int_2);
+            solver.SetCapacity(this.sheetHeight - this.kerf);
         }
         IntList selected = new IntList();
         for (int k = 0; k < solver.GetItemCount(); k++)
@@ -203,8 +203,8 @@ public sealed class LoadDispatcher : DispatchBase
     private void BuildGroups(IntList rows)
     {
         int count = rows.GetCount();
-        this.list_0.Clear();
-        this.list_0.Capacity = count;
+        this.plannedRows.Clear();
+        this.plannedRows.Capacity = count;
         int groupStart = 0;
         int groupEnd = 0;
         int lastPart = -1;
@@ -239,7 +239,7 @@ public sealed class LoadDispatcher : DispatchBase
         for (int i = last; i >= first; i--)
         {
             IntList group = new IntList();
-            this.list_0.Add(group);
+            this.plannedRows.Add(group);
             this.FillGroup(group, rows.Get(i));
         }
     }
@@ -253,24 +253,24 @@ public sealed class LoadDispatcher : DispatchBase
         {
             partIndex = -partIndex - 1;
         }
-        NestPart part = this.gclass41_0[partIndex];
+        NestPart part = this.parts[partIndex];
         int size = part.Width;
         if (rotated)
         {
             size = part.Height;
         }
-        int perRow = this.int_0 / size;
-        int remainder = this.int_0 - size * perRow;
-        if (remainder > 0 && remainder < this.int_2)
+        int perRow = this.sheetWidth / size;
+        int remainder = this.sheetWidth - size * perRow;
+        if (remainder > 0 && remainder < this.kerf)
         {
             perRow--;
         }
-        // Fills the group from partIndex onward with parts method_6 accepts, stopping once the row
-        // holds perRow parts; each taken part is flagged through method_2.
-        for (int i = partIndex; i < this.gclass41_0.Length; i++)
+        // Fills the group from partIndex onward with parts IsAvailable accepts, stopping once the row
+        // holds perRow parts; each taken part is flagged through ReleasePart.
+        for (int i = partIndex; i < this.parts.Length; i++)
         {
-            part = this.gclass41_0[i];
-            if (this.method_6(i))
+            part = this.parts[i];
+            if (this.IsAvailable(i))
             {
                 if (group.GetCount() == perRow)
                 {
@@ -286,22 +286,22 @@ public sealed class LoadDispatcher : DispatchBase
                     {
                         group.Add(i);
                     }
-                    this.method_2(i, true);
+                    this.ReleasePart(i, true);
                 }
             }
         }
     }
 
-    protected override bool TryOptimize()
+    protected override bool Run()
     {
-        this.list_0 = new List<IntList>();
+        this.plannedRows = new List<IntList>();
         // Returns false when no rows are planned, so SelectRows never runs on an empty plan.
         int totalRows = 0;
         for (int i = 0; i < this.rowCounts.GetCount(); i++)
         {
             totalRows += this.rowCounts.Get(i);
         }
-        this.list_0.Clear();
+        this.plannedRows.Clear();
         if (totalRows > 0)
         {
             this.SelectRows();

@@ -13,8 +13,8 @@ public sealed class NestingFacade
     private bool RunLayout(int width, int height, int mode, bool allowRotation, bool strictOrder, bool useFinalStep, bool useSubsets)
     {
         this.layoutSolver.ResetScore();
-        this.layoutSolver.Height = height;
-        this.layoutSolver.Width = width;
+        this.layoutSolver.sheetHeight = height;
+        this.layoutSolver.sheetWidth = width;
         this.layoutSolver.SetSearchMode((SearchMode) mode);
         this.layoutSolver.SetAllowRotation(allowRotation);
         this.layoutSolver.SetStrictOrder(strictOrder);
@@ -38,7 +38,7 @@ public sealed class NestingFacade
     public void ApplyParts(SegmentList segments)
     {
         this.postProcessor.Segments = segments;
-        this.postProcessor.Parts = this.layoutSolver.Parts;
+        this.postProcessor.Parts = this.layoutSolver.parts;
         this.postProcessor.Prepare();
         this.postProcessor.Optimize();
         this.postProcessor.Apply();

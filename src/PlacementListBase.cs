@@ -24,7 +24,7 @@ public class PlacementListBase : CostModel
             {
                 // The count pass must apply the same skip rule as the fill pass, or the arrays
                 // will be the wrong size.
-                if (node.Node.CheckFlag())
+                if (node.Tree.CheckFlag())
                 {
                     if (!skipFlagged)
                         ++this.ItemCount;
@@ -41,7 +41,7 @@ public class PlacementListBase : CostModel
             ChainNode node = this.Segments.GetItem(index);
             while (node != null)
             {
-                if (node.Node.CheckFlag() && skipFlagged)
+                if (node.Tree.CheckFlag() && skipFlagged)
                 {
                     ChainNode skipped = node;
                     node = node.Next;
@@ -66,11 +66,11 @@ public class PlacementListBase : CostModel
         this.ItemCosts.SetCount(this.ItemCount);
         for (int index = 0; index < this.ItemCount; ++index)
         {
-            TreeNode node = this.ItemNodes[index].Node;
+            TreeNode node = this.ItemNodes[index].Tree;
             if (this.ItemNodes[index].IsVertical)
-                this.ItemCosts.Set(index, this.ComputeVerticalCost(node));
+                this.ItemCosts.Set(index, this.GetWidth(node));
             else
-                this.ItemCosts.Set(index, this.ComputeHorizontalCost(node));
+                this.ItemCosts.Set(index, this.GetHeight(node));
             node.CheckFlag();
         }
     }
@@ -85,8 +85,8 @@ public class PlacementListBase : CostModel
         for (int index = 0; index < this.Segments.Count(); ++index)
         {
             ChainNode last = this.Segments.GetItem(index).GetLast();
-            if (last.Node.CheckFlag())
-                this.SheetLoads.Set(index, this.ComputeFreeLength(last));
+            if (last.Tree.CheckFlag())
+                this.SheetLoads.Set(index, this.GetLength(last));
             else
                 this.SheetLoads.Set(index, 0);
         }
@@ -135,11 +135,11 @@ public class PlacementListBase : CostModel
         }
         else
             previous = (ChainNode) null;
-        if (last.Node.CheckFlag())
+        if (last.Tree.CheckFlag())
         {
             if (load > 0)
             {
-                SwappableTreeNode filler = (SwappableTreeNode) last.Node;
+                SwappableTreeNode filler = (SwappableTreeNode) last.Tree;
                 if (last.IsVertical)
                     filler.SetValue(load);
                 else
@@ -155,9 +155,9 @@ public class PlacementListBase : CostModel
             previous = last;
             last = last.Next;
             if (last.IsVertical)
-                last.Node = (TreeNode) new SwappableTreeNode(load, this.GetNodeHeight(previous));
+                last.Tree = (TreeNode) new SwappableTreeNode(load, this.GetNodeHeight(previous));
             else
-                last.Node = (TreeNode) new SwappableTreeNode(this.GetNodeWidth(previous), load);
+                last.Tree = (TreeNode) new SwappableTreeNode(this.GetNodeWidth(previous), load);
         }
         this.SheetLoads.Set(segmentIndex, load);
     }

@@ -30,27 +30,27 @@ public sealed class SegmentPlanner : PlacementListBase
 	private bool TryCreateChain(int width, int height, bool firstOption, bool secondOption, bool attach, bool thirdOption, ref ChainNode chain)
 	{
 		chain = null;
-		chain = this.method_26().method_2(width, height, this.method_34(), firstOption, secondOption, thirdOption);
+		chain = this.GetFacade().FindFirstPlacement(width, height, this.GetSearchMode(), firstOption, secondOption, thirdOption);
 		if (chain == null)
 		{
 			return false;
 		}
-		chain = chain.method_7();
+		chain = chain.Clone();
 		if (attach)
 		{
-			this.method_26().method_4(chain, false);
+			this.GetFacade().AddPlacement(chain, false);
 		}
 		return true;
 	}
 
 	private void ReplaceRootBranch(ChainNode chain)
 	{
-		TreeNode root = chain.gclass58_0.GetRoot();
+		TreeNode root = chain.Tree.GetRoot();
 		if (!root.CheckFlag())
 		{
 			return;
 		}
-		TreeNode parent = chain.gclass58_0;
+		TreeNode parent = chain.Tree;
 		// Finds the node whose child is the root, because only that parent can detach it. Stops
 		// without changes if the walk ends first.
 		while (parent.GetChild() != root)
@@ -70,47 +70,47 @@ public sealed class SegmentPlanner : PlacementListBase
 		// The root is detached only after a replacement has been built, so a failed build leaves
 		// the tree unchanged.
 		parent.AttachChild(null);
-		chain.gclass57_1 = replacement;
+		chain.Branch = replacement;
 	}
 
 	private void ReplaceNextBranch(ChainNode chain)
 	{
 		ChainNode replacement = null;
-		ChainNode last = chain.method_10();
-		if (!last.gclass58_0.CheckFlag())
+		ChainNode last = chain.GetLast();
+		if (!last.Tree.CheckFlag())
 		{
 			return;
 		}
 		ChainNode previous = chain;
-		while (previous.gclass57_0 != last)
+		while (previous.Next != last)
 		{
-			previous = previous.gclass57_0;
+			previous = previous.Next;
 			if (previous == null)
 			{
 				return;
 			}
 		}
-		SwappableTreeNode lastNode = (SwappableTreeNode)last.gclass58_0;
+		SwappableTreeNode lastNode = (SwappableTreeNode)last.Tree;
 		if (this.TryCreateChain(lastNode.GetValue(), lastNode.GetSecondValue(), true, true, false, true, ref replacement))
 		{
-			previous.gclass57_0 = replacement;
+			previous.Next = replacement;
 		}
 	}
 
 	private void RebuildFlaggedBranches()
 	{
 		// The last segment is left out; RefillLastSegment deals with it separately.
-		for (int i = 0; i < this.gclass56_0.Count() - 1; i++)
+		for (int i = 0; i < this.Segments.Count() - 1; i++)
 		{
-			for (ChainNode node = this.gclass56_0.GetItem(i); node != null && !node.gclass58_0.CheckFlag(); node = node.gclass57_0)
+			for (ChainNode node = this.Segments.GetItem(i); node != null && !node.Tree.CheckFlag(); node = node.Next)
 			{
-				if (node.gclass57_1 != null)
+				if (node.Branch != null)
 				{
-					this.ReplaceNextBranch(node.gclass57_1);
+					this.ReplaceNextBranch(node.Branch);
 				}
 				this.ReplaceRootBranch(node);
 			}
-			this.ReplaceNextBranch(this.gclass56_0.GetItem(i));
+			this.ReplaceNextBranch(this.Segments.GetItem(i));
 		}
 	}
 
@@ -119,19 +119,19 @@ public sealed class SegmentPlanner : PlacementListBase
 		ChainNode chain = null;
 		// If a new chain fits, it replaces the last segment and a second chain is appended when
 		// possible. If none fits, the last segment is removed.
-		if (this.TryCreateChain(this.method_32(), this.method_30(), true, true, false, true, ref chain))
+		if (this.TryCreateChain(this.GetSheetWidth(), this.GetSheetHeight(), true, true, false, true, ref chain))
 		{
-			this.gclass56_0.SetItem(this.gclass56_0.Count() - 1, chain);
-			if (this.TryCreateChain(this.method_32(), this.method_30(), true, true, false, true, ref chain))
+			this.Segments.SetItem(this.Segments.Count() - 1, chain);
+			if (this.TryCreateChain(this.GetSheetWidth(), this.GetSheetHeight(), true, true, false, true, ref chain))
 			{
-				this.gclass56_0.Append(chain);
+				this.Segments.Append(chain);
 				return;
 			}
 		}
 		else
 		{
-			this.gclass56_0.SetItem(this.gclass56_0.Count() - 1, null);
-			SegmentList segments = this.gclass56_0;
+			this.Segments.SetItem(this.Segments.Count() - 1, null);
+			SegmentList segments = this.Segments;
 			segments.Truncate(segments.Count() - 1);
 		}
 	}
@@ -139,13 +139,13 @@ public sealed class SegmentPlanner : PlacementListBase
 	private void ExecutePlan()
 	{
 		PlanExecutor executor = new PlanExecutor();
-		executor.gclass56_0 = this.gclass56_0;
-		executor.method_33(this.method_32());
-		executor.method_31(this.method_30());
-		executor.gclass41_0 = this.gclass41_0;
-		executor.method_27(this.method_26());
-		executor.method_35(this.method_34());
-		executor.method_40();
+		executor.Segments = this.Segments;
+		executor.SetSheetWidth(this.GetSheetWidth());
+		executor.SetSheetHeight(this.GetSheetHeight());
+		executor.Parts = this.Parts;
+		executor.SetFacade(this.GetFacade());
+		executor.SetSearchMode(this.GetSearchMode());
+		executor.Execute();
 	}
 
 	private void DetachConsumedNodes()
@@ -153,19 +153,19 @@ public sealed class SegmentPlanner : PlacementListBase
 		TreeNode previous = null;
 		for (int i = 0; i < this.ItemCount; i++)
 		{
-			previous = this.gclass57_0[i].gclass58_0;
+			previous = this.ItemNodes[i].Tree;
 			for (TreeNode node = previous.GetChild(); node != null; node = node.GetChild())
 			{
 				// Cuts the child list at the first node that the solver reports; that node is
 				// handed back only when it is not flagged.
-				if (this.method_26().method_8().method_54().method_6(node))
+				if (this.GetFacade().GetNester().GetCostModel().IsRequired(node))
 				{
 					previous.AttachChild(null);
 					if (node.CheckFlag())
 					{
 						break;
 					}
-					this.method_26().method_8().method_41(node, false);
+					this.GetFacade().GetNester().ReleaseEdge(node, false);
 					break;
 				}
 				else
@@ -179,7 +179,8 @@ public sealed class SegmentPlanner : PlacementListBase
 	private bool IsSubtreeEnabled(TreeNode node)
 	{
 		// A node counts as enabled only when it and every sibling and child below it are enabled.
-		bool enabled = this.gclass41_0[node.GetIndex()].method_5();
+		// Free space turns with its strip, so only part nodes are asked.
+		bool enabled = node.CheckFlag() || this.Parts[node.GetIndex()].CanRotate();
 		if (enabled)
 		{
 			if (node.GetSibling() != null)
@@ -207,17 +208,17 @@ public sealed class SegmentPlanner : PlacementListBase
 		this.anyFlagged = false;
 		for (int i = 0; i < this.ItemCount; i++)
 		{
-			if (this.gclass57_0[i].bool_0)
+			if (this.ItemNodes[i].IsVertical)
 			{
-				this.itemSizes.Set(i, this.method_4(this.gclass57_0[i]));
+				this.itemSizes.Set(i, this.GetNodeHeight(this.ItemNodes[i]));
 				this.anyFlagged = true;
 			}
 			else
 			{
-				this.itemSizes.Set(i, this.method_2(this.gclass57_0[i]));
+				this.itemSizes.Set(i, this.GetNodeWidth(this.ItemNodes[i]));
 			}
 			this.ItemSourceIndices[i] = -1;
-			double area = (double)this.itemSizes.Get(i) * (double)this.gclass2_0.Get(i);
+			double area = (double)this.itemSizes.Get(i) * (double)this.ItemCosts.Get(i);
 			this.itemAreas[i] = area;
 			if (this.areaScale > area)
 			{
@@ -227,7 +228,7 @@ public sealed class SegmentPlanner : PlacementListBase
 			{
 				this.maxArea = area;
 			}
-			this.eligibleItems[i] = this.IsSubtreeEnabled(this.gclass57_0[i].gclass58_0);
+			this.eligibleItems[i] = this.IsSubtreeEnabled(this.ItemNodes[i].Tree);
 			this.placedItems[i] = false;
 		}
 		// If the largest area is more than 2e9 times the smallest, the scale is raised so the
@@ -257,16 +258,16 @@ public sealed class SegmentPlanner : PlacementListBase
 		for (int i = 0; i < this.ItemCount; i++)
 		{
 			this.sortOrder.Set(i, i);
-			items[i] = this.gclass57_0[i];
+			items[i] = this.ItemNodes[i];
 		}
 		// The sizes are sorted in descending order through an index list, and sizes, lengths and
 		// nodes are then reordered together so that each index keeps pointing to the same piece.
 		this.itemSizes.SortByIndexCount(this.sortOrder, false);
 		this.itemSizes.OnIndexesSet(this.sortOrder);
-		this.gclass2_0.OnIndexesSet(this.sortOrder);
+		this.ItemCosts.OnIndexesSet(this.sortOrder);
 		for (int i = 0; i < this.ItemCount; i++)
 		{
-			this.gclass57_0[i] = items[this.sortOrder.Get(i)];
+			this.ItemNodes[i] = items[this.sortOrder.Get(i)];
 		}
 	}
 
@@ -279,9 +280,9 @@ public sealed class SegmentPlanner : PlacementListBase
 		if (itemSize <= stripSize)
 		{
 			int difference = stripSize - itemSize;
-			// A leftover narrower than method_28() is rejected, so a strip either matches the
+			// A leftover narrower than GetKerf() is rejected, so a strip either matches the
 			// piece exactly or leaves at least that much.
-			return difference == 0 || difference >= this.method_28();
+			return difference == 0 || difference >= this.GetKerf();
 		}
 		return false;
 	}
@@ -290,35 +291,35 @@ public sealed class SegmentPlanner : PlacementListBase
 	{
 		this.candidateWeights.SetCount(0);
 		this.candidateLengths.SetCount(0);
-		this.gclass2_2.SetCount(0);
+		this.spareList.SetCount(0);
 		for (int i = 0; i < this.ItemCount; i++)
 		{
-			if (this.ItemSourceIndices[i] == -1 && this.FitsSize(this.itemSizes.Get(i), size, exact) && (this.eligibleItems[i] || !eligibleOnly))
+			if (!this.placedItems[i] && this.FitsSize(this.itemSizes.Get(i), size, exact) && (this.eligibleItems[i] || !eligibleOnly))
 			{
 				this.candidateWeights.Add((int)this.itemAreas[i]);
-				this.candidateLengths.Add(this.gclass2_0.Get(i));
-				this.gclass2_2.Add(i);
+				this.candidateLengths.Add(this.ItemCosts.Get(i));
+				this.spareList.Add(i);
 			}
 		}
-		this.method_26().method_8().method_58().method_7(capacity);
-		this.method_26().method_8().method_58().method_3(this.candidateLengths);
-		this.method_26().method_8().method_58().method_5(this.candidateWeights);
-		this.method_26().method_8().method_58().method_0();
-		// When the chosen total comes within method_28() of the capacity without filling it, the
-		// capacity is lowered by method_28() so the leftover stays usable.
-		if (this.method_26().method_8().method_58().method_9() > capacity - this.method_28())
+		this.GetFacade().GetNester().GetCover().SetCapacity(capacity);
+		this.GetFacade().GetNester().GetCover().SetWeights(this.candidateLengths);
+		this.GetFacade().GetNester().GetCover().SetValues(this.candidateWeights);
+		this.GetFacade().GetNester().GetCover().Run();
+		// When the chosen total comes within GetKerf() of the capacity without filling it, the
+		// capacity is lowered by GetKerf() so the leftover stays usable.
+		if (this.GetFacade().GetNester().GetCover().GetSelectedSum() > capacity - this.GetKerf())
 		{
-			this.method_26().method_8().method_58().method_7(capacity - this.method_28());
+			this.GetFacade().GetNester().GetCover().SetCapacity(capacity - this.GetKerf());
 		}
 		selection.SetCount(0);
 		double total = 0.0;
 		for (int i = 0; i < this.candidateWeights.GetCount(); i++)
 		{
-			if (this.method_26().method_8().method_58().method_11(i))
+			if (this.GetFacade().GetNester().GetCover().IsSelected(i))
 			{
-				int itemIndex = this.gclass2_2.Get(i);
+				int itemIndex = this.spareList.Get(i);
 				selection.Add(itemIndex);
-				total += (double)this.itemSizes.Get(itemIndex) * (double)this.gclass2_0.Get(itemIndex);
+				total += (double)this.itemSizes.Get(itemIndex) * (double)this.ItemCosts.Get(itemIndex);
 			}
 		}
 		// For non-exact strips a ready-made chain is tried too, and it replaces the item selection
@@ -328,7 +329,7 @@ public sealed class SegmentPlanner : PlacementListBase
 			ChainNode candidate = null;
 			if (this.TryCreateChain(capacity, size, true, true, true, true, ref candidate))
 			{
-				double candidateArea = this.method_15(candidate);
+				double candidateArea = this.GetChainArea(candidate);
 				if (candidateArea > total)
 				{
 					chain = candidate;
@@ -349,8 +350,8 @@ public sealed class SegmentPlanner : PlacementListBase
 		ChainNode last = null;
 		chain = null;
 		// Exact mode only admits pieces whose size equals the strip size, so every piece in the
-		// strip has the same width.
-		this.FillStrip(this.method_32(), size, true, selection, false, ref last);
+		// strip has the same width. Columns line up across the sheet width, rows down its height.
+		this.FillStrip(this.anyFlagged ? this.GetSheetWidth() : this.GetSheetHeight(), size, true, selection, false, ref last);
 		int usedLength = 0;
 		// A strip holding only one piece is not worth building, so zero is returned and the piece
 		// stays unplaced.
@@ -363,16 +364,16 @@ public sealed class SegmentPlanner : PlacementListBase
 			int itemIndex = selection.Get(i);
 			if (chain == null)
 			{
-				chain = this.gclass57_0[itemIndex];
+				chain = this.ItemNodes[itemIndex];
 				last = chain;
 			}
 			else
 			{
-				last.gclass57_0 = this.gclass57_0[itemIndex];
-				last = last.gclass57_0;
+				last.Next = this.ItemNodes[itemIndex];
+				last = last.Next;
 			}
 			this.placedItems[itemIndex] = true;
-			usedLength += this.gclass2_0.Get(itemIndex);
+			usedLength += this.ItemCosts.Get(itemIndex);
 		}
 		return usedLength;
 	}
@@ -472,13 +473,13 @@ public sealed class SegmentPlanner : PlacementListBase
 		{
 			if (asNext)
 			{
-				target.gclass57_0 = replacement;
+				target.Next = replacement;
 			}
 			else
 			{
-				target.gclass57_1 = replacement;
+				target.Branch = replacement;
 			}
-			this.method_26().method_4(replacement, true);
+			this.GetFacade().AddPlacement(replacement, true);
 			return;
 		}
 		ChainNode node = null;
@@ -486,29 +487,29 @@ public sealed class SegmentPlanner : PlacementListBase
 		for (int i = 0; i < selection.GetCount(); i++)
 		{
 			int itemIndex = selection.Get(i);
-			node = this.gclass57_0[itemIndex];
+			node = this.ItemNodes[itemIndex];
 			// Rotation is applied before linking, so each piece is stored in the orientation that
 			// was scored.
 			if (rotate)
 			{
-				node.method_2();
+				node.Transpose();
 			}
 			if (i == 0)
 			{
 				if (asNext)
 				{
-					target.gclass57_0 = node;
+					target.Next = node;
 				}
 				else
 				{
-					target.gclass57_1 = node;
+					target.Branch = node;
 				}
 				last = node;
 			}
 			else
 			{
-				last.gclass57_0 = node;
-				last = last.gclass57_0;
+				last.Next = node;
+				last = last.Next;
 			}
 			this.placedItems[itemIndex] = true;
 		}
@@ -518,7 +519,7 @@ public sealed class SegmentPlanner : PlacementListBase
 	{
 		for (int i = 0; i < this.ItemCount; i++)
 		{
-			if (this.ItemSourceIndices[i] == -1)
+			if (!this.placedItems[i])
 			{
 				ChainNode strip = null;
 				int usedLength = this.BuildStrip(this.itemSizes.Get(i), ref strip);
@@ -531,43 +532,69 @@ public sealed class SegmentPlanner : PlacementListBase
 					if (this.anyFlagged)
 					{
 						int first = usedLength;
-						int second = this.method_30() - this.itemSizes.Get(i);
+						int second = this.GetSheetHeight() - this.itemSizes.Get(i);
 						int nextSecond;
 						// If the extended layout won, the next region is only as high as this
-						// strip's pieces; otherwise it uses the full method_30() height.
-						if (this.ChooseOrientation(first, second, this.method_32() - usedLength, false, false, strip))
+						// strip's pieces; otherwise it uses the full GetSheetHeight() height.
+						if (this.ChooseOrientation(first, second, this.GetSheetWidth() - usedLength, false, false, strip))
 						{
 							nextSecond = this.itemSizes.Get(i);
 						}
 						else
 						{
-							nextSecond = this.method_30();
+							nextSecond = this.GetSheetHeight();
 						}
-						first = this.method_32() - usedLength;
-						this.ChooseOrientation(first, nextSecond, 0, false, true, strip.method_10());
+						first = this.GetSheetWidth() - usedLength;
+						this.ChooseOrientation(first, nextSecond, 0, false, true, strip.GetLast());
 					}
 					else
 					{
-						int first = this.method_32() - this.itemSizes.Get(i);
+						int first = this.GetSheetWidth() - this.itemSizes.Get(i);
 						int second = usedLength;
 						int nextFirst;
-						if (this.ChooseOrientation(first, second, this.method_30() - usedLength, true, false, strip))
+						if (this.ChooseOrientation(first, second, this.GetSheetHeight() - usedLength, true, false, strip))
 						{
 							nextFirst = this.itemSizes.Get(i);
 						}
 						else
 						{
-							nextFirst = this.method_32();
+							nextFirst = this.GetSheetWidth();
 						}
-						second = this.method_30() - usedLength;
-						this.ChooseOrientation(nextFirst, second, 0, true, true, strip.method_10());
+						second = this.GetSheetHeight() - usedLength;
+						this.ChooseOrientation(nextFirst, second, 0, true, true, strip.GetLast());
 					}
 				}
 			}
 		}
 	}
 
+	/// <summary>
+	/// Re-plans the sheets: their strips, freed of trailing space, are regrouped into bands of
+	/// equal size with the leftover beside and below them filled, and the new sheets take the
+	/// place of the old ones.
+	/// </summary>
 	public void OnCompleted()
 	{
+		this.BuildItemList(true, true);
+		this.DetachConsumedNodes();
+		this.ComputeItemCosts();
+		this.ComputeItemSizes();
+		this.SortItemsBySize();
+		// The sizes again, now in sorted order, for the areas and flags that the sort leaves.
+		this.ComputeItemSizes();
+		this.createdStrips.ClearAll();
+		this.PlanStrips();
+		this.Segments.ClearAll();
+		for (int i = 0; i < this.createdStrips.Count(); i++)
+		{
+			this.Segments.Append(this.createdStrips.GetItem(i));
+		}
+		if (this.Segments.Count() == 0)
+		{
+			return;
+		}
+		this.RebuildFlaggedBranches();
+		this.RefillLastSegment();
+		this.ExecutePlan();
 	}
 }
