@@ -42,7 +42,7 @@ public sealed class GroupedSolver : NestingOptimizer
 	private void IndexGroups()
 	{
 		int part;
-		groupOfPart.SetCount(gclass41_0.Length);
+		groupOfPart.SetCount(nestParts.Length);
 		for (part = 0; part < groupOfPart.GetCount(); part++)
 		{
 			groupOfPart.Set(part, -1);
@@ -75,11 +75,11 @@ public sealed class GroupedSolver : NestingOptimizer
 		double area = 0;
 		bool result = false;
 		groups.Clear();
-		freeParts = new BitArray(gclass41_0.Length);
-		for (part = 0; part < gclass41_0.Length; part++)
+		freeParts = new BitArray(nestParts.Length);
+		for (part = 0; part < nestParts.Length; part++)
 		{
 			freeParts[part] = false;
-			if (!gclass67_0[0].method_8().method_6(part))
+			if (!facades[0].GetNester().IsAvailable(part))
 			{
 				if (size > 0)
 				{
@@ -95,7 +95,7 @@ public sealed class GroupedSolver : NestingOptimizer
 			}
 			else
 			{
-				NestPart nestPart = gclass41_0[part];
+				NestPart nestPart = nestParts[part];
 				if (nestPart.Width != width || nestPart.Height != height)
 				{
 					if (size > 0)
@@ -154,7 +154,7 @@ public sealed class GroupedSolver : NestingOptimizer
 			{
 				if (requireRotatable)
 				{
-					if (gclass41_0[candidate].CanRotate())
+					if (nestParts[candidate].CanRotate())
 					{
 						return candidate;
 					}
@@ -211,10 +211,10 @@ public sealed class GroupedSolver : NestingOptimizer
 			return null;
 		}
 		ChainNode copy = new ChainNode();
-		copy.bool_0 = chain.bool_0;
-		copy.gclass58_0 = CopyTree(chain.gclass58_0);
-		copy.gclass57_1 = CopyChain(chain.gclass57_1);
-		copy.gclass57_0 = CopyChain(chain.gclass57_0);
+		copy.IsVertical = chain.IsVertical;
+		copy.Tree = CopyTree(chain.Tree);
+		copy.Branch = CopyChain(chain.Branch);
+		copy.Next = CopyChain(chain.Next);
 		return copy;
 	}
 
@@ -238,9 +238,9 @@ public sealed class GroupedSolver : NestingOptimizer
 		{
 			return;
 		}
-		ReleaseTree(chain.gclass58_0);
-		ReleaseChain(chain.gclass57_1);
-		ReleaseChain(chain.gclass57_0);
+		ReleaseTree(chain.Tree);
+		ReleaseChain(chain.Branch);
+		ReleaseChain(chain.Next);
 	}
 
 	/// <summary>
@@ -284,7 +284,7 @@ public sealed class GroupedSolver : NestingOptimizer
 			}
 			if (copies == 1 && remaining > 0)
 			{
-				unmatchedParts.Add(original.GetItem(index).gclass58_0.GetIndex());
+				unmatchedParts.Add(original.GetItem(index).Tree.GetIndex());
 				result = true;
 			}
 		}
@@ -311,9 +311,9 @@ public sealed class GroupedSolver : NestingOptimizer
 		{
 			return;
 		}
-		IndexNodes(chain.gclass58_0);
-		IndexChain(chain.gclass57_1);
-		IndexChain(chain.gclass57_0);
+		IndexNodes(chain.Tree);
+		IndexChain(chain.Branch);
+		IndexChain(chain.Next);
 	}
 
 	/// <summary>
@@ -324,7 +324,7 @@ public sealed class GroupedSolver : NestingOptimizer
 	{
 		int index, target, groupIndex;
 		TreeNode node;
-		nodeOfPart = new TreeNode[gclass41_0.Length];
+		nodeOfPart = new TreeNode[nestParts.Length];
 		for (index = 0; index < solution.Count(); index++)
 		{
 			IndexChain(solution.GetItem(index));
@@ -360,13 +360,13 @@ public sealed class GroupedSolver : NestingOptimizer
 	{
 		int part, worker;
 		worker = 0;
-		while (worker < gclass67_0.Length)
+		while (worker < facades.Length)
 		{
 			for (part = 0; part < freeParts.Length; part++)
 			{
 				if (freeParts[part])
 				{
-					gclass67_0[worker].method_8().method_2(part, value);
+					facades[worker].GetNester().ReleasePart(part, value);
 				}
 			}
 			worker++;
@@ -397,7 +397,7 @@ public sealed class GroupedSolver : NestingOptimizer
 		Coordinate group;
 		for (part = 0; part < freeParts.Length; part++)
 		{
-			if (gclass67_0[0].method_8().method_6(part))
+			if (facades[0].GetNester().IsAvailable(part))
 			{
 				freeParts[part] = true;
 			}

@@ -37,28 +37,28 @@ public class NestingOptimizer : NestingSolver
 
     private void ConfigureFacade(NestingFacade target)
     {
-        target.GetNester().method_15(method_133());
-        target.GetNester().gclass41_0 = gclass41_0;
-        // A nonzero int_2 passes the int_26 limit to the nester only under a restricted objective;
+        target.GetNester().SetSearchMode(GetSearchMode());
+        target.GetNester().parts = nestParts;
+        // A nonzero kerf passes the minWasteSteps limit to the nester only under a restricted objective;
         // zero means no limit.
-        if (method_28() != ObjectiveKind.Unrestricted)
+        if (GetWasteMode() != ObjectiveKind.Any)
         {
-            target.GetNester().int_2 = int_26;
+            target.GetNester().kerf = minWasteSteps;
         }
         else
         {
-            target.GetNester().int_2 = 0;
+            target.GetNester().kerf = 0;
         }
 
-        target.GetNester().method_19(method_15());
-        target.GetNester().method_17(method_14());
-        target.GetNester().method_5();
+        target.GetNester().SetStrictOrder(IsCuttingEnabled());
+        target.GetNester().SetAllowRotation(IsNestingEnabled());
+        target.GetNester().Initialize();
     }
 
     private void BindWorker(NestingOptimizer.LayoutWorker worker, NestingFacade facade)
     {
         worker.facade = facade;
-        worker.sheetIndex = (int)method_133();
+        worker.sheetIndex = (int)GetSearchMode();
     }
 
     /// <summary>
@@ -85,13 +85,13 @@ public class NestingOptimizer : NestingSolver
 
     private void InitPlacementContext()
     {
-        placementContext.gclass29_0 = gclass29_0;
-        placementContext.gclass41_0 = gclass41_0;
-        placementContext.gclass8_0 = method_18();
-        placementContext.bitArray_0 = bitArray_0;
-        placementContext.double_0 = double_4;
-        placementContext.gclass8_1 = method_131();
-        placementContext.method_27(activeFacade);
+        placementContext.CutTree = cutTree;
+        placementContext.Parts = nestParts;
+        placementContext.Lines = GetParts();
+        placementContext.InitialStates = initialStates;
+        placementContext.Scale = precisionScale;
+        placementContext.WastePieces = GetWastePieces();
+        placementContext.SetFacade(activeFacade);
     }
 
     /// <summary>
@@ -120,7 +120,7 @@ public class NestingOptimizer : NestingSolver
             // what is placed.
             for (int t = 0; t < threadCount; t++)
             {
-                facades[t].GetNester().method_42(group.GetItem(i), false);
+                facades[t].GetNester().ReleaseTree(group.GetItem(i), false);
             }
             group.RemoveItemAt(i);
         }
@@ -153,11 +153,11 @@ public class NestingOptimizer : NestingSolver
             order.Add(order.GetCount());
             if (byFirstCost)
             {
-                costs.Add(activeFacade.GetNester().method_54().vmethod_0(node));
+                costs.Add(activeFacade.GetNester().GetCostModel().GetWidth(node));
             }
             else
             {
-                costs.Add(activeFacade.GetNester().method_54().vmethod_1(node));
+                costs.Add(activeFacade.GetNester().GetCostModel().GetHeight(node));
             }
         }
         // Sorts the cost list and applies the same permutation to order, so order[0] is the
@@ -176,38 +176,38 @@ public class NestingOptimizer : NestingSolver
     }
 
     /// <summary>
-    /// Same reordering as SortTreeChain, done on the gclass57_0 links. The cut point is the first
-    /// node whose gclass58_0 is flagged.
+    /// Same reordering as SortTreeChain, done on the Next links. The cut point is the first
+    /// node whose Tree is flagged.
     /// </summary>
     private ChainNode SortNodeChain(ChainNode root)
     {
-        List<ChainNode> nodes = new List<ChainNode>(root.method_11());
+        List<ChainNode> nodes = new List<ChainNode>(root.CountNodes());
         IntList costs = new IntList();
         IntList order = new IntList();
         costs.Resize(nodes.Capacity);
         order.Resize(nodes.Capacity);
         ChainNode tail = null;
         ChainNode node = root;
-        for (; node != null; node = node.gclass57_0)
+        for (; node != null; node = node.Next)
         {
-            if (node.gclass58_0.CheckFlag())
+            if (node.Tree.CheckFlag())
             {
                 tail = node;
                 break;
             }
             nodes.Add(node);
             order.Add(order.GetCount());
-            costs.Add(activeFacade.GetNester().method_54().method_19(node));
+            costs.Add(activeFacade.GetNester().GetCostModel().GetLength(node));
         }
         costs.SortByIndexCount(order, false);
         root = nodes[order.Get(0)];
         node = root;
         for (int i = 1; i < order.GetCount(); i++)
         {
-            node.gclass57_0 = nodes[order.Get(i)];
-            node = node.gclass57_0;
+            node.Next = nodes[order.Get(i)];
+            node = node.Next;
         }
-        node.gclass57_0 = tail;
+        node.Next = tail;
         return root;
     }
 
@@ -217,13 +217,13 @@ public class NestingOptimizer : NestingSolver
         for (int i = 0; i < group.Count(); i++)
         {
             node = group.GetItem(i);
-            if (node.gclass57_0 != null)
+            if (node.Next != null)
             {
                 node = SortNodeChain(node);
             }
             else
             {
-                node.gclass58_0 = SortTreeChain(node.gclass58_0, node.bool_0);
+                node.Tree = SortTreeChain(node.Tree, node.IsVertical);
             }
             group.SetItem(i, node);
         }
@@ -239,23 +239,23 @@ public class NestingOptimizer : NestingSolver
         {
             return;
         }
-        if (bool_4)
+        if (uniformWidth)
         {
             SortChains(group);
         }
-        placementContext.gclass56_0 = group;
-        StartPlacementJob(placementContext.gclass56_0, start);
-        placementContext.int_10 = start;
-        placementContext.method_53();
-        // int_5 counts parts that are still unplaced, and int_3 counts parts that have been
+        placementContext.Segments = group;
+        StartPlacementJob(placementContext.Segments, start);
+        placementContext.StartIndex = start;
+        placementContext.Commit();
+        // PlacedCount counts parts that are still unplaced, and SelectedIndex counts sheets that have been
         // committed.
-        int_5 -= placementContext.method_54();
-        int_3 += placementContext.gclass56_0.Count();
-        for (int i = start; i < start + placementContext.gclass56_0.Count(); i++)
+        PlacedCount -= placementContext.GetPlacedCount();
+        SelectedIndex += placementContext.Segments.Count();
+        for (int i = start; i < start + placementContext.Segments.Count(); i++)
         {
-            method_20().GetItem(i).SetCanRotate(true);
+            GetStocks().GetItem(i).SetCanRotate(true);
         }
-        ApplyGroupToWorkers(placementContext.gclass56_0, true);
+        ApplyGroupToWorkers(placementContext.Segments, true);
     }
 
     private void ApplyToActive(SegmentList group)
@@ -271,8 +271,8 @@ public class NestingOptimizer : NestingSolver
         for (int i = 0; i < group.Count(); i++)
         {
             node = group.GetItem(i);
-            num = activeFacade.GetNester().method_54().method_15(node);
-            num2 = activeFacade.GetNester().method_54().method_16(node);
+            num = activeFacade.GetNester().GetCostModel().GetChainArea(node);
+            num2 = activeFacade.GetNester().GetCostModel().GetFreeArea(node);
             // Weight is the fraction num / (num + num2), between 0 and 1 when both are
             // nonnegative. For example, 3 / (3 + 1) = 0.75. Trimming and improvement compare
             // against it.
@@ -288,7 +288,7 @@ public class NestingOptimizer : NestingSolver
         }
     }
 
-    protected override void ClearSolution()
+    protected override void BuildSegments()
     {
     }
 
@@ -304,7 +304,7 @@ public class NestingOptimizer : NestingSolver
         }
         // Groups with fewer items sort first. Ties are broken by last weight, then by item values,
         // then by summed cost.
-        candidateGroups.Sort(new NestingOptimizer.PartGroupComparer(activeFacade.GetNester().method_54()));
+        candidateGroups.Sort(new NestingOptimizer.PartGroupComparer(activeFacade.GetNester().GetCostModel()));
         if (candidateGroups.Count > 1)
         {
             ReleaseAllGroups();
@@ -355,11 +355,11 @@ public class NestingOptimizer : NestingSolver
         workers[workerIndex].isMirrored = mirrored;
         workers[workerIndex].startIndex = first;
         workers[workerIndex].endIndex = last;
-        workers[workerIndex].stockIndex = int_9;
+        workers[workerIndex].stockIndex = span;
         workers[workerIndex].pairIndex = stripPartCount;
-        workers[workerIndex].isPrimary = method_15();
-        workers[workerIndex].isSecondary = method_14();
-        workers[workerIndex].skipSplit = bool_4;
+        workers[workerIndex].isPrimary = IsCuttingEnabled();
+        workers[workerIndex].isSecondary = IsNestingEnabled();
+        workers[workerIndex].skipSplit = uniformWidth;
         // activeFacade follows whichever worker last passed CanRun. With two threads this is the
         // mirrored worker when it is allowed to run.
         if (workers[workerIndex].CanRun())
@@ -410,7 +410,7 @@ public class NestingOptimizer : NestingSolver
 
     private void RunWorkerPair(int first, int last, int mode)
     {
-        // sheetIndex carries the search mode (2, 5 or method_133) into the worker, replacing the
+        // sheetIndex carries the search mode (2, 5 or GetSearchMode()) into the worker, replacing the
         // value set by BindWorker.
         workers[0].sheetIndex = mode;
         if (threadCount > 1)
@@ -432,14 +432,14 @@ public class NestingOptimizer : NestingSolver
             workers[1].GetGroups().Clear();
         }
         // Combined mode runs both mode 2 and mode 5 and pools their groups before choosing.
-        if (method_133() == SearchMode.Combined)
+        if (GetSearchMode() == SearchMode.Combined)
         {
             RunWorkerPair(first, last, 2);
             RunWorkerPair(first, last, 5);
         }
         else
         {
-            RunWorkerPair(first, last, (int)method_133());
+            RunWorkerPair(first, last, (int)GetSearchMode());
         }
         if (candidateGroups.Count == 0)
         {
@@ -465,7 +465,7 @@ public class NestingOptimizer : NestingSolver
     private bool PlaceRange(int first, int last, int section, bool trim, NestingOptimizer.PlacementCandidate candidate)
     {
         candidateGroups.Clear();
-        if (int_5 == 0)
+        if (PlacedCount == 0)
         {
             return false;
         }
@@ -473,14 +473,14 @@ public class NestingOptimizer : NestingSolver
         {
             return false;
         }
-        int_4 = first;
-        method_4(int_4);
+        StepCount = first;
+        SelectStock(StepCount);
         RecalculateStrip();
         SegmentList group = SolveGroup(first, last, section, trim);
         if (group != null)
         {
-            candidate.AddGroup(first, section, group, method_20());
-            int_5 -= group.SumCounts();
+            candidate.AddGroup(first, section, group, GetStocks());
+            PlacedCount -= group.SumCounts();
             ApplyGroupToWorkers(group, true);
             return true;
         }
@@ -490,31 +490,31 @@ public class NestingOptimizer : NestingSolver
     protected void StartPlacementJob(SegmentList group, int start)
     {
         PlacementJob job = new PlacementJob();
-        job.method_27(activeFacade);
-        job.gclass56_0 = group;
-        job.gclass41_0 = gclass41_0;
-        job.method_44(method_36());
-        job.method_42(start);
+        job.SetFacade(activeFacade);
+        job.Segments = group;
+        job.Parts = nestParts;
+        job.SetLayouts(GetSegments());
+        job.Execute(start);
     }
 
     /// <summary>
-    /// When bool_4 is set, this keeps only the last start index whose strip total int_9 either
-    /// equals the sum of int_2 over entries without bool_2, or is at least that sum plus int_26.
+    /// When uniformWidth is set, this keeps only the last start index whose strip total span either
+    /// equals the sum of Width over parts that cannot rotate, or is at least that sum plus minWasteSteps.
     /// With no match the list is left as it is.
     /// </summary>
     private void SelectStartIndex(IntList starts)
     {
-        if (!bool_4 || starts.GetCount() <= 1)
+        if (!uniformWidth || starts.GetCount() <= 1)
         {
             return;
         }
         int total = 0;
         int i;
-        for (i = 0; i < gclass41_0.Length; i++)
+        for (i = 0; i < nestParts.Length; i++)
         {
-            if (!gclass41_0[i].bool_2)
+            if (!nestParts[i].CanRotate())
             {
-                total += gclass41_0[i].int_2;
+                total += nestParts[i].Width;
             }
         }
         int start;
@@ -522,9 +522,9 @@ public class NestingOptimizer : NestingSolver
         for (int k = 0; k < starts.GetCount(); k++)
         {
             start = starts.Get(k);
-            method_4(start);
+            SelectStock(start);
             RecalculateStrip();
-            if (int_9 == total || int_9 >= total + int_26)
+            if (span == total || span >= total + minWasteSteps)
             {
                 best = start;
             }
@@ -537,13 +537,13 @@ public class NestingOptimizer : NestingSolver
         starts.Set(0, best);
     }
 
-    protected override void ResetAlgorithm()
+    protected override void OnBeforeLayout()
     {
     }
 
     private void CommitCandidate(NestingOptimizer.PlacementCandidate candidate)
     {
-        int_5 = method_18().method_12();
+        PlacedCount = GetParts().GetCount();
         NestingOptimizer.WeightedGroup entry;
         for (int i = 0; i < candidate.entries.Count; i++)
         {
@@ -572,7 +572,7 @@ public class NestingOptimizer : NestingSolver
         NestingOptimizer.PlacementCandidate candidate;
         NestingOptimizer.PlacementCandidate best = null;
         int remaining;
-        int fewest = method_18().method_12();
+        int fewest = GetParts().GetCount();
         double weight;
         double lowest = -1d;
         for (int i = 0; i < candidates.Count; i++)
@@ -605,7 +605,7 @@ public class NestingOptimizer : NestingSolver
                 }
             }
         }
-        method_20().SortByArea(best.isMirrored);
+        GetStocks().SortByArea(best.isMirrored);
         CommitCandidate(best);
     }
 
@@ -616,13 +616,13 @@ public class NestingOptimizer : NestingSolver
     /// </summary>
     private bool RunPass(bool mirrored, double ratio, double spacing)
     {
-        vmethod_18();
+        ResetSegments();
         weightRatio = ratio;
         ToolSpacing = spacing;
-        method_20().SortByArea(mirrored);
+        GetStocks().SortByArea(mirrored);
         NestingOptimizer.PlacementCandidate candidate = new NestingOptimizer.PlacementCandidate(mirrored);
-        int_3 = 0;
-        IntList starts = method_52();
+        SelectedIndex = 0;
+        IntList starts = CollectStripBreaks();
         SelectStartIndex(starts);
         int previous = -1;
         for (int i = 0; i < starts.GetCount(); i++)
@@ -635,19 +635,19 @@ public class NestingOptimizer : NestingSolver
         }
         // The last section is trimmed only when there are several sections. A single section keeps
         // its whole group.
-        PlaceRange(previous, method_20().GetCount() - 1, starts.GetCount() - 1, (starts.GetCount() > 1), candidate);
-        if (int_5 > 0)
+        PlaceRange(previous, GetStocks().GetCount() - 1, starts.GetCount() - 1, (starts.GetCount() > 1), candidate);
+        if (PlacedCount > 0)
         {
             FillRemaining(0, 1, starts, candidate);
         }
-        // The candidate is recorded when it is complete, or when method_42 is false, in which case
+        // The candidate is recorded when it is complete, or when IsMinWidthEnforced() is false, in which case
         // a partial result is also kept.
-        if (int_5 == 0 || !method_42())
+        if (PlacedCount == 0 || !IsMinWidthEnforced())
         {
-            candidate.remainingParts = int_5;
+            candidate.remainingParts = PlacedCount;
             candidates.Add(candidate);
             double weight = candidate.GetTotalWeight();
-            if (method_42() && starts.GetCount() > 1)
+            if (IsMinWidthEnforced() && starts.GetCount() > 1)
             {
                 // Tries to improve the candidate from both ends: forward through 12 spacing
                 // levels, then backward from the last entry through 11.
@@ -670,12 +670,12 @@ public class NestingOptimizer : NestingSolver
         {
             weightRatio *= 0.96;
             PlaceSections(index, step, starts, candidate, true);
-            if (int_5 == 0)
+            if (PlacedCount == 0)
             {
                 break;
             }
         }
-        if (int_5 > 0)
+        if (PlacedCount > 0)
         {
             weightRatio = 0.01;
             PlaceSections(index, step, starts, candidate, false);
@@ -697,7 +697,7 @@ public class NestingOptimizer : NestingSolver
             }
             else
             {
-                last = method_20().GetCount() - 1;
+                last = GetStocks().GetCount() - 1;
             }
             if (first <= last)
             {
@@ -716,7 +716,7 @@ public class NestingOptimizer : NestingSolver
         SegmentList group;
         ChainNode node;
         NestingOptimizer.PlacementCandidate copy = new NestingOptimizer.PlacementCandidate(source);
-        int_5 = copy.remainingParts;
+        PlacedCount = copy.remainingParts;
         for (int i = 0; i < copy.entries.Count; i++)
         {
             group = copy.entries[i].group;
@@ -724,13 +724,13 @@ public class NestingOptimizer : NestingSolver
             if (group.Count() > 0 && group.GetWeights().Get(last) < ToolSpacing)
             {
                 node = group.GetItem(last);
-                int_5 += node.method_12();
+                PlacedCount += node.CountParts();
                 ApplyNodeToWorkers(node, false);
                 group.RemoveItemAt(last);
             }
         }
         PlaceSections(index, step, starts, copy, true);
-        if (int_5 == 0 && copy.GetTotalWeight() < bestTotal)
+        if (PlacedCount == 0 && copy.GetTotalWeight() < bestTotal)
         {
             copy.remainingParts = 0;
             candidates.Add(copy);
@@ -761,24 +761,24 @@ public class NestingOptimizer : NestingSolver
     /// The pass thresholds are fixed. Later passes run only when the first pass found more than one
     /// section.
     /// </summary>
-    protected override bool NestAllSheets()
+    protected override bool PlaceParts()
     {
         bool result = true;
-        if (!method_124())
+        if (!InitializeRun())
         {
             return false;
         }
         CreateWorkers();
         InitPlacementContext();
-        if (method_131() != null)
+        if (GetWastePieces() != null)
         {
-            method_131().method_0();
+            GetWastePieces().Clear();
         }
-        method_36().Clear();
+        GetSegments().Clear();
         candidates.Clear();
-        method_129().method_6();
-        method_129().method_5(method_20().GetCount());
-        if (!bool_4)
+        GetCutTree().ClearAll();
+        GetCutTree().SetNodeCount(GetStocks().GetCount());
+        if (!uniformWidth)
         {
             if (RunPass(false, 0.98, 0.91))
             {
@@ -794,13 +794,13 @@ public class NestingOptimizer : NestingSolver
         }
         if (candidates.Count == 0)
         {
-            if (method_28() != ObjectiveKind.Unrestricted)
+            if (GetWasteMode() != ObjectiveKind.Any)
             {
-                string_0 = "Could not place all parts. Try to relax the waste part sizes restrictions and run agian.";
+                ErrorMessage = "Could not place all parts. Try to relax the waste part sizes restrictions and run agian.";
             }
             else
             {
-                string_0 = "Could not place all parts";
+                ErrorMessage = "Could not place all parts";
             }
             return false;
         }
@@ -838,13 +838,13 @@ public class NestingOptimizer : NestingSolver
                 }
                 if (result == 0)
                 {
-                    long valueX = x.GetItem(x.Count() - 1).method_4();
-                    long valueY = y.GetItem(x.Count() - 1).method_4();
+                    long valueX = x.GetItem(x.Count() - 1).GetFreeArea();
+                    long valueY = y.GetItem(x.Count() - 1).GetFreeArea();
                     result = Math.Sign(valueY - valueX);
                     if (result == 0)
                     {
-                        valueX = x.GetItem(x.Count() - 1).method_10().method_3();
-                        valueY = y.GetItem(x.Count() - 1).method_10().method_3();
+                        valueX = x.GetItem(x.Count() - 1).GetLast().GetFreeBlockArea();
+                        valueY = y.GetItem(x.Count() - 1).GetLast().GetFreeBlockArea();
                         result = Math.Sign(valueY - valueX);
                         if (result == 0)
                         {
@@ -852,8 +852,8 @@ public class NestingOptimizer : NestingSolver
                             int costY = 0;
                             for (int j = 0; j < x.Count(); j++)
                             {
-                                costX += costModel.method_17(x.GetItem(j));
-                                costY += costModel.method_17(y.GetItem(j));
+                                costX += costModel.GetFreeLength(x.GetItem(j));
+                                costY += costModel.GetFreeLength(y.GetItem(j));
                             }
                             result = costX - costY;
                         }
@@ -981,7 +981,7 @@ public class NestingOptimizer : NestingSolver
             int num = 0;
             for (; num < weights.GetCount(); num++)
             {
-                weights.Set(num, this.facade.GetNester().method_54().method_15(group.GetItem(num)));
+                weights.Set(num, this.facade.GetNester().GetCostModel().GetChainArea(group.GetItem(num)));
             }
             double num2 = weights.Get(0);
             // Uses the second-to-last weight, so at least two items are needed. Items after the
@@ -1019,7 +1019,7 @@ public class NestingOptimizer : NestingSolver
             // Mirrored and not-mirrored are passed as opposites, and the split pass below swaps
             // them to get the other orientation.
             this.facade.CanFit(this.stockIndex, this.pairIndex, this.sheetIndex, mirrored, !mirrored, false);
-            SegmentList gclass = this.facade.GetNester().method_51();
+            SegmentList gclass = this.facade.GetNester().GetSegments();
             this.facade.ApplyParts(gclass);
             int num8 = Math.Min(gclass.Count(), last - first + 1);
             if (num8 <= 0)
@@ -1031,10 +1031,12 @@ public class NestingOptimizer : NestingSolver
 
             if (num8 > 0)
             {
-                this.PlanSegments(gclass);
+                // The layout is copied before planning: the planner lays out sub-sheets in the
+                // same nester, which replaces the nester's segments.
                 SegmentList gclass56 = gclass.Clone();
                 gclass56.SetMarked(true);
                 GetGroups().Add(gclass56);
+                this.PlanSegments(gclass56);
 
                 SegmentList gclass56_2 = null;
                 if (gclass56.Count() >= 2)
@@ -1044,16 +1046,16 @@ public class NestingOptimizer : NestingSolver
                         gclass56_2 = gclass56.Clone();
                         this.TrimToAverage(gclass56_2);
                         this.facade.CanFit(this.stockIndex, this.pairIndex, this.sheetIndex, !mirrored, mirrored, false);
-                        gclass = this.facade.GetNester().method_51();
+                        gclass = this.facade.GetNester().GetSegments();
                         if (gclass.Count() > 0)
                         {
                             this.facade.ApplyParts(gclass);
                             for (int i = 0; i < gclass.Count(); i++)
                             {
-                                gclass56_2.Append(gclass.GetItem(i).method_7());
+                                gclass56_2.Append(gclass.GetItem(i).Clone());
                             }
                             num12 = Math.Min(gclass56_2.Count(), last - first + 1);
-                            this.facade.TrimPlacements(gclass, num12);
+                            this.facade.TrimPlacements(gclass56_2, num12);
                             GetGroups().Add(gclass56_2);
                             this.PlanSegments(gclass56_2);
                         }
@@ -1091,14 +1093,16 @@ public class NestingOptimizer : NestingSolver
             SegmentList copy = group.Clone();
             copy.SetMarked(false);
             SegmentPlanner planner = new SegmentPlanner();
-            planner.method_27(this.facade);
-            planner.gclass56_0 = copy;
-            planner.method_33(this.stockIndex);
-            planner.method_31(this.pairIndex);
-            planner.gclass41_0 = this.facade.GetNester().gclass41_0;
-            planner.method_35(this.sheetIndex);
-            planner.method_29(this.facade.GetNester().int_2);
+            planner.SetFacade(this.facade);
+            planner.Segments = copy;
+            planner.SetSheetWidth(this.stockIndex);
+            planner.SetSheetHeight(this.pairIndex);
+            planner.Parts = this.facade.GetNester().parts;
+            planner.SetSearchMode(this.sheetIndex);
+            planner.SetKerf(this.facade.GetNester().kerf);
             planner.OnCompleted();
+            // A plan may refill past the group's last sheet; it keeps only as many sheets.
+            this.facade.TrimPlacements(copy, group.Count());
             if (copy.Count() > 0)
             {
                 GetGroups().Add(copy);

@@ -36,8 +36,8 @@ public class NestingSolver : LineSolver
     /// </summary>
     protected void RecalculateStrip()
     {
-        this.stripPartCount = (int) System.Math.Round(this.GetCurrentSheet().GetHeight() / this.GridStep);
-        this.StripCapacity = (double) this.stripPartCount * (double) this.StripWidth;
+        this.stripPartCount = (int) System.Math.Round(this.GetCurrentSheet().GetHeight() / this.precisionScale);
+        this.StripCapacity = (double) this.stripPartCount * (double) this.span;
     }
 
     /// <summary>
@@ -47,7 +47,7 @@ public class NestingSolver : LineSolver
     private bool ValidateParts()
     {
         this.RecalculateStrip();
-        if (this.Parts.Length == 0)
+        if (this.nestParts.Length == 0)
         {
             this.ErrorMessage = "There are no parts to calculate.";
             return false;
@@ -55,7 +55,7 @@ public class NestingSolver : LineSolver
         return true;
     }
 
-    protected override bool IsStripLayoutAllowed()
+    protected override bool IsCoil()
     {
         return true;
     }
@@ -83,28 +83,28 @@ public class NestingSolver : LineSolver
     {
         this.PlacedIndexes.SetCount(0);
         this.maxPlacedRight = 0;
-        double offsetY = (double) this.stripOffset * this.GridStep;
+        double offsetY = (double) this.stripOffset * this.precisionScale;
         // Parts and pieces share indexes, so Parts must hold at least as many entries as the piece
         // list.
-        for (int index = 0; index < this.GetPieces().Count(); ++index)
+        for (int index = 0; index < this.GetParts().GetCount(); ++index)
         {
-            NestPart part = this.Parts[index];
+            NestPart part = this.nestParts[index];
             if (part.Placed & this.AcceptsPart(part))
             {
                 if (part.GetRight() > this.maxPlacedRight)
                     this.maxPlacedRight = part.GetRight();
-                CutLine line = (CutLine) this.GetPieces().GetItem(index);
+                CutLine line = (CutLine) this.GetParts().GetItem(index);
                 // First brings the line to its requested orientation, then rotates again if the
                 // solver rotated the part, so both rotations are applied in this order.
-                if (this.RotationFlags[index] != line.IsRotated())
+                if (this.initialStates[index] != line.IsRotated())
                     line.Rotate();
-                line.SetX((double) part.X * this.GridStep);
-                line.SetY((double) part.Y * this.GridStep - offsetY);
-                line.SetSheetIndex(this.GetSheetCount());
+                line.SetX((double) part.X * this.precisionScale);
+                line.SetY((double) part.Y * this.precisionScale - offsetY);
+                line.SetSheetIndex(this.GetCurrentStockIndex());
                 if (part.IsRotated())
                     line.Rotate();
                 this.PlacedIndexes.Add(index);
-                PartRegion region = this.CreateRegion(part.X, part.Y - this.stripOffset, part.Width, part.Height);
+                string region = this.BuildKey(part.X, part.Y - this.stripOffset, part.Width, part.Height);
                 line.SetRegion(region);
                 // Remembers which sheet each placed part landed on; entries stay -1 for parts
                 // never placed.
@@ -112,8 +112,8 @@ public class NestingSolver : LineSolver
             }
         }
         this.UpdateUsedArea();
-        this.UpdateWaste();
-        this.UpdateCounters();
+        this.ComputeWaste();
+        this.CountUnselectedPerBoundary();
     }
 
     /// <summary>
@@ -126,14 +126,14 @@ public class NestingSolver : LineSolver
             return;
         // Height is stripLimit minus level, so a level at the strip top would yield a zero-height
         // piece; the caller only calls this when the level is below the limit.
-        CutLine line = new CutLine((double) this.StripWidth * this.GridStep, (double) (this.stripLimit - level) * this.GridStep);
-        line.SetX((double) this.GetLeftEdge() * this.GridStep);
-        line.SetY((double) (level - this.stripOffset) * this.GridStep);
-        line.SetSheetIndex(this.GetSheetCount());
+        CutLine line = new CutLine((double) this.span * this.precisionScale, (double) (this.stripLimit - level) * this.precisionScale);
+        line.SetX((double) this.GetStartBound() * this.precisionScale);
+        line.SetY((double) (level - this.stripOffset) * this.precisionScale);
+        line.SetSheetIndex(this.GetCurrentStockIndex());
         line.SetIsWaste(true);
         this.GetWastePieces().Add(line);
         // The name is the 1-based position in the waste list, so names follow insertion order.
-        line.SetName(this.GetWastePieces().Count().ToString());
+        line.SetName(this.GetWastePieces().GetCount().ToString());
     }
 
     /// <summary>
@@ -141,7 +141,7 @@ public class NestingSolver : LineSolver
     /// kerf, overtravel, retract, scaled to steps; returns false after the eighth value or when
     /// RepeatCount is zero.
     /// </summary>
-    protected override bool TryGetNextStep(double scale, ref int steps)
+    protected override bool HasNextCut(double scale, ref int steps)
     {
         if (this.GetRepeatCount() == 0)
         {
@@ -166,20 +166,20 @@ public class NestingSolver : LineSolver
             steps = (int) System.Math.Round(this.GetRetractLength() * scale);
         // stepIndex is never reset here, so a new sequence needs it cleared elsewhere.
         ++this.stepIndex;
-        return this.stepIndex <= 7;
+        return this.stepIndex <= 8;
     }
 
-    protected override void ComputeStepCounts()
+    protected override void OnBeforePlace()
     {
-        base.ComputeStepCounts();
-        this.LeadInSteps = (int) System.Math.Round(this.GetLeadInLength() / this.GridStep);
-        this.LeadOutSteps = (int) System.Math.Round(this.GetLeadOutLength() / this.GridStep);
-        this.PierceSteps = (int) System.Math.Round(this.GetPierceLength() / this.GridStep);
-        this.RampSteps = (int) System.Math.Round(this.GetRampLength() / this.GridStep);
-        this.OvertravelSteps = (int) System.Math.Round(this.GetOvertravelLength() / this.GridStep);
-        this.KerfSteps = (int) System.Math.Round(this.GetKerfOffset() / this.GridStep);
-        this.DwellSteps = (int) System.Math.Round(this.GetDwellTime() / this.GridStep);
-        this.RetractSteps = (int) System.Math.Round(this.GetRetractLength() / this.GridStep);
+        base.OnBeforePlace();
+        this.LeadInSteps = (int) System.Math.Round(this.GetLeadInLength() / this.precisionScale);
+        this.LeadOutSteps = (int) System.Math.Round(this.GetLeadOutLength() / this.precisionScale);
+        this.PierceSteps = (int) System.Math.Round(this.GetPierceLength() / this.precisionScale);
+        this.RampSteps = (int) System.Math.Round(this.GetRampLength() / this.precisionScale);
+        this.OvertravelSteps = (int) System.Math.Round(this.GetOvertravelLength() / this.precisionScale);
+        this.KerfSteps = (int) System.Math.Round(this.GetKerfOffset() / this.precisionScale);
+        this.DwellSteps = (int) System.Math.Round(this.GetDwellTime() / this.precisionScale);
+        this.RetractSteps = (int) System.Math.Round(this.GetRetractLength() / this.precisionScale);
         // Retract is raised so that RetractSteps plus RampSteps is never negative; for example
         // ramp 3 and retract -5 becomes retract -3.
         if (this.RetractSteps + this.RampSteps >= 0)
@@ -194,17 +194,17 @@ public class NestingSolver : LineSolver
     protected virtual void LayoutStrip(int remaining)
     {
         RouteNode node = base.RootNode;
-        this.bestExtent = this.GetLeftEdge();
-        int partsBefore = this.RemainingParts;
-        this.InitializeArea(this.StripWidth, remaining);
+        this.bestExtent = this.GetStartBound();
+        int partsBefore = this.PlacedCount;
+        this.InitializeArea(this.span, remaining);
         this.RowCount = 0;
-        while (this.RemainingParts > 0 && remaining > 0)
+        while (this.PlacedCount > 0 && remaining > 0)
         {
             this.CurrentNode = new RouteNode();
             node.SetFirstChild(this.CurrentNode);
             this.RowScore = 0.0;
             this.RowFinished = false;
-            this.BaseLevel = this.Skyline[this.GetLeftEdge()];
+            this.BaseLevel = this.profile[this.GetStartBound()];
             // LevelLimit is twice the strip limit, giving a row room to look past the strip top.
             this.LevelLimit = this.stripLimit * 2;
             bool flag = this.PlaceRow(remaining);
@@ -214,22 +214,22 @@ public class NestingSolver : LineSolver
             if (!flag)
             {
                 node.CopyFrom(this.CurrentNode);
-                this.GetCurrentSheet().SetCanRotate(partsBefore > this.RemainingParts);
+                this.GetCurrentSheet().SetCanRotate(partsBefore > this.PlacedCount);
                 return;
             }
             this.CommitRow();
             if (this.maxPlacedRight > this.bestExtent)
                 this.bestExtent = this.maxPlacedRight;
-            this.RecordRowPieces(this.GetSheetCount(), (double) this.stripOffset * this.GridStep);
-            this.UpdateSkyline();
+            this.RecordRowPieces(this.GetCurrentStockIndex(), (double) this.stripOffset * this.precisionScale);
+            this.RebuildProfile();
             this.CloseRow();
-            this.SetBaseLevel(this.CurrentLevel);
+            this.FillProfile(this.CurrentLevel);
             remaining = this.stripLimit - this.CurrentLevel;
-            if (this.RemainingParts > 0 && remaining > 0)
+            if (this.PlacedCount > 0 && remaining > 0)
             {
-                node.Start.X = this.GetLeftEdge();
+                node.Start.X = this.GetStartBound();
                 node.Start.Y = (double) this.CurrentLevel;
-                node.End.X = this.GetRightEdge();
+                node.End.X = this.GetEndBound();
                 node.End.Y = (double) this.CurrentLevel;
                 node.SetSecondChild(new RouteNode());
                 node = node.GetSecondChild();
@@ -239,13 +239,13 @@ public class NestingSolver : LineSolver
         this.UsedLength = this.CurrentLevel;
         // SetCanRotate is reused as the flag telling the caller that the strip placed at least one
         // part.
-        this.GetCurrentSheet().SetCanRotate(partsBefore > this.RemainingParts);
+        this.GetCurrentSheet().SetCanRotate(partsBefore > this.PlacedCount);
     }
 
     protected virtual void RecordStripResult()
     {
-        this.GetCurrentSheet().SetLabel(this.GetStripLabel(this.StripIndex));
-        this.GetCurrentSheet().SetTotalLength(this.GetStripLength(this.StripIndex));
+        this.GetCurrentSheet().SetLabel(this.BuildIdSequence(this.GetCurrentStockIndex()));
+        this.GetCurrentSheet().SetTotalLength(this.SumLengthAtLevel(this.GetCurrentStockIndex()));
     }
 
     /// <summary>
@@ -257,58 +257,59 @@ public class NestingSolver : LineSolver
             return false;
         this.stripOffset = 0;
         this.stripLimit = 0;
-        this.StripIndex = 0;
-        this.ResetParts();
-        this.ResetSkyline();
-        this.SelectSheet(this.SheetIndex);
+        this.SelectedIndex = 0;
+        this.ResetSegments();
+        this.InitializeProfile();
+        this.SelectStock(this.StepCount);
         if (this.GetWastePieces() != null)
             this.GetWastePieces().Clear();
-        this.GetCutTree().Clear();
+        this.GetCutTree().ClearAll();
+        this.GetCutTree().SetNodeCount(this.GetStocks().GetCount());
         this.ScratchNode = new RouteNode();
-        while (this.RemainingParts > 0)
+        while (this.PlacedCount > 0)
         {
             this.RecalculateStrip();
             this.RootNode = new RouteNode();
             this.ScratchNode.Reset();
             this.stripLimit = this.stripOffset + this.stripPartCount;
-            this.SetBaseLevel(this.stripOffset);
+            this.FillProfile(this.stripOffset);
             this.LayoutStrip(this.stripPartCount);
             // Only strips that placed a part are kept; an empty strip leaves stripOffset and
             // StripIndex unchanged.
             if (this.GetCurrentSheet().GetCanRotate())
             {
-                this.GetCutTree().AddNode(this.RootNode);
+                this.GetCutTree().SetNode(this.GetCurrentStockIndex(), this.RootNode);
                 if (this.CurrentLevel < this.stripLimit)
                 {
-                    this.GetCutTree().AddCut(this.RootNode, SegmentKind.Horizontal, this.GetLeftEdge(), this.CurrentLevel, this.GetRightEdge(), this.CurrentLevel);
+                    this.GetCutTree().ReplaceNodeWithSegment(this.RootNode, SegmentKind.Line, this.GetStartBound(), this.CurrentLevel, this.GetEndBound(), this.CurrentLevel);
                     this.AddRemainderPiece(this.CurrentLevel);
                 }
                 this.ShiftNode(this.RootNode);
                 this.RecordStripResult();
-                ++this.StripIndex;
+                ++this.SelectedIndex;
                 this.stripOffset += this.stripPartCount;
             }
             // When no further strip can start, leftover parts are an error only if every part is
             // required.
-            if (!this.CanStartStrip())
+            if (!this.TryNextStock())
             {
-                if (this.RemainingParts > 0 && this.RequiresAllParts())
+                if (this.PlacedCount > 0 && this.IsMinWidthEnforced())
                 {
-                    this.ErrorMessage = this.GetObjective() != ObjectiveKind.MinimizeSheets ? "Could not place all parts. Try to relax the waste part sizes restrictions and run agian." : "Could not place all parts";
+                    this.ErrorMessage = this.GetWasteMode() != ObjectiveKind.MinimizeSheets ? "Could not place all parts. Try to relax the waste part sizes restrictions and run agian." : "Could not place all parts";
                     return false;
                 }
                 break;
             }
         }
-        this.GetCutTree().Finish();
+        this.GetCutTree().RemoveDuplicates();
         // The tree is built in grid units and scaled to real units only once, at the end.
-        this.GetCutTree().Scale(this.GridStep);
+        this.GetCutTree().ScaleAll(this.precisionScale);
         return true;
     }
 
-    protected override bool CheckBaseValidity()
+    protected override bool ValidateInput()
     {
-        if (!base.CheckBaseValidity())
+        if (!base.ValidateInput())
             return false;
         return true;
     }
@@ -320,13 +321,19 @@ public class NestingSolver : LineSolver
     private double GetLastSheetFreeArea()
     {
         double emptyArea = 0.0;
-        int index = this.GetSheetCount() - 1;
+        // Sheet indexes are stock indexes, so the last sheet is the highest one a part is on.
+        int index = -1;
+        for (int index1 = 0; index1 < this.GetParts().GetCount(); ++index1)
+        {
+            if (this.nestParts[index1].Placed)
+                index = Math.Max(index, ((CutLine) this.GetParts().GetItem(index1)).GetSheetIndex());
+        }
         if (index < 0)
             return emptyArea;
-        double freeArea = this.GetSheets().GetSheet(index).GetArea();
-        for (int index1 = 0; index1 < this.GetPieces().Count(); ++index1)
+        double freeArea = this.GetStocks().GetItem(index).GetArea();
+        for (int index1 = 0; index1 < this.GetParts().GetCount(); ++index1)
         {
-            CutLine line = (CutLine) this.GetPieces().GetItem(index1);
+            CutLine line = (CutLine) this.GetParts().GetItem(index1);
             if (line.GetSheetIndex() == index)
                 freeArea -= line.GetArea();
         }
@@ -342,42 +349,42 @@ public class NestingSolver : LineSolver
         bool flag = false;
         // A very large saved count makes any real second-pass result count as better when the
         // first pass saved nothing.
-        this.SavedSheetCount = 2000000000;
-        this.SheetIndex = sheetIndex;
+        this.SavedSelectedIndex = 2000000000;
+        this.StepCount = sheetIndex;
         double firstFreeArea = 0.0;
-        if (this.UseFirstPass())
+        if (this.IsNestingEnabled())
         {
-            this.RestoreParts();
+            this.RotateParts();
             if (!this.InitializeRun())
                 return false;
             if (this.RunStripNesting())
             {
                 flag = true;
-                this.UpdateTotals();
+                this.ApplySegmentSelection();
             }
-            this.RestoreParts();
-            this.GetCutTree().Reset();
-            this.SetWastePieces(this.GetWastePieces());
-            if (flag && this.UseSecondPass())
+            this.RotateParts();
+            this.GetCutTree().ResetAllNodes();
+            this.SwapPartDimensions(this.GetWastePieces());
+            if (flag && this.IsCuttingEnabled())
             {
-                this.SaveResult();
+                this.SaveState();
                 firstFreeArea = this.GetLastSheetFreeArea();
             }
         }
-        if (this.UseSecondPass())
+        if (this.IsCuttingEnabled())
         {
             if (!this.InitializeRun())
                 return false;
             if (this.RunStripNesting())
             {
                 flag = true;
-                if (this.SavedSheetCount < this.GetSheetCount())
-                    this.RestoreResult();
-                else if (this.SavedSheetCount == this.GetSheetCount() && firstFreeArea > this.GetLastSheetFreeArea())
-                    this.RestoreResult();
+                if (this.SavedSelectedIndex < this.GetSelectedIndex())
+                    this.RestoreState();
+                else if (this.SavedSelectedIndex == this.GetSelectedIndex() && firstFreeArea > this.GetLastSheetFreeArea())
+                    this.RestoreState();
             }
             else if (flag)
-                this.RestoreResult();
+                this.RestoreState();
         }
         return flag;
     }
@@ -386,15 +393,15 @@ public class NestingSolver : LineSolver
     /// Fails on the first piece that fits no sheet either as it is or, when rotatable, turned by 90
     /// degrees.
     /// </summary>
-    protected override bool CheckPartsFitSheets()
+    protected override bool CheckStockWidth()
     {
-        for (int index = 0; index < this.GetPieces().Count(); ++index)
+        for (int index = 0; index < this.GetParts().GetCount(); ++index)
         {
-            CutLine line = (CutLine) this.GetPieces().GetItem(index);
+            CutLine line = (CutLine) this.GetParts().GetItem(index);
             bool flag = false;
-            for (int index1 = 0; index1 < this.GetSheets().Count(); ++index1)
+            for (int index1 = 0; index1 < this.GetStocks().GetCount(); ++index1)
             {
-                RouteGroup sheet = this.GetSheets().GetSheet(index1);
+                RouteGroup sheet = this.GetStocks().GetItem(index1);
                 if (line.GetWidth() <= sheet.GetWidth() && line.GetHeight() <= sheet.GetHeight())
                 {
                     flag = true;
@@ -422,7 +429,7 @@ public class NestingSolver : LineSolver
 
     protected void ResetPartSheets()
     {
-        this.partSheets.SetCount(this.GetPieces().Count());
+        this.partSheets.SetCount(this.GetParts().GetCount());
         for (int index = 0; index < this.partSheets.GetCount(); ++index)
             this.partSheets.Set(index, -1);
     }
@@ -432,35 +439,35 @@ public class NestingSolver : LineSolver
     /// final state; the search is skipped for one sheet or when sheets times right edge reaches
     /// 1000000.
     /// </summary>
-    protected override bool NestAllSheets()
+    protected override bool PlaceParts()
     {
         bool flag = false;
         int bestIndex = -1;
         double bestCost = 1E+10;
-        this.GetSheets().SetAvailable(true);
+        this.GetStocks().SetItemsFlag(true);
         this.ResetPartSheets();
-        IntList sheetOrder = this.GetSheetOrder();
-        int remainingBefore = this.GetPieces().Count();
-        if (this.AllowSheetSearch() && this.GetSheets().Count() > 1 && (this.GetSheets().Count() * this.GetRightEdge() < 1000000 && sheetOrder.GetCount() > 1))
+        IntList sheetOrder = this.CollectStripBreaks();
+        int remainingBefore = this.GetParts().GetCount();
+        if (this.AllowSheetSearch() && this.GetStocks().GetCount() > 1 && (this.GetStocks().GetCount() * this.GetEndBound() < 1000000 && sheetOrder.GetCount() > 1))
         {
             int sheetIndex = 0;
-            while (sheetIndex < this.GetSheets().Count())
+            while (sheetIndex < this.GetStocks().GetCount())
             {
                 // A result is considered only if it leaves no more parts unplaced than the best
                 // run so far.
-                if (this.TryNestWithSheet(sheetIndex) && this.RemainingParts <= remainingBefore)
+                if (this.TryNestWithSheet(sheetIndex) && this.PlacedCount <= remainingBefore)
                 {
-                    this.UpdateTotals();
-                    this.EvaluateResult();
-                    if ((double) this.GetResultCost() < bestCost)
+                    this.ApplySegmentSelection();
+                    this.ComputeWaste();
+                    if ((double) this.GetWasteRatio() < bestCost)
                     {
                         bestIndex = sheetIndex;
-                        bestCost = this.GetResultCost();
+                        bestCost = this.GetWasteRatio();
                         flag = true;
                     }
-                    remainingBefore = this.RemainingParts;
+                    remainingBefore = this.PlacedCount;
                 }
-                if (!this.NextSheet(ref sheetIndex, sheetOrder))
+                if (!this.TryFindNextPosition(ref sheetIndex, sheetOrder))
                     break;
             }
             if (flag)

@@ -248,6 +248,8 @@ public sealed class SegmentPlanner : PlacementListBase
 			// casts these to int, which is why they are kept near or below 2e9.
 			double area = Math.Ceiling(this.itemAreas[i] / this.areaScale);
 			this.itemAreas[i] = area;
+			// The plan lays out strips of one direction: with columns among them, rows stay out.
+			this.placedItems[i] = this.ItemNodes[i].IsVertical != this.anyFlagged;
 		}
 	}
 
@@ -379,8 +381,9 @@ public sealed class SegmentPlanner : PlacementListBase
 	}
 
 	/// <summary>
-	/// Tries up to four layouts for the leftover area, in both directions and with and without the
-	/// extra length, and keeps the best score. Returns true only when an extra-length layout wins.
+	/// Tries up to four layouts for the leftover area, crosswise and along, each with and without
+	/// the extra length, and keeps the best score. Returns true only when an extra-length layout
+	/// wins. first is the area's width and second its height.
 	/// </summary>
 	private bool ChooseOrientation(int first, int second, int extra, bool horizontal, bool secondPass, ChainNode target)
 	{
@@ -389,16 +392,17 @@ public sealed class SegmentPlanner : PlacementListBase
 		double best;
 		double candidate;
 		bool result = false;
+		// A crosswise layout lays the pieces across their own direction, so they are turned and
+		// only pieces that can turn take part.
+		bool crosswise = true;
 		ChainNode bestChain = null;
 		ChainNode candidateChain = null;
 		if (horizontal)
 		{
-			// The first pass is limited to eligible pieces unless secondPass is set, and the
-			// crosswise layout uses the opposite rule.
-			best = this.FillStrip(first, second, false, selection, !secondPass, ref bestChain);
+			best = this.FillStrip(first, second, false, selection, true, ref bestChain);
 			if (extra > 0)
 			{
-				candidate = this.FillStrip(first, second + extra, false, alternative, !secondPass, ref candidateChain);
+				candidate = this.FillStrip(first, second + extra, false, alternative, true, ref candidateChain);
 				if (candidate > best)
 				{
 					selection.CopyFrom(alternative);
@@ -407,32 +411,34 @@ public sealed class SegmentPlanner : PlacementListBase
 					result = true;
 				}
 			}
-			candidate = this.FillStrip(second, first, false, alternative, secondPass, ref candidateChain);
+			candidate = this.FillStrip(second, first, false, alternative, false, ref candidateChain);
 			if (candidate > best)
 			{
 				selection.CopyFrom(alternative);
 				bestChain = candidateChain;
 				best = candidate;
 				result = false;
+				crosswise = false;
 			}
 			if (extra > 0)
 			{
-				candidate = this.FillStrip(second + extra, first, false, alternative, secondPass, ref candidateChain);
+				candidate = this.FillStrip(second + extra, first, false, alternative, false, ref candidateChain);
 				if (candidate > best)
 				{
 					selection.CopyFrom(alternative);
 					bestChain = candidateChain;
 					best = candidate;
 					result = true;
+					crosswise = false;
 				}
 			}
 		}
 		else
 		{
-			best = this.FillStrip(second, first, false, selection, !secondPass, ref bestChain);
+			best = this.FillStrip(second, first, false, selection, true, ref bestChain);
 			if (extra > 0)
 			{
-				candidate = this.FillStrip(second, first + extra, false, alternative, !secondPass, ref candidateChain);
+				candidate = this.FillStrip(second, first + extra, false, alternative, true, ref candidateChain);
 				if (candidate > best)
 				{
 					selection.CopyFrom(alternative);
@@ -441,36 +447,73 @@ public sealed class SegmentPlanner : PlacementListBase
 					result = true;
 				}
 			}
-			candidate = this.FillStrip(first, second, false, alternative, secondPass, ref candidateChain);
+			candidate = this.FillStrip(first, second, false, alternative, false, ref candidateChain);
 			if (candidate > best)
 			{
 				selection.CopyFrom(alternative);
 				bestChain = candidateChain;
 				best = candidate;
 				result = false;
+				crosswise = false;
 			}
 			if (extra > 0)
 			{
-				candidate = this.FillStrip(first + extra, second, false, alternative, secondPass, ref candidateChain);
+				candidate = this.FillStrip(first + extra, second, false, alternative, false, ref candidateChain);
 				if (candidate > best)
 				{
 					selection.CopyFrom(alternative);
 					bestChain = candidateChain;
 					best = candidate;
 					result = true;
+					crosswise = false;
 				}
 			}
 		}
-		this.LinkSelection(secondPass, target, selection, bestChain, result);
+		// A ready-made chain is laid out as wide as the capacity it was built for, which is the
+		// area's height when crosswise differs from horizontal; it is then turned as a whole.
+		this.LinkSelection(secondPass, target, selection, bestChain, crosswise, crosswise != horizontal);
 		return result;
 	}
 
-	private void LinkSelection(bool asNext, ChainNode target, IntList selection, ChainNode replacement, bool rotate)
+	private bool IsChainEnabled(ChainNode chain)
+	{
+		for (; chain != null; chain = chain.Next)
+		{
+			if (!this.IsSubtreeEnabled(chain.Tree) || (chain.Branch != null && !this.IsChainEnabled(chain.Branch)))
+			{
+				return false;
+			}
+		}
+		return true;
+	}
+
+	private void TransposeChain(ChainNode chain)
+	{
+		for (; chain != null; chain = chain.Next)
+		{
+			chain.Transpose();
+			if (chain.Branch != null)
+			{
+				this.TransposeChain(chain.Branch);
+			}
+		}
+	}
+
+	private void LinkSelection(bool asNext, ChainNode target, IntList selection, ChainNode replacement, bool rotate, bool turnReplacement)
 	{
 		// A ready-made chain takes priority over the item selection; the selection is then ignored
-		// and its pieces are not marked as placed.
+		// and its pieces are not marked as placed. A chain that would have to turn but holds a
+		// piece that cannot is left out.
 		if (replacement != null)
 		{
+			if (turnReplacement)
+			{
+				if (!this.IsChainEnabled(replacement))
+				{
+					return;
+				}
+				this.TransposeChain(replacement);
+			}
 			if (asNext)
 			{
 				target.Next = replacement;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using LordeMex;
 
 
 [ComVisible(false)]
@@ -27,15 +28,15 @@ public sealed class SolverFactory2
 			break;
 		case 2:
 			optimizer = new LineSolver();
-			((LineSolver)optimizer).method_130(routes);
-			((LineSolver)optimizer).method_132(capacityRule);
-			((LineSolver)optimizer).method_134(SearchMode.Thorough);
+			((LineSolver)optimizer).SetCutTree(routes);
+			((LineSolver)optimizer).SetWastePieces(capacityRule);
+			((LineSolver)optimizer).SetSearchMode(SearchMode.Thorough);
 			break;
 		case 4:
 			optimizer = new LineSolver();
-			((LineSolver)optimizer).method_130(routes);
-			((LineSolver)optimizer).method_132(capacityRule);
-			((LineSolver)optimizer).method_134(SearchMode.Fast);
+			((LineSolver)optimizer).SetCutTree(routes);
+			((LineSolver)optimizer).SetWastePieces(capacityRule);
+			((LineSolver)optimizer).SetSearchMode(SearchMode.Fast);
 			break;
 		case 3:
 			if (useParallel)
@@ -50,7 +51,7 @@ public sealed class SolverFactory2
 			{
 				nestingSolver = new NestingOptimizer();
 			}
-			nestingSolver.method_134(SearchMode.Thorough);
+			nestingSolver.SetSearchMode(SearchMode.Thorough);
 			break;
 		case 5:
 			if (useParallel)
@@ -65,14 +66,14 @@ public sealed class SolverFactory2
 			{
 				nestingSolver = new NestingOptimizer();
 			}
-			nestingSolver.method_134(SearchMode.Fast);
+			nestingSolver.SetSearchMode(SearchMode.Fast);
 			break;
 		case 6:
 			optimizer = new LineSolver();
-			((LineSolver)optimizer).method_130(routes);
-			((LineSolver)optimizer).method_132(capacityRule);
-			((LineSolver)optimizer).method_134(SearchMode.Fast);
-			((LineSolver)optimizer).method_138(1);
+			((LineSolver)optimizer).SetCutTree(routes);
+			((LineSolver)optimizer).SetWastePieces(capacityRule);
+			((LineSolver)optimizer).SetSearchMode(SearchMode.Fast);
+			((LineSolver)optimizer).SetPlacementOption(1);
 			break;
 		case 7:
 			if (useParallel)
@@ -87,15 +88,15 @@ public sealed class SolverFactory2
 			{
 				nestingSolver = new NestingOptimizer();
 			}
-			nestingSolver.method_134(SearchMode.Fast);
-			nestingSolver.method_138(1);
+			nestingSolver.SetSearchMode(SearchMode.Fast);
+			nestingSolver.SetPlacementOption(1);
 			break;
 		case 9:
 			optimizer = new LineSolver();
-			((LineSolver)optimizer).method_130(routes);
-			((LineSolver)optimizer).method_132(capacityRule);
-			((LineSolver)optimizer).method_134(SearchMode.Balanced);
-			((LineSolver)optimizer).method_138(1);
+			((LineSolver)optimizer).SetCutTree(routes);
+			((LineSolver)optimizer).SetWastePieces(capacityRule);
+			((LineSolver)optimizer).SetSearchMode(SearchMode.Balanced);
+			((LineSolver)optimizer).SetPlacementOption(1);
 			break;
 		case 11:
 			if (useParallel)
@@ -110,14 +111,14 @@ public sealed class SolverFactory2
 			{
 				nestingSolver = new NestingOptimizer();
 			}
-			nestingSolver.method_134(SearchMode.Balanced);
-			nestingSolver.method_138(1);
+			nestingSolver.SetSearchMode(SearchMode.Balanced);
+			nestingSolver.SetPlacementOption(1);
 			break;
 		case 10:
 			optimizer = new LineSolver();
-			((LineSolver)optimizer).method_130(routes);
-			((LineSolver)optimizer).method_132(capacityRule);
-			((LineSolver)optimizer).method_134(SearchMode.Balanced);
+			((LineSolver)optimizer).SetCutTree(routes);
+			((LineSolver)optimizer).SetWastePieces(capacityRule);
+			((LineSolver)optimizer).SetSearchMode(SearchMode.Balanced);
 			break;
 		case 12:
 			if (useParallel)
@@ -132,7 +133,7 @@ public sealed class SolverFactory2
 			{
 				nestingSolver = new NestingOptimizer();
 			}
-			nestingSolver.method_134(SearchMode.Balanced);
+			nestingSolver.SetSearchMode(SearchMode.Balanced);
 			break;
 		default:
 			optimizer = new ScheduleBuilder();
@@ -162,8 +163,8 @@ public sealed class SolverFactory2
 			nestingSolver.SetPierceLength(pierceLength);
 			nestingSolver.SetRepeatCount(repeatCount);
 			nestingSolver.SetRetractLength(retractLength);
-			nestingSolver.method_130(routes);
-			nestingSolver.method_132(capacityRule);
+			nestingSolver.SetCutTree(routes);
+			nestingSolver.SetWastePieces(capacityRule);
 			nestingSolver.SetToolSpacing(toolSpacing);
 			nestingSolver.decimalDigits = decimalDigits;
 		}

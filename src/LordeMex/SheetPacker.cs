@@ -240,7 +240,7 @@ namespace LordeMex
             cutLine.Rotate();
           cutLine.SetX((double) part.X * this.precisionScale);
           cutLine.SetY((double) part.Y * this.precisionScale - stripOffset);
-          cutLine.SetSheetIndex(this.GetSelectedIndex());
+          cutLine.SetSheetIndex(this.GetCurrentStockIndex());
           if (part.IsRotated())
             cutLine.Rotate();
           this.bestIndexes.Add(index);
@@ -351,8 +351,8 @@ namespace LordeMex
         this.PackStrip();
         if (this.GetCurrentSheet().GetCanRotate())
         {
-          this.GetCurrentSheet().SetLabel(this.BuildIdSequence(this.SelectedIndex));
-          this.GetCurrentSheet().SetTotalLength(this.SumLengthAtLevel(this.SelectedIndex));
+          this.GetCurrentSheet().SetLabel(this.BuildIdSequence(this.GetCurrentStockIndex()));
+          this.GetCurrentSheet().SetTotalLength(this.SumLengthAtLevel(this.GetCurrentStockIndex()));
           ++this.SelectedIndex;
           this.stripStart += this.stripHeight;
         }

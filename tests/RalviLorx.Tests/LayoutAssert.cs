@@ -1,3 +1,4 @@
+using System;
 using Xunit;
 
 /// <summary>
@@ -31,6 +32,78 @@ public static class LayoutAssert
                 bool apart = part.GetRight() <= other.GetX() + Tolerance || other.GetRight() <= part.GetX() + Tolerance
                     || part.GetBottom() <= other.GetY() + Tolerance || other.GetBottom() <= part.GetY() + Tolerance;
                 Assert.True(apart, $"parts {i} and {j} overlap");
+            }
+        }
+    }
+
+    /// <summary>
+    /// Waste pieces lie inside their sheets and off every placed part.
+    /// </summary>
+    public static void WasteInsideAndFree(CapacityRule waste, CapacityRule parts, SeriesList sheets)
+    {
+        for (int i = 0; i < waste.GetCount(); i++)
+        {
+            CutLine piece = (CutLine)waste.GetItem(i);
+            RouteGroup sheet = sheets.GetItem(piece.GetSheetIndex());
+            Assert.True(piece.GetX() >= -Tolerance && piece.GetY() >= -Tolerance && piece.GetRight() <= sheet.GetWidth() + Tolerance && piece.GetBottom() <= sheet.GetHeight() + Tolerance, $"waste {i} leaves sheet {piece.GetSheetIndex()}");
+            for (int j = 0; j < parts.GetCount(); j++)
+            {
+                CutLine part = (CutLine)parts.GetItem(j);
+                if (part.IsPlaced() && part.GetSheetIndex() == piece.GetSheetIndex())
+                {
+                    bool apart = part.GetRight() <= piece.GetX() + Tolerance || piece.GetRight() <= part.GetX() + Tolerance
+                        || part.GetBottom() <= piece.GetY() + Tolerance || piece.GetBottom() <= part.GetY() + Tolerance;
+                    Assert.True(apart, $"waste {i} covers part {j}");
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// No cut runs through a part, and every two parts on a sheet have a cut between them that
+    /// spans both, as guillotine cuts do.
+    /// </summary>
+    public static void CutsSeparate(GuideLines cuts, CapacityRule parts)
+    {
+        for (int i = 0; i < parts.GetCount(); i++)
+        {
+            CutLine a = (CutLine)parts.GetItem(i);
+            int sheet = a.GetSheetIndex();
+            int count = sheet < cuts.GetSheetCount() ? cuts.GetLineCount(sheet) : 0;
+            for (int c = 0; c < count; c++)
+            {
+                double x1, y1, x2, y2;
+                cuts.GetLine(sheet, c, out x1, out y1, out x2, out y2);
+                bool vertical = Math.Abs(x1 - x2) < Tolerance;
+                bool crosses = vertical
+                    ? x1 > a.GetX() + Tolerance && x1 < a.GetRight() - Tolerance && Math.Max(y1, y2) > a.GetY() + Tolerance && Math.Min(y1, y2) < a.GetBottom() - Tolerance
+                    : y1 > a.GetY() + Tolerance && y1 < a.GetBottom() - Tolerance && Math.Max(x1, x2) > a.GetX() + Tolerance && Math.Min(x1, x2) < a.GetRight() - Tolerance;
+                Assert.False(crosses, $"cut {c} on sheet {sheet} runs through part {i}");
+            }
+            for (int j = i + 1; j < parts.GetCount(); j++)
+            {
+                CutLine b = (CutLine)parts.GetItem(j);
+                if (b.GetSheetIndex() != sheet)
+                {
+                    continue;
+                }
+                bool separated = false;
+                for (int c = 0; c < count && !separated; c++)
+                {
+                    double x1, y1, x2, y2;
+                    cuts.GetLine(sheet, c, out x1, out y1, out x2, out y2);
+                    if (Math.Abs(x1 - x2) < Tolerance)
+                    {
+                        bool between = (a.GetRight() <= x1 + Tolerance && x1 <= b.GetX() + Tolerance) || (b.GetRight() <= x1 + Tolerance && x1 <= a.GetX() + Tolerance);
+                        separated = between && Math.Min(y1, y2) <= Math.Min(a.GetY(), b.GetY()) + Tolerance && Math.Max(y1, y2) >= Math.Max(a.GetBottom(), b.GetBottom()) - Tolerance;
+                    }
+                    else
+                    {
+                        bool between = (a.GetBottom() <= y1 + Tolerance && y1 <= b.GetY() + Tolerance) || (b.GetBottom() <= y1 + Tolerance && y1 <= a.GetY() + Tolerance);
+                        separated = between && Math.Min(x1, x2) <= Math.Min(a.GetX(), b.GetX()) + Tolerance && Math.Max(x1, x2) >= Math.Max(a.GetRight(), b.GetRight()) - Tolerance;
+                    }
+                }
+                Assert.True(separated, $"no cut on sheet {sheet} separates parts {i} and {j}");
             }
         }
     }
