@@ -28,8 +28,15 @@ public sealed class GuideLines
 		sheetInfo[sheet] = new DoubleRect(width, height, span, 0.0);
 	}
 
+	/// <summary>
+	/// 0 for a sheet that has no group.
+	/// </summary>
 	public int GetLineCount(int sheet)
 	{
+		if (sheet < 0 || sheet >= groups.Count)
+		{
+			return 0;
+		}
 		return groups[sheet].Count;
 	}
 

@@ -481,8 +481,8 @@ public class NestingSettings : XmlDocumentSerializer
 	}
 
 	/// <summary>
-	/// Only positive limits are grown, so zero still means unset. ShrinkWasteSizes subtracts
-	/// without that check, so after an expand it can push a zero limit below zero.
+	/// Only positive limits are grown, so zero still means unset; ShrinkWasteSizes takes back only
+	/// what was grown.
 	/// </summary>
 	public void ExpandWasteSizes()
 	{
@@ -498,8 +498,14 @@ public class NestingSettings : XmlDocumentSerializer
 
 	public void ShrinkWasteSizes()
 	{
-		SetWasteSizeMin(GetWasteSizeMin() - GetSawWidth());
-		SetWasteSizeMax(GetWasteSizeMax() - GetSawWidth());
+		if (GetWasteSizeMin() > 0.0)
+		{
+			SetWasteSizeMin(GetWasteSizeMin() - GetSawWidth());
+		}
+		if (GetWasteSizeMax() > 0.0)
+		{
+			SetWasteSizeMax(GetWasteSizeMax() - GetSawWidth());
+		}
 	}
 
 	/// <summary>

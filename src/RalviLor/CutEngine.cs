@@ -2,6 +2,7 @@ namespace RalviLor;
 
 using System;
 using System.Runtime.InteropServices;
+using LordeMex;
 
 /// <summary>
 /// COM-creatable engine that all calls reach through the _CutEngine dispatch interface. Input,
@@ -24,9 +25,9 @@ public class CutEngine : _CutEngine
 	{
 		StockTask = new XmlTextStore();
 		Manager = new LayoutManager();
-		Manager.method_33(LicenseManager.GetMajor());
-		Manager.method_35(LicenseManager.GetMinor());
-		Manager.method_27(StockTask);
+		Manager.SetMaxPartSizes(LicenseManager.GetMajor());
+		Manager.SetMaxSheetSizes(LicenseManager.GetMinor());
+		Manager.SetSettings(StockTask);
 	}
 
 	/// <summary>
@@ -39,7 +40,7 @@ public class CutEngine : _CutEngine
 		{
 			return "The license has expired";
 		}
-		return Manager.method_6();
+		return Manager.Calculate();
 	}
 
 	/// <summary>
@@ -48,7 +49,7 @@ public class CutEngine : _CutEngine
 	/// </summary>
 	private int Inp2ResPartIndex(int aInputIndex)
 	{
-		return Manager.method_30().Get(aInputIndex);
+		return Manager.GetInputToResultMap().Get(aInputIndex);
 	}
 
 	/// <summary>
@@ -56,7 +57,7 @@ public class CutEngine : _CutEngine
 	/// </summary>
 	private int Res2InpPartIndex(int aResultIndex)
 	{
-		return Manager.method_31().Get(aResultIndex);
+		return Manager.GetResultToInputMap().Get(aResultIndex);
 	}
 
 	/// <summary>
@@ -69,7 +70,7 @@ public class CutEngine : _CutEngine
 
 	public void Clear()
 	{
-		Manager.method_7();
+		Manager.Clear();
 	}
 
 	public string EngineID()
@@ -84,13 +85,13 @@ public class CutEngine : _CutEngine
 	public void SetUserID(string aUserID)
 	{
 		LicenseManager.Validate(aUserID);
-		Manager.method_33(LicenseManager.GetMajor());
-		Manager.method_35(LicenseManager.GetMinor());
+		Manager.SetMaxPartSizes(LicenseManager.GetMajor());
+		Manager.SetMaxSheetSizes(LicenseManager.GetMinor());
 	}
 
 	public bool AddPart(double AWidth, double AHeight, int aCount, bool ARotatable)
 	{
-		return Manager.method_8(AWidth, AHeight, aCount, string.Empty, ARotatable);
+		return Manager.AddPart(AWidth, AHeight, aCount, string.Empty, ARotatable);
 	}
 
 	public bool AddPart(double AWidth, double AHeight, bool ARotatable)
@@ -120,7 +121,7 @@ public class CutEngine : _CutEngine
 
 	public bool AddSheet(double AWidth, double AHeight, int aCount, int aPriority)
 	{
-		return Manager.method_9(AWidth, AHeight, aCount, string.Empty, aPriority);
+		return Manager.AddSheet(AWidth, AHeight, aCount, string.Empty, aPriority);
 	}
 
 	/// <summary>
@@ -231,30 +232,30 @@ public class CutEngine : _CutEngine
 	{
 		Height = 0.0;
 		Width = 0.0;
-		if (Index >= StockTask.GetParts().method_36())
+		if (Index >= StockTask.GetParts().GetCount())
 		{
 			return false;
 		}
-		Height = StockTask.GetParts().method_27(Index).method_28();
-		Width = StockTask.GetParts().method_27(Index).method_25();
+		Height = StockTask.GetParts().GetItem(Index).GetHeight();
+		Width = StockTask.GetParts().GetItem(Index).GetWidth();
 		return true;
 	}
 
 	public bool GetSourceLinearPart(int Index, out double Length)
 	{
 		Length = 0.0;
-		if (Index >= StockTask.GetParts().method_36())
+		if (Index >= StockTask.GetParts().GetCount())
 		{
 			return false;
 		}
-		Length = StockTask.GetParts().method_27(Index).method_25();
+		Length = StockTask.GetParts().GetItem(Index).GetWidth();
 		return true;
 	}
 
 	public bool GetResultPart(int aIndex, out int SheetNo, out double Width, out double Height, out double X, out double Y, out bool Rotated)
 	{
 		string aText;
-		return Manager.method_10(Inp2ResPartIndex(aIndex), out SheetNo, out Width, out Height, out X, out Y, out Rotated, out aText);
+		return Manager.GetResultPart(Inp2ResPartIndex(aIndex), out SheetNo, out Width, out Height, out X, out Y, out Rotated, out aText);
 	}
 
 	/// <summary>
@@ -266,13 +267,13 @@ public class CutEngine : _CutEngine
 		double RotCenterY;
 		double Width;
 		bool Rotated;
-		return Manager.method_10(Inp2ResPartIndex(aIndex), out StockNo, out Length, out Width, out X, out RotCenterY, out Rotated, out aText);
+		return Manager.GetResultPart(Inp2ResPartIndex(aIndex), out StockNo, out Length, out Width, out X, out RotCenterY, out Rotated, out aText);
 	}
 
 	public bool GetRemainingPart(int aIndex, out int SheetNo, out double Width, out double Height, out double X, out double Y)
 	{
 		string aText;
-		return Manager.method_11(aIndex, out SheetNo, out Width, out Height, out X, out Y, out aText);
+		return Manager.GetRemainingPart(aIndex, out SheetNo, out Width, out Height, out X, out Y, out aText);
 	}
 
 	/// <summary>
@@ -284,7 +285,7 @@ public class CutEngine : _CutEngine
 		string aText;
 		double RotCenterY;
 		double Height;
-		return Manager.method_11(aIndex, out StockNo, out Length, out Height, out X, out RotCenterY, out aText);
+		return Manager.GetRemainingPart(aIndex, out StockNo, out Length, out Height, out X, out RotCenterY, out aText);
 	}
 
 	/// <summary>
@@ -294,9 +295,9 @@ public class CutEngine : _CutEngine
 	public int GetResultPartCutsCount(int aIndex)
 	{
 		int resultIndex = Inp2ResPartIndex(aIndex);
-		if (Manager.method_28() != null && resultIndex >= 0 && resultIndex < Manager.method_28().method_0())
+		if (Manager.GetPartCuts() != null && resultIndex >= 0 && resultIndex < Manager.GetPartCuts().GetCount())
 		{
-			return Manager.method_28().vmethod_3(resultIndex);
+			return Manager.GetPartCuts().GetValue(resultIndex);
 		}
 		return -1;
 	}
@@ -313,7 +314,7 @@ public class CutEngine : _CutEngine
 		End_X = 0.0;
 		End_Y = 0.0;
 		int resultIndex = Inp2ResPartIndex(aIndex);
-		if (Manager.method_28() == null || resultIndex < 0 || resultIndex >= Manager.method_28().method_0())
+		if (Manager.GetPartCuts() == null || resultIndex < 0 || resultIndex >= Manager.GetPartCuts().GetCount())
 		{
 			return false;
 		}
@@ -323,10 +324,10 @@ public class CutEngine : _CutEngine
 		{
 			return false;
 		}
-		SheetNo = Manager.method_28().vmethod_2(resultIndex);
+		SheetNo = Manager.GetPartCuts().GetOffset(resultIndex);
 		DoublePoint start = new DoublePoint(0.0, 0.0);
 		DoublePoint end = new DoublePoint(0.0, 0.0);
-		Manager.method_28().vmethod_4(resultIndex, CutIndex, ref start, ref end);
+		Manager.GetPartCuts().Combine(resultIndex, CutIndex, ref start, ref end);
 		Start_X = start.X;
 		Start_Y = start.Y;
 		End_X = end.X;
@@ -336,12 +337,12 @@ public class CutEngine : _CutEngine
 
 	public int GetGuillotineCutsCount()
 	{
-		return Manager.method_20().method_22().method_9();
+		return Manager.GetCuts().GetSeriesA().GetTotalCount();
 	}
 
 	public bool GetGuillotineCut(int CutIndex, out int SheetNo, out double Start_X, out double Start_Y, out double End_X, out double End_Y)
 	{
-		return Manager.method_20().method_22().method_5(CutIndex, out SheetNo, out Start_X, out Start_Y, out End_X, out End_Y);
+		return Manager.GetCuts().GetSeriesA().GetLineAt(CutIndex, out SheetNo, out Start_X, out Start_Y, out End_X, out End_Y);
 	}
 
 	/// <summary>
@@ -349,7 +350,7 @@ public class CutEngine : _CutEngine
 	/// </summary>
 	public int GetLinearCutsCount()
 	{
-		return Manager.method_20().method_22().method_9();
+		return Manager.GetCuts().GetSeriesA().GetTotalCount();
 	}
 
 	/// <summary>
@@ -360,7 +361,7 @@ public class CutEngine : _CutEngine
 		double End_Y;
 		double End_X;
 		double Start_Y;
-		return Manager.method_20().method_22().method_5(CutIndex, out StockNo, out X, out Start_Y, out End_X, out End_Y);
+		return Manager.GetCuts().GetSeriesA().GetLineAt(CutIndex, out StockNo, out X, out Start_Y, out End_X, out End_Y);
 	}
 
 	/// <summary>
@@ -371,11 +372,11 @@ public class CutEngine : _CutEngine
 		Width = 0.0;
 		Height = 0.0;
 		aActive = false;
-		if (!Manager.method_36() || Index >= Manager.method_24().method_42())
+		if (!Manager.HasResult() || Index >= Manager.GetSheets().GetCount())
 		{
 			return false;
 		}
-		RouteGroup sheet = Manager.method_24().method_39(Index);
+		RouteGroup sheet = Manager.GetSheets().GetItem(Index);
 		Width = sheet.GetWidth();
 		Height = sheet.GetHeight();
 		aActive = sheet.GetCanRotate();
@@ -393,7 +394,7 @@ public class CutEngine : _CutEngine
 
 	public int GetPartCountOnStock(int StockNo)
 	{
-		IntList parts = Manager.method_14(StockNo);
+		IntList parts = Manager.GetPartsOnSheet(StockNo);
 		if (parts != null)
 		{
 			return parts.GetCount();
@@ -407,7 +408,7 @@ public class CutEngine : _CutEngine
 	/// </summary>
 	public int GetPartIndexOnStock(int StockNo, int aPartNo)
 	{
-		IntList parts = Manager.method_14(StockNo);
+		IntList parts = Manager.GetPartsOnSheet(StockNo);
 		if (parts != null)
 		{
 			if (aPartNo >= 0 && aPartNo < parts.GetCount())
@@ -421,7 +422,7 @@ public class CutEngine : _CutEngine
 
 	public int GetWastePartCountOnStock(int StockNo)
 	{
-		IntList wasteParts = Manager.method_15(StockNo);
+		IntList wasteParts = Manager.GetWastePartsOnSheet(StockNo);
 		if (wasteParts != null)
 		{
 			return wasteParts.GetCount();
@@ -431,7 +432,7 @@ public class CutEngine : _CutEngine
 
 	public int GetWastePartIndexOnStock(int StockNo, int aPartNo)
 	{
-		IntList wasteParts = Manager.method_15(StockNo);
+		IntList wasteParts = Manager.GetWastePartsOnSheet(StockNo);
 		if (wasteParts != null)
 		{
 			if (aPartNo >= 0 && aPartNo < wasteParts.GetCount())
@@ -448,13 +449,13 @@ public class CutEngine : _CutEngine
 	/// </summary>
 	public bool GetLayoutInfo(int Index, out int SheetNo, out int SheetCount)
 	{
-		if (Index >= Manager.method_25().Count || Index < 0)
+		if (Index >= Manager.GetLayouts().Count || Index < 0)
 		{
 			SheetNo = 0;
 			SheetCount = 0;
 			return false;
 		}
-		Coordinate layout = Manager.method_25()[Index];
+		Coordinate layout = Manager.GetLayouts()[Index];
 		SheetNo = layout.X;
 		SheetCount = layout.Y;
 		return true;
@@ -462,22 +463,22 @@ public class CutEngine : _CutEngine
 
 	public int GetSheetCutCount(int SheetNo)
 	{
-		return Manager.method_20().method_22().method_3(SheetNo);
+		return Manager.GetCuts().GetSeriesA().GetLineCount(SheetNo);
 	}
 
 	public bool GetSheetCut(int SheetNo, int CutIndex, out double Start_X, out double Start_Y, out double End_X, out double End_Y)
 	{
-		return Manager.method_20().method_22().method_4(SheetNo, CutIndex, out Start_X, out Start_Y, out End_X, out End_Y);
+		return Manager.GetCuts().GetSeriesA().GetLine(SheetNo, CutIndex, out Start_X, out Start_Y, out End_X, out End_Y);
 	}
 
 	public int GetSheetPreCutCount(int SheetNo)
 	{
-		return Manager.method_20().method_23().method_3(SheetNo);
+		return Manager.GetCuts().GetSeriesB().GetLineCount(SheetNo);
 	}
 
 	public bool GetSheetPreCut(int SheetNo, int CutIndex, out double Start_X, out double Start_Y, out double End_X, out double End_Y)
 	{
-		return Manager.method_20().method_23().method_4(SheetNo, CutIndex, out Start_X, out Start_Y, out End_X, out End_Y);
+		return Manager.GetCuts().GetSeriesB().GetLine(SheetNo, CutIndex, out Start_X, out Start_Y, out End_X, out End_Y);
 	}
 
 	/// <summary>
@@ -486,31 +487,31 @@ public class CutEngine : _CutEngine
 	/// </summary>
 	public int GetSheetPreCutTrimPrecutCount(int SheetNo)
 	{
-		if (Manager.method_20().method_24().method_2() > SheetNo)
+		if (Manager.GetCuts().GetProfiles().GetCount() > SheetNo)
 		{
-			return Manager.method_20().method_24().method_1(SheetNo).method_7();
+			return Manager.GetCuts().GetProfiles().GetItem(SheetNo).GetSheetCount();
 		}
 		return 0;
 	}
 
 	public int GetSheetPreCutTrimCount(int SheetNo, int PreCutIndex)
 	{
-		return Manager.method_20().method_24().method_1(SheetNo).method_3(PreCutIndex);
+		return Manager.GetCuts().GetProfiles().GetItem(SheetNo).GetLineCount(PreCutIndex);
 	}
 
 	public bool GetSheetPreCutTrimCut(int SheetNo, int PreCutIndex, int TrimCutIndex, out double Start_X, out double Start_Y, out double End_X, out double End_Y)
 	{
-		return Manager.method_20().method_24().method_1(SheetNo).method_4(PreCutIndex, TrimCutIndex, out Start_X, out Start_Y, out End_X, out End_Y);
+		return Manager.GetCuts().GetProfiles().GetItem(SheetNo).GetLine(PreCutIndex, TrimCutIndex, out Start_X, out Start_Y, out End_X, out End_Y);
 	}
 
 	public int GetSheetTrimCutCount(int SheetNo)
 	{
-		return Manager.method_21().method_3(SheetNo);
+		return Manager.GetTrimCuts().GetLineCount(SheetNo);
 	}
 
 	public bool GetSheetTrimCut(int SheetNo, int CutIndex, out double Start_X, out double Start_Y, out double End_X, out double End_Y)
 	{
-		return Manager.method_21().method_4(SheetNo, CutIndex, out Start_X, out Start_Y, out End_X, out End_Y);
+		return Manager.GetTrimCuts().GetLine(SheetNo, CutIndex, out Start_X, out Start_Y, out End_X, out End_Y);
 	}
 
 	public double SawWidth
@@ -719,28 +720,28 @@ public class CutEngine : _CutEngine
 	{
 		get
 		{
-			if (Manager.method_22().method_12() == 0)
+			if (Manager.GetResultParts().GetCount() == 0)
 			{
-				return StockTask.GetParts().method_36();
+				return StockTask.GetParts().GetCount();
 			}
-			return Manager.method_22().method_12();
+			return Manager.GetResultParts().GetCount();
 		}
 	}
 
-	public int RemainingPartCount => Manager.method_23().method_12();
+	public int RemainingPartCount => Manager.GetRemainingParts().GetCount();
 
-	public int SheetCount => Manager.method_24().method_42();
+	public int SheetCount => Manager.GetSheets().GetCount();
 
-	public int UsedSheetCount => Manager.method_19();
+	public int UsedSheetCount => Manager.GetUsedSheetCount();
 
 	/// <summary>
 	/// Same value as UsedSheetCount, because bars are stored as sheets.
 	/// </summary>
 	public int UsedLinearStockCount => UsedSheetCount;
 
-	public int LayoutCount => Manager.method_25().Count;
+	public int LayoutCount => Manager.GetLayouts().Count;
 
-	public int LinearStockCount => StockTask.GetStockSheet().method_35();
+	public int LinearStockCount => StockTask.GetStocks().GetCount();
 
 	public double MaxCutLength
 	{
@@ -766,13 +767,13 @@ public class CutEngine : _CutEngine
 		}
 	}
 
-	public int MaxPartSizes => Manager.method_32();
+	public int MaxPartSizes => Manager.GetMaxPartSizes();
 
-	public int MaxSizeSizes => Manager.method_34();
+	public int MaxSizeSizes => Manager.GetMaxSheetSizes();
 
-	public double ElapsedTime => Manager.method_29();
+	public double ElapsedTime => Manager.GetElapsedTime();
 
-	public int PlacedPartCount => Manager.method_18();
+	public int PlacedPartCount => Manager.GetPlacedPartCount();
 
 	public string Version => "4.2.9";
 }

@@ -1,0 +1,390 @@
+using System.Collections.Generic;
+using RalviLor;
+using Xunit;
+
+/// <summary>
+/// One test a job of the engine, run as a caller runs it: parts and sheets in, one calculation,
+/// results read back through the engine's calls.
+/// </summary>
+public class EngineTests
+{
+    private sealed class Result
+    {
+        public CapacityRule Parts = new CapacityRule();
+        public SeriesList Sheets = new SeriesList(0, 0);
+        public GuideLines Cuts = new GuideLines();
+    }
+
+    /// <summary>
+    /// Reads the placed parts, the sheets and the cuts back through the engine's calls.
+    /// </summary>
+    private static Result Read(CutEngine engine)
+    {
+        Result result = new Result();
+        for (int i = 0; i < engine.PartCount; i++)
+        {
+            int sheet;
+            double width, height, x, y;
+            bool rotated;
+            if (engine.GetResultPart(i, out sheet, out width, out height, out x, out y, out rotated))
+            {
+                CutLine part = new CutLine(width, height);
+                part.SetX(x);
+                part.SetY(y);
+                part.SetSheetIndex(sheet);
+                part.SetPlaced(true);
+                result.Parts.Add(part);
+            }
+        }
+        result.Cuts.SetSheetCount(engine.SheetCount);
+        for (int s = 0; s < engine.SheetCount; s++)
+        {
+            double width, height;
+            bool active;
+            Assert.True(engine.GetSheetInfo(s, out width, out height, out active));
+            result.Sheets.AddItemDetailed(width, height, active, 0, string.Empty);
+            for (int c = 0; c < engine.GetSheetCutCount(s); c++)
+            {
+                double x1, y1, x2, y2;
+                Assert.True(engine.GetSheetCut(s, c, out x1, out y1, out x2, out y2));
+                result.Cuts.AddLine(s, x1, y1, x2, y2);
+            }
+        }
+        return result;
+    }
+
+    private static CutEngine SheetJob()
+    {
+        CutEngine engine = new CutEngine();
+        engine.SawWidth = 4;
+        engine.AddPart(700, 400, 5, true);
+        engine.AddPart(300, 250, 6);
+        engine.AddPart(1200, 150, 3, false);
+        engine.AddSheet(2000, 1000, 5);
+        return engine;
+    }
+
+    private static Result AssertAllPlaced(CutEngine engine, string message)
+    {
+        Assert.Equal(string.Empty, message);
+        Result result = Read(engine);
+        Assert.Equal(engine.PartCount, result.Parts.GetCount());
+        Assert.Equal(engine.PartCount, engine.PlacedPartCount);
+        LayoutAssert.InsideWithoutOverlap(result.Parts, result.Sheets);
+        return result;
+    }
+
+    [Fact]
+    public void PartsAndSheetsAreEnteredAndCleared()
+    {
+        CutEngine engine = new CutEngine();
+        Assert.True(engine.AddPart(500, 300));
+        Assert.True(engine.AddPart(400, 200, 2));
+        Assert.True(engine.AddPart(100, 900, false));
+        Assert.True(engine.AddPart(250, 250, 3, true));
+        Assert.True(engine.AddSheet(2000, 1000));
+        Assert.True(engine.AddSheet(1500, 1000, 2));
+        Assert.True(engine.AddSheet(3000, 1500, 1, 2));
+        Assert.Equal(7, engine.PartCount);
+        double width, height;
+        Assert.True(engine.GetSourcePart(3, out width, out height));
+        Assert.Equal(100, width);
+        Assert.Equal(900, height);
+        Assert.False(engine.GetSourcePart(7, out width, out height));
+        Assert.Equal(string.Empty, engine.GuillotineSheet());
+        Assert.Equal(4, engine.SheetCount);
+
+        engine.Clear();
+        Assert.Equal(0, engine.PartCount);
+        Assert.Equal(0, engine.SheetCount);
+        Assert.NotEqual(string.Empty, engine.GuillotineSheet());
+    }
+
+    [Fact]
+    public void GuillotineSheetPlacesEveryPartOnUsedSheets()
+    {
+        CutEngine engine = SheetJob();
+        Result result = AssertAllPlaced(engine, engine.GuillotineSheet());
+        Assert.Equal(2, engine.UsedSheetCount);
+        int onSheets = 0;
+        for (int s = 0; s < engine.SheetCount; s++)
+        {
+            for (int k = 0; k < engine.GetPartCountOnStock(s); k++)
+            {
+                int sheet;
+                double width, height, x, y;
+                bool rotated;
+                Assert.True(engine.GetResultPart(engine.GetPartIndexOnStock(s, k), out sheet, out width, out height, out x, out y, out rotated));
+                Assert.Equal(s, sheet);
+                onSheets++;
+            }
+        }
+        Assert.Equal(14, onSheets);
+        // Only parts entered as rotatable turn.
+        for (int i = 11; i < 14; i++)
+        {
+            int sheet;
+            double width, height, x, y;
+            bool rotated;
+            engine.GetResultPart(i, out sheet, out width, out height, out x, out y, out rotated);
+            Assert.False(rotated);
+            Assert.Equal(1200, width);
+        }
+
+        CutEngine tooLarge = SheetJob();
+        tooLarge.AddPart(2500, 1200, false);
+        Assert.NotEqual(string.Empty, tooLarge.GuillotineSheet());
+        int ignored;
+        double w, h, px, py;
+        bool r;
+        Assert.False(tooLarge.GetResultPart(0, out ignored, out w, out h, out px, out py, out r));
+    }
+
+    [Theory]
+    [InlineData(5)]
+    [InlineData(7)]
+    [InlineData(11)]
+    [InlineData(12)]
+    public void GuillotineVariantsGiveValidLayouts(int method)
+    {
+        CutEngine engine = SheetJob();
+        string message = method == 5 ? engine.GuillotineSheetTwoStage() : method == 7 ? engine.GuillotineSheetSimple() : method == 11 ? engine.GuillotineSheet_Z() : engine.GuillotineSheet_ZW();
+        Result result = AssertAllPlaced(engine, message);
+        LayoutAssert.CutsSeparate(result.Cuts, result.Parts);
+    }
+
+    [Fact]
+    public void EmptyJobIsReported()
+    {
+        CutEngine engine = new CutEngine();
+        engine.AddSheet(2000, 1000);
+        Assert.Equal("There are no parts to calculate.", engine.NestingSheet());
+        Assert.Equal(0, engine.PlacedPartCount);
+    }
+
+    [Fact]
+    public void NestingSheetPacksStrips()
+    {
+        CutEngine engine = SheetJob();
+        AssertAllPlaced(engine, engine.NestingSheet());
+        Assert.Equal(2, engine.UsedSheetCount);
+    }
+
+    [Fact]
+    public void LinearStockCutsBars()
+    {
+        CutEngine engine = new CutEngine();
+        engine.SawWidth = 2;
+        Assert.True(engine.AddLinearPart(1200, 3));
+        Assert.True(engine.AddLinearPart(700, 4));
+        Assert.True(engine.AddLinearPart(450));
+        Assert.True(engine.AddLinearStock(3000, 4));
+        Assert.True(engine.AddLinearStock(2000));
+        Assert.Equal(5, engine.LinearStockCount);
+        double length;
+        Assert.True(engine.GetSourceLinearPart(7, out length));
+        Assert.Equal(450, length);
+        Assert.Equal(string.Empty, engine.LinearStock());
+
+        // Pieces on one bar follow one another at least a saw width apart.
+        Dictionary<int, List<double[]>> bars = new Dictionary<int, List<double[]>>();
+        for (int i = 0; i < 8; i++)
+        {
+            int stock;
+            double x;
+            Assert.True(engine.GetResultLinearPart(i, out stock, out length, out x));
+            if (!bars.ContainsKey(stock))
+            {
+                bars[stock] = new List<double[]>();
+            }
+            bars[stock].Add(new[] { x, x + length });
+        }
+        Assert.Equal(bars.Count, engine.UsedLinearStockCount);
+        foreach (KeyValuePair<int, List<double[]>> bar in bars)
+        {
+            double barLength;
+            bool active;
+            Assert.True(engine.GetLinearStockInfo(bar.Key, out barLength, out active));
+            Assert.True(active);
+            bar.Value.Sort((a, b) => a[0].CompareTo(b[0]));
+            for (int k = 0; k < bar.Value.Count; k++)
+            {
+                Assert.True(bar.Value[k][1] <= barLength + 1E-6);
+                Assert.True(k == 0 || bar.Value[k][0] >= bar.Value[k - 1][1] + 2 - 1E-6);
+            }
+        }
+        Assert.True(engine.GetLinearCutsCount() > 0);
+        int cutStock;
+        double cutX;
+        Assert.True(engine.GetLinearCut(0, out cutStock, out cutX));
+        Assert.True(bars.ContainsKey(cutStock));
+        for (int i = 0; i < engine.RemainingPartCount; i++)
+        {
+            int stock;
+            double x;
+            Assert.True(engine.GetRemainingLinearPart(i, out stock, out length, out x));
+            Assert.True(length > 0);
+        }
+    }
+
+    [Fact]
+    public void CutListsSeparateThePartsAndTrimEachPart()
+    {
+        CutEngine engine = SheetJob();
+        Result result = AssertAllPlaced(engine, engine.GuillotineSheet());
+        LayoutAssert.CutsSeparate(result.Cuts, result.Parts);
+        int total = 0;
+        for (int s = 0; s < engine.SheetCount; s++)
+        {
+            total += engine.GetSheetCutCount(s);
+        }
+        Assert.Equal(total, engine.GetGuillotineCutsCount());
+        int sheet;
+        double x1, y1, x2, y2;
+        Assert.True(engine.GetGuillotineCut(total - 1, out sheet, out x1, out y1, out x2, out y2));
+        Assert.False(engine.GetGuillotineCut(total, out sheet, out x1, out y1, out x2, out y2));
+
+        // The cuts around one part run along its edges.
+        int cutSheet;
+        Assert.True(engine.GetResultPartCutsCount(0) > 0);
+        Assert.True(engine.GetResultPartCut(0, 0, out cutSheet, out x1, out y1, out x2, out y2));
+        int partSheet;
+        double width, height, x, y;
+        bool rotated;
+        engine.GetResultPart(0, out partSheet, out width, out height, out x, out y, out rotated);
+        Assert.Equal(partSheet, cutSheet);
+        bool onEdge = System.Math.Abs(x1 - x2) < 1E-6
+            ? System.Math.Abs(x1 - x) <= 2 + 1E-6 || System.Math.Abs(x1 - x - width) <= 2 + 1E-6
+            : System.Math.Abs(y1 - y) <= 2 + 1E-6 || System.Math.Abs(y1 - y - height) <= 2 + 1E-6;
+        Assert.True(onEdge);
+    }
+
+    [Fact]
+    public void TrimsKeepPartsOffTheSheetEdges()
+    {
+        CutEngine engine = SheetJob();
+        engine.TrimLeft = 10;
+        engine.TrimTop = 20;
+        engine.TrimRight = 15;
+        engine.TrimBottom = 5;
+        Result result = AssertAllPlaced(engine, engine.GuillotineSheet());
+        for (int i = 0; i < result.Parts.GetCount(); i++)
+        {
+            Piece part = result.Parts.GetItem(i);
+            Assert.True(part.GetX() >= 10 && part.GetY() >= 20 && part.GetRight() <= 1985 + 1E-6 && part.GetBottom() <= 995 + 1E-6);
+        }
+        // One trim line per trimmed side of each used sheet, half a saw width into the trim.
+        Assert.Equal(4, engine.GetSheetTrimCutCount(0));
+        List<double> lines = new List<double>();
+        for (int c = 0; c < 4; c++)
+        {
+            double x1, y1, x2, y2;
+            Assert.True(engine.GetSheetTrimCut(0, c, out x1, out y1, out x2, out y2));
+            lines.Add(x1 == x2 ? x1 : y1);
+        }
+        Assert.Equal(new List<double> { 18, 997, 8, 1987 }, lines);
+        Assert.Equal(0, engine.GetSheetTrimCutCount(engine.SheetCount - 1));
+    }
+
+    [Fact]
+    public void RemnantsAreKeptOffThePartsAndWasteSizesStay()
+    {
+        CutEngine engine = SheetJob();
+        engine.WastePartMode = 1;
+        engine.WasteSizeMin = 100;
+        Result result = AssertAllPlaced(engine, engine.GuillotineSheet());
+        Assert.Equal(100, engine.WasteSizeMin);
+        Assert.True(engine.RemainingPartCount > 0);
+        CapacityRule waste = new CapacityRule();
+        int counted = 0;
+        for (int s = 0; s < engine.SheetCount; s++)
+        {
+            for (int k = 0; k < engine.GetWastePartCountOnStock(s); k++)
+            {
+                int sheet;
+                double width, height, x, y;
+                Assert.True(engine.GetRemainingPart(engine.GetWastePartIndexOnStock(s, k), out sheet, out width, out height, out x, out y));
+                Assert.Equal(s, sheet);
+                CutLine piece = new CutLine(width, height);
+                piece.SetX(x);
+                piece.SetY(y);
+                piece.SetSheetIndex(sheet);
+                waste.Add(piece);
+                counted++;
+            }
+        }
+        Assert.Equal(engine.RemainingPartCount, counted);
+        LayoutAssert.WasteInsideAndFree(waste, result.Parts, result.Sheets);
+
+        CutEngine noLimit = SheetJob();
+        Assert.Equal(string.Empty, noLimit.GuillotineSheet());
+        Assert.Equal(0, noLimit.WasteSizeMin);
+    }
+
+    [Fact]
+    public void LayoutsGroupIdenticalSheets()
+    {
+        CutEngine engine = new CutEngine();
+        engine.AddPart(1000, 1000, 6);
+        engine.AddSheet(2000, 1000, 5);
+        engine.UseLayoutMinimization = true;
+        engine.MultiSheetFillRatioMin = 0.9;
+        Assert.True(engine.UseLayoutMinimization);
+        AssertAllPlaced(engine, engine.GuillotineSheet());
+        Assert.Equal(1, engine.LayoutCount);
+        int first, count;
+        Assert.True(engine.GetLayoutInfo(0, out first, out count));
+        Assert.Equal(3, count);
+        Assert.False(engine.GetLayoutInfo(1, out first, out count));
+    }
+
+    [Fact]
+    public void SettingsShapeTheRun()
+    {
+        CutEngine engine = SheetJob();
+        engine.SetVerticalCutDirection();
+        Result vertical = AssertAllPlaced(engine, engine.GuillotineSheet());
+        Assert.True(engine.ElapsedTime >= 0);
+        engine.SetHorizontalCutDirection();
+        AssertAllPlaced(engine, engine.GuillotineSheet());
+        engine.SetAutoCutDirection();
+        AssertAllPlaced(engine, engine.GuillotineSheet());
+
+        // A wider saw keeps the parts further apart.
+        engine.SawWidth = 10;
+        Result wide = AssertAllPlaced(engine, engine.GuillotineSheet());
+        LayoutAssert.CutsSeparate(wide.Cuts, wide.Parts);
+
+        // With CompleteMode off, a run that cannot place every part keeps what fits.
+        CutEngine partial = new CutEngine();
+        partial.AddPart(900, 900, 5);
+        partial.AddSheet(1000, 1000, 2);
+        partial.CompleteMode = false;
+        Assert.Equal(string.Empty, partial.GuillotineSheet());
+        Assert.Equal(2, partial.PlacedPartCount);
+        partial.CompleteMode = true;
+        Assert.NotEqual(string.Empty, partial.GuillotineSheet());
+
+        engine.UseMaxCutLength = true;
+        engine.MaxCutLength = 500;
+        Assert.NotEqual(string.Empty, engine.GuillotineSheet());
+    }
+
+    [Fact]
+    public void LicenceNumbersLimitTheInput()
+    {
+        CutEngine engine = new CutEngine();
+        engine.SetUserID("not-a-key");
+        Assert.Equal("Dranenex Software", engine.EngineID());
+        Assert.Equal("4.2.9", engine.Version);
+        Assert.Equal(1000, engine.MaxPartSizes);
+        Assert.Equal(100, engine.MaxSizeSizes);
+        for (int i = 1; i <= 100; i++)
+        {
+            Assert.True(engine.AddSheet(1000 + i, 1000));
+        }
+        // A size already there still goes in; a new one past the limit does not.
+        Assert.True(engine.AddSheet(1001, 1000));
+        Assert.False(engine.AddSheet(5000, 1000));
+    }
+}
