@@ -287,6 +287,53 @@ public class EngineTests
     }
 
     [Fact]
+    public void PrecutsSplitSheetsIntoPanels()
+    {
+        CutEngine engine = new CutEngine();
+        engine.SawWidth = 4;
+        engine.AddPart(500, 300, 8, false);
+        engine.AddPart(250, 150, 6, false);
+        engine.AddSheet(2000, 1000, 4);
+        engine.PrecutMin = 200;
+        engine.PrecutMax = 400;
+        engine.PrecutMaxCount = 2;
+        engine.PrecutGap = 10;
+        engine.PrecutMinCutoff = 50;
+        Result result = AssertAllPlaced(engine, engine.GuillotineSheet());
+        int precuts = 0;
+        for (int s = 0; s < engine.SheetCount; s++)
+        {
+            int count = engine.GetSheetPreCutCount(s);
+            Assert.InRange(count, 0, 2);
+            Assert.Equal(count, engine.GetSheetPreCutTrimPrecutCount(s));
+            double start = 0;
+            for (int c = 0; c < count; c++)
+            {
+                double x1, y1, x2, y2;
+                Assert.True(engine.GetSheetPreCut(s, c, out x1, out y1, out x2, out y2));
+                // A precut crosses the sheet and no part, across its width or its height.
+                bool vertical = x1 == x2;
+                Assert.True(vertical || y1 == y2);
+                double position = vertical ? x1 : y1;
+                Assert.InRange(position - start, 200 - 1E-6, 404 + 1E-6);
+                for (int i = 0; i < result.Parts.GetCount(); i++)
+                {
+                    Piece part = result.Parts.GetItem(i);
+                    bool crossed = vertical ? part.GetX() < position && part.GetRight() > position : part.GetY() < position && part.GetBottom() > position;
+                    Assert.False(((CutLine)part).GetSheetIndex() == s && crossed);
+                }
+                Assert.Equal(1, engine.GetSheetPreCutTrimCount(s, c));
+                double tx1, ty1, tx2, ty2;
+                Assert.True(engine.GetSheetPreCutTrimCut(s, c, 0, out tx1, out ty1, out tx2, out ty2));
+                start = vertical ? tx1 : ty1;
+                Assert.Equal(position + 10, start, 6);
+                precuts++;
+            }
+        }
+        Assert.True(precuts > 0);
+    }
+
+    [Fact]
     public void RemnantsAreKeptOffThePartsAndWasteSizesStay()
     {
         CutEngine engine = SheetJob();

@@ -40,6 +40,8 @@ public class GuillotineSolverTests
         Assert.True(run.Ok, run.Optimizer.GetErrorMessage());
         Assert.Equal(run.Parts.GetCount(), LayoutAssert.PlacedCount(run.Parts));
         LayoutAssert.InsideWithoutOverlap(run.Parts, run.Sheets);
+        // The cut lists are read as the engine reads them, after the layout onto the sheets.
+        run.Cuts.Layout(0, 0, 0, 0, 0, run.Sheets);
         LayoutAssert.CutsSeparate(run.Cuts.GetSeriesA(), run.Parts);
         LayoutAssert.WasteInsideAndFree(run.Waste, run.Parts, run.Sheets);
     }
