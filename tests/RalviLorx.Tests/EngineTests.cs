@@ -184,6 +184,7 @@ public class EngineTests
         double length;
         Assert.True(engine.GetSourceLinearPart(7, out length));
         Assert.Equal(450, length);
+        Assert.False(engine.GetSourceLinearPart(8, out length));
         Assert.Equal(string.Empty, engine.LinearStock());
 
         // Pieces on one bar follow one another at least a saw width apart.
@@ -331,6 +332,7 @@ public class EngineTests
             }
         }
         Assert.True(precuts > 0);
+        Assert.Equal(0, engine.GetSheetPreCutTrimPrecutCount(engine.SheetCount));
     }
 
     [Fact]
