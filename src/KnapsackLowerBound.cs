@@ -95,7 +95,7 @@ public sealed class KnapsackLowerBound : ChainSolverBase
     /// Walks back while sizes stay at most maxSize, so they still fit beside the starting item, and
     /// returns the earliest such item.
     /// </summary>
-    private int FindLastAtLeast(int item, int maxSize)
+    private int FindFirstAtMost(int item, int maxSize)
     {
         int result = item;
         while (item != -1 && this.indexSet.GetScores().Get(item) <= maxSize)
@@ -116,7 +116,7 @@ public sealed class KnapsackLowerBound : ChainSolverBase
         }
         this.largeCount = this.indexSet.CountChain(firstSmall);
         this.smallSum = this.SumSizes(firstSmall, this.indexSet.GetSlotCount() - 1, ref smallCount);
-        int paired = this.FindLastAtLeast(firstSmall, this.indexSet.GetCapacity() - this.indexSet.GetScores().Get(firstSmall));
+        int paired = this.FindFirstAtMost(firstSmall, this.indexSet.GetCapacity() - this.indexSet.GetScores().Get(firstSmall));
         this.pairedSum = this.SumSizes(paired, firstSmall - 1, ref this.pairedCount);
         int current = firstSmall;
         this.runningSum = this.SumEqualSizes(ref current);

@@ -31,8 +31,8 @@ public class NestingSolver : LineSolver
     protected IntList partSheets = new IntList();
 
     /// <summary>
-    /// The strip height in grid units is the sheet height divided by GridStep, rounded; for example
-    /// a 1220 sheet with GridStep 10 gives 122 rows.
+    /// The strip height in grid units is the sheet height divided by precisionScale, rounded; for
+    /// example a 1220 sheet with precisionScale 10 gives 122 rows.
     /// </summary>
     protected void RecalculateStrip()
     {
@@ -275,7 +275,7 @@ public class NestingSolver : LineSolver
             this.FillProfile(this.stripOffset);
             this.LayoutStrip(this.stripPartCount);
             // Only strips that placed a part are kept; an empty strip leaves stripOffset and
-            // StripIndex unchanged.
+            // SelectedIndex unchanged.
             if (this.GetCurrentSheet().GetCanRotate())
             {
                 this.GetCutTree().SetNode(this.GetCurrentStockIndex(), this.RootNode);
