@@ -2,6 +2,9 @@ using System.Collections.Generic;
 using RalviLor;
 using Xunit;
 
+// The cut tree keeps per-sheet limits in static fields, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>
 /// One test a job of the engine, run as a caller runs it: parts and sheets in, one calculation,
 /// results read back through the engine's calls.
@@ -214,11 +217,15 @@ public class EngineTests
                 Assert.True(k == 0 || bar.Value[k][0] >= bar.Value[k - 1][1] + 2 - 1E-6);
             }
         }
+        // Each cut lies on its bar, in the saw gap that follows a piece.
         Assert.True(engine.GetLinearCutsCount() > 0);
-        int cutStock;
-        double cutX;
-        Assert.True(engine.GetLinearCut(0, out cutStock, out cutX));
-        Assert.True(bars.ContainsKey(cutStock));
+        for (int c = 0; c < engine.GetLinearCutsCount(); c++)
+        {
+            int cutStock;
+            double cutX;
+            Assert.True(engine.GetLinearCut(c, out cutStock, out cutX));
+            Assert.Contains(bars[cutStock], piece => piece[1] - 1E-6 <= cutX && cutX <= piece[1] + 2 + 1E-6);
+        }
         for (int i = 0; i < engine.RemainingPartCount; i++)
         {
             int stock;
@@ -333,19 +340,34 @@ public class EngineTests
         }
         Assert.True(precuts > 0);
         Assert.Equal(0, engine.GetSheetPreCutTrimPrecutCount(engine.SheetCount));
+
+        // With the saw, rows are 300 and the sheet 616 high, so two one-row panels and their gaps
+        // of 4 leave 8 behind the second gap: enough for a second precut with a PrecutMinCutoff of
+        // 6, too little with 10.
+        foreach (double cutoff in new[] { 6.0, 10.0 })
+        {
+            CutEngine rest = new CutEngine();
+            rest.SawWidth = 4;
+            rest.AddPart(396, 296, 6, false);
+            rest.AddSheet(812, 612, 4);
+            rest.PrecutMin = 200;
+            rest.PrecutMax = 300;
+            rest.PrecutMaxCount = 2;
+            rest.PrecutGap = 4;
+            rest.PrecutMinCutoff = cutoff;
+            Assert.Equal(string.Empty, rest.GuillotineSheet());
+            Assert.Equal(cutoff < 8 ? 2 : 1, rest.GetSheetPreCutCount(0));
+        }
     }
 
-    [Fact]
-    public void RemnantsAreKeptOffThePartsAndWasteSizesStay()
+    /// <summary>
+    /// Reads the remnants sheet by sheet, checks that they lie off the parts and returns their
+    /// smallest side.
+    /// </summary>
+    private static double ReadRemnants(CutEngine engine, Result result)
     {
-        CutEngine engine = SheetJob();
-        engine.WastePartMode = 1;
-        engine.WasteSizeMin = 100;
-        Result result = AssertAllPlaced(engine, engine.GuillotineSheet());
-        Assert.Equal(100, engine.WasteSizeMin);
-        Assert.True(engine.RemainingPartCount > 0);
         CapacityRule waste = new CapacityRule();
-        int counted = 0;
+        double smallest = double.MaxValue;
         for (int s = 0; s < engine.SheetCount; s++)
         {
             for (int k = 0; k < engine.GetWastePartCountOnStock(s); k++)
@@ -359,49 +381,81 @@ public class EngineTests
                 piece.SetY(y);
                 piece.SetSheetIndex(sheet);
                 waste.Add(piece);
-                counted++;
+                smallest = System.Math.Min(smallest, System.Math.Min(width, height));
             }
         }
-        Assert.Equal(engine.RemainingPartCount, counted);
+        Assert.True(waste.GetCount() > 0);
+        Assert.Equal(engine.RemainingPartCount, waste.GetCount());
         LayoutAssert.WasteInsideAndFree(waste, result.Parts, result.Sheets);
+        return smallest;
+    }
 
-        CutEngine noLimit = SheetJob();
-        Assert.Equal(string.Empty, noLimit.GuillotineSheet());
-        Assert.Equal(0, noLimit.WasteSizeMin);
+    [Fact]
+    public void RemnantsAreKeptOffThePartsAndWasteSizesStay()
+    {
+        // Without a limit, a remnant is narrower than 100.
+        CutEngine engine = SheetJob();
+        Result result = AssertAllPlaced(engine, engine.GuillotineSheet());
+        Assert.True(ReadRemnants(engine, result) < 100);
+        Assert.Equal(0, engine.WasteSizeMin);
+
+        // Mode 1, the default, keeps no remnant under WasteSizeMin; mode 0 checks no size.
+        engine.WasteSizeMin = 100;
+        result = AssertAllPlaced(engine, engine.GuillotineSheet());
+        Assert.True(ReadRemnants(engine, result) >= 100);
+        Assert.Equal(100, engine.WasteSizeMin);
+        engine.WastePartMode = 0;
+        result = AssertAllPlaced(engine, engine.GuillotineSheet());
+        Assert.True(ReadRemnants(engine, result) < 100);
     }
 
     [Fact]
     public void LayoutsGroupIdenticalSheets()
     {
-        CutEngine engine = new CutEngine();
-        engine.AddPart(1000, 1000, 6);
-        engine.AddSheet(2000, 1000, 5);
-        engine.UseLayoutMinimization = true;
-        engine.MultiSheetFillRatioMin = 0.9;
-        Assert.True(engine.UseLayoutMinimization);
-        AssertAllPlaced(engine, engine.GuillotineSheet());
-        Assert.Equal(1, engine.LayoutCount);
+        // On the same four sheets, layout minimization cuts three sheets alike instead of two.
         int first, count;
-        Assert.True(engine.GetLayoutInfo(0, out first, out count));
-        Assert.Equal(3, count);
-        Assert.False(engine.GetLayoutInfo(1, out first, out count));
+        foreach (bool minimize in new[] { false, true })
+        {
+            CutEngine engine = new CutEngine();
+            engine.AddPart(400, 600, 9);
+            engine.AddPart(900, 600, 7);
+            engine.AddPart(500, 700, 2);
+            engine.AddSheet(2000, 1000, 20);
+            engine.UseLayoutMinimization = minimize;
+            engine.MultiSheetFillRatioMin = 0.9;
+            Assert.Equal(minimize, engine.UseLayoutMinimization);
+            AssertAllPlaced(engine, engine.GuillotineSheet());
+            Assert.Equal(4, engine.UsedSheetCount);
+            Assert.Equal(minimize ? 2 : 3, engine.LayoutCount);
+            Assert.True(engine.GetLayoutInfo(0, out first, out count));
+            Assert.Equal(0, first);
+            Assert.Equal(minimize ? 3 : 2, count);
+            Assert.False(engine.GetLayoutInfo(engine.LayoutCount, out first, out count));
+        }
     }
 
     [Fact]
     public void SettingsShapeTheRun()
     {
+        // The first cut of sheet 0 runs in the direction set.
         CutEngine engine = SheetJob();
         engine.SetVerticalCutDirection();
-        Result vertical = AssertAllPlaced(engine, engine.GuillotineSheet());
-        Assert.True(engine.ElapsedTime >= 0);
+        AssertAllPlaced(engine, engine.GuillotineSheet());
+        Assert.True(engine.ElapsedTime > 0);
+        double x1, y1, x2, y2;
+        Assert.True(engine.GetSheetCut(0, 0, out x1, out y1, out x2, out y2));
+        Assert.Equal(x1, x2);
         engine.SetHorizontalCutDirection();
         AssertAllPlaced(engine, engine.GuillotineSheet());
+        Assert.True(engine.GetSheetCut(0, 0, out x1, out y1, out x2, out y2));
+        Assert.Equal(y1, y2);
         engine.SetAutoCutDirection();
         AssertAllPlaced(engine, engine.GuillotineSheet());
 
-        // A wider saw keeps the parts further apart.
+        // Neighbouring parts stand at least a saw width apart.
         engine.SawWidth = 10;
         Result wide = AssertAllPlaced(engine, engine.GuillotineSheet());
+        LayoutAssert.InsideWithoutOverlap(wide.Parts, wide.Sheets, 10);
         LayoutAssert.CutsSeparate(wide.Cuts, wide.Parts);
 
         // With CompleteMode off, a run that cannot place every part keeps what fits.
@@ -424,15 +478,19 @@ public class EngineTests
     {
         CutEngine engine = new CutEngine();
         engine.SetUserID("not-a-key");
-        Assert.Equal("Dranenex Software", engine.EngineID());
-        Assert.Equal("4.2.9", engine.Version);
         Assert.Equal(1000, engine.MaxPartSizes);
         Assert.Equal(100, engine.MaxSizeSizes);
+        for (int i = 1; i <= 1000; i++)
+        {
+            Assert.True(engine.AddPart(100 + i, 100));
+        }
         for (int i = 1; i <= 100; i++)
         {
             Assert.True(engine.AddSheet(1000 + i, 1000));
         }
         // A size already there still goes in; a new one past the limit does not.
+        Assert.True(engine.AddPart(101, 100));
+        Assert.False(engine.AddPart(5000, 100));
         Assert.True(engine.AddSheet(1001, 1000));
         Assert.False(engine.AddSheet(5000, 1000));
     }

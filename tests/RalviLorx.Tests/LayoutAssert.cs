@@ -8,7 +8,10 @@ public static class LayoutAssert
 {
     private const double Tolerance = 1E-6;
 
-    public static void InsideWithoutOverlap(CapacityRule parts, SeriesList sheets)
+    /// <summary>
+    /// Placed parts lie inside their used sheets, and every two on a sheet stand at least gap apart.
+    /// </summary>
+    public static void InsideWithoutOverlap(CapacityRule parts, SeriesList sheets, double gap = 0)
     {
         for (int i = 0; i < parts.GetCount(); i++)
         {
@@ -29,9 +32,9 @@ public static class LayoutAssert
                 {
                     continue;
                 }
-                bool apart = part.GetRight() <= other.GetX() + Tolerance || other.GetRight() <= part.GetX() + Tolerance
-                    || part.GetBottom() <= other.GetY() + Tolerance || other.GetBottom() <= part.GetY() + Tolerance;
-                Assert.True(apart, $"parts {i} and {j} overlap");
+                bool apart = part.GetRight() + gap <= other.GetX() + Tolerance || other.GetRight() + gap <= part.GetX() + Tolerance
+                    || part.GetBottom() + gap <= other.GetY() + Tolerance || other.GetBottom() + gap <= part.GetY() + Tolerance;
+                Assert.True(apart, $"parts {i} and {j} overlap or stand closer than {gap}");
             }
         }
     }

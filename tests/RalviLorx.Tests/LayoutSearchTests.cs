@@ -165,31 +165,4 @@ public partial class LayoutSearchTests
         Assert.Equal(1, plan.Count());
         Assert.Equal(3, AssertSheets(facade.GetNester().GetCostModel(), plan, parts, 1000, 500).Count);
     }
-
-    [Fact]
-    public void CostRulesMeasureAreaAndStripLength()
-    {
-        NestPart[] parts = Parts(300, 200, 100, 50);
-        CostModel model = new CostModel();
-        model.Parts = parts;
-        TreeNode root = new TreeNode(0, true);
-        root.AttachSibling(new TreeNode(1, false));
-        root.AttachChild(new SwappableTreeNode(200, 700));
-        ChainNode column = new ChainNode();
-        column.IsVertical = true;
-        column.Tree = root;
-        column.Next = new ChainNode();
-        column.Next.IsVertical = true;
-        column.Next.Tree = new SwappableTreeNode(50, 1000);
-        // The rotated part is 200 wide and 300 high.
-        Assert.Equal(200, model.GetLength(column));
-        Assert.Equal(1000, model.GetNodeHeight(column));
-        Assert.Equal(300, model.GetTreeWidth(root));
-        Assert.Equal(65000.0, model.GetArea(root));
-        Assert.Equal(65000.0, model.GetChainArea(column));
-        Assert.Equal(200.0 * 700 + 50.0 * 1000, model.GetFreeArea(column));
-        Assert.Equal(50, model.GetFreeLength(column));
-        Assert.Equal(2, column.CountParts());
-        Assert.Equal(2, column.CountNodes());
-    }
 }

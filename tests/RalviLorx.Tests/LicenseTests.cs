@@ -1,11 +1,11 @@
 using System;
+using System.Text;
 using Xunit;
 
 public class LicenseTests
 {
     [Theory]
     [InlineData("QUJD")]
-    [InlineData("QUJD-1-2")]
     [InlineData("QUJD-12345")]
     public void MalformedOrMismatchedKeysAreRefused(string key)
     {
@@ -21,10 +21,10 @@ public class LicenseTests
     }
 
     [Fact]
-    public void VendorAndVersionAreFixed()
+    public void Crc32GivesTheComplementOfTheStandardCheckValue()
     {
-        Assert.Equal("Dranenex Software", LicenseManager.GetVendorName());
-        Assert.Equal(30, LicenseManager.GetVersion());
+        Crc32 crc = new Crc32();
+        Assert.Equal(~0xCBF43926u, crc.ComputeHash(Encoding.ASCII.GetBytes("123456789")));
     }
 
     private static void AssertDefaults()

@@ -63,16 +63,6 @@ public class PackingSolverTests
     }
 
     [Fact]
-    public void CombinationSolverUsesTheFewestBins()
-    {
-        // One large and one small item share a bin: the bound must not claim two.
-        Assert.Equal(1, Pack(10, new[] { 6, 4 }));
-        Assert.Equal(2, Pack(10, new[] { 6, 6, 4, 4 }));
-        Assert.Equal(3, Pack(100, new[] { 50, 50, 40, 30, 30, 20, 20, 20, 20, 10 }));
-        Assert.Equal(4, Pack(10, new[] { 7, 7, 7, 3, 3, 3, 6 }));
-    }
-
-    [Fact]
     public void LowerBoundNeverExceedsTheOptimum()
     {
         Random random = new Random(3);

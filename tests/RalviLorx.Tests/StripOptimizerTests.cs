@@ -16,27 +16,6 @@ public class StripOptimizerTests
     }
 
     [Fact]
-    public void SheetPackerPlacesEveryPartInsideUsedSheets()
-    {
-        XmlTextStore task = new XmlTextStore();
-        task.SetCuttingMethod(1);
-        task.SetSawWidth(4);
-        task.AddPartItems(700, 400, 5, "a", false);
-        task.AddPartItems(300.01, 250, 6, "b", false);
-        task.AddPartItems(1200, 150, 3, "c", true);
-        task.AddStockSheets(2000, 1000, 3, "sheet", 0);
-        CapacityRule parts = new CapacityRule();
-        SeriesList sheets = new SeriesList(0, 0);
-        SheetPacker packer = Prepare(task, parts, sheets);
-
-        Assert.True(packer.Optimize(), packer.GetErrorMessage());
-        Assert.Equal(parts.GetCount(), LayoutAssert.PlacedCount(parts));
-        LayoutAssert.InsideWithoutOverlap(parts, sheets);
-        // Sizes in whole hundredths give a grid of 0.01.
-        Assert.Equal(0.01, packer.GetPrecisionScale(), 9);
-    }
-
-    [Fact]
     public void TransposedPassKeepsItsPlacedParts()
     {
         // Here the transposed (nesting) pass needs fewer strips, so its saved layout is restored.

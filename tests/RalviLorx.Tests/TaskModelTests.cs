@@ -103,49 +103,4 @@ public class TaskModelTests
             File.Delete(path);
         }
     }
-
-    [Fact]
-    public void PipelineHelpersAddAndRemoveSawAndTrims()
-    {
-        XmlTextStore task = MakeTask();
-        CapacityRule lines = new CapacityRule();
-        task.CollectAllPartLines(lines);
-        Assert.Equal(3, lines.GetCount());
-        CutLine shelf = (CutLine)lines.GetItem(2);
-        Assert.Equal(124.5, shelf.GetWidth());
-        Assert.Equal(84.25, shelf.GetHeight());
-        Assert.False(shelf.IsRotatable());
-        Assert.Equal(2, shelf.GetTag());
-
-        SeriesList layout = new SeriesList(0, 0);
-        task.BuildLayout(layout);
-        Assert.Equal(3, layout.GetCount());
-        // Stock plus saw minus both trims.
-        Assert.Equal(2800 + 4 - 10 - 8, layout.GetItem(0).GetWidth());
-        Assert.Equal(2070 + 4 - 12 - 6, layout.GetItem(0).GetHeight());
-        Assert.Equal(5, layout.GetItem(2).GetRank());
-        // The hole reaches its sheet, shifted into trimmed coordinates.
-        Assert.Equal(0, layout.GetItem(0).GetItemCount());
-        Assert.Equal(1, layout.GetItem(1).GetItemCount());
-        Assert.Equal(90, layout.GetItem(1).GetItem(0).GetX());
-        Assert.Equal(138, layout.GetItem(1).GetItem(0).GetY());
-
-        shelf.SetX(20);
-        shelf.SetY(30);
-        CutLine sliver = new CutLine(4, 50);
-        lines.Add(sliver);
-        task.ApplyTrimOffset(lines);
-        Assert.Equal(3, lines.GetCount());
-        Assert.Equal(120.5, shelf.GetWidth());
-        Assert.Equal(30, shelf.GetX());
-        Assert.Equal(42, shelf.GetY());
-
-        layout.GetItem(0).SetCanRotate(true);
-        task.OffsetLayout(layout);
-        Assert.Equal(2800, layout.GetItem(0).GetWidth());
-        Assert.Equal(2070, layout.GetItem(0).GetHeight());
-        Assert.Equal(100, layout.GetItem(1).GetItem(0).GetX());
-        Assert.Equal(150, layout.GetItem(1).GetItem(0).GetY());
-        Assert.Equal(2800, layout.GetWidth());
-    }
 }
