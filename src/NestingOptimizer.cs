@@ -1031,12 +1031,10 @@ public class NestingOptimizer : NestingSolver
 
             if (num8 > 0)
             {
-                // The layout is copied before planning: the planner lays out sub-sheets in the
-                // same nester, which replaces the nester's segments.
+                this.PlanSegments(gclass);
                 SegmentList gclass56 = gclass.Clone();
                 gclass56.SetMarked(true);
                 GetGroups().Add(gclass56);
-                this.PlanSegments(gclass56);
 
                 SegmentList gclass56_2 = null;
                 if (gclass56.Count() >= 2)
@@ -1101,8 +1099,6 @@ public class NestingOptimizer : NestingSolver
             planner.SetSearchMode(this.sheetIndex);
             planner.SetKerf(this.facade.GetNester().kerf);
             planner.OnCompleted();
-            // A plan may refill past the group's last sheet; it keeps only as many sheets.
-            this.facade.TrimPlacements(copy, group.Count());
             if (copy.Count() > 0)
             {
                 GetGroups().Add(copy);

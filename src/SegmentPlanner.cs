@@ -179,8 +179,7 @@ public sealed class SegmentPlanner : PlacementListBase
 	private bool IsSubtreeEnabled(TreeNode node)
 	{
 		// A node counts as enabled only when it and every sibling and child below it are enabled.
-		// Free space turns with its strip, so only part nodes are asked.
-		bool enabled = node.CheckFlag() || this.Parts[node.GetIndex()].CanRotate();
+		bool enabled = this.Parts[node.GetIndex()].CanRotate();
 		if (enabled)
 		{
 			if (node.GetSibling() != null)
@@ -248,8 +247,6 @@ public sealed class SegmentPlanner : PlacementListBase
 			// casts these to int, which is why they are kept near or below 2e9.
 			double area = Math.Ceiling(this.itemAreas[i] / this.areaScale);
 			this.itemAreas[i] = area;
-			// The plan lays out strips of one direction: with columns among them, rows stay out.
-			this.placedItems[i] = this.ItemNodes[i].IsVertical != this.anyFlagged;
 		}
 	}
 
@@ -296,7 +293,7 @@ public sealed class SegmentPlanner : PlacementListBase
 		this.spareList.SetCount(0);
 		for (int i = 0; i < this.ItemCount; i++)
 		{
-			if (!this.placedItems[i] && this.FitsSize(this.itemSizes.Get(i), size, exact) && (this.eligibleItems[i] || !eligibleOnly))
+			if (this.ItemSourceIndices[i] == -1 && this.FitsSize(this.itemSizes.Get(i), size, exact) && (this.eligibleItems[i] || !eligibleOnly))
 			{
 				this.candidateWeights.Add((int)this.itemAreas[i]);
 				this.candidateLengths.Add(this.ItemCosts.Get(i));
@@ -352,8 +349,8 @@ public sealed class SegmentPlanner : PlacementListBase
 		ChainNode last = null;
 		chain = null;
 		// Exact mode only admits pieces whose size equals the strip size, so every piece in the
-		// strip has the same width. Columns line up across the sheet width, rows down its height.
-		this.FillStrip(this.anyFlagged ? this.GetSheetWidth() : this.GetSheetHeight(), size, true, selection, false, ref last);
+		// strip has the same width.
+		this.FillStrip(this.GetSheetWidth(), size, true, selection, false, ref last);
 		int usedLength = 0;
 		// A strip holding only one piece is not worth building, so zero is returned and the piece
 		// stays unplaced.
@@ -381,9 +378,8 @@ public sealed class SegmentPlanner : PlacementListBase
 	}
 
 	/// <summary>
-	/// Tries up to four layouts for the leftover area, crosswise and along, each with and without
-	/// the extra length, and keeps the best score. Returns true only when an extra-length layout
-	/// wins. first is the area's width and second its height.
+	/// Tries up to four layouts for the leftover area, in both directions and with and without the
+	/// extra length, and keeps the best score. Returns true only when an extra-length layout wins.
 	/// </summary>
 	private bool ChooseOrientation(int first, int second, int extra, bool horizontal, bool secondPass, ChainNode target)
 	{
@@ -392,17 +388,16 @@ public sealed class SegmentPlanner : PlacementListBase
 		double best;
 		double candidate;
 		bool result = false;
-		// A crosswise layout lays the pieces across their own direction, so they are turned and
-		// only pieces that can turn take part.
-		bool crosswise = true;
 		ChainNode bestChain = null;
 		ChainNode candidateChain = null;
 		if (horizontal)
 		{
-			best = this.FillStrip(first, second, false, selection, true, ref bestChain);
+			// The first pass is limited to eligible pieces unless secondPass is set, and the
+			// crosswise layout uses the opposite rule.
+			best = this.FillStrip(first, second, false, selection, !secondPass, ref bestChain);
 			if (extra > 0)
 			{
-				candidate = this.FillStrip(first, second + extra, false, alternative, true, ref candidateChain);
+				candidate = this.FillStrip(first, second + extra, false, alternative, !secondPass, ref candidateChain);
 				if (candidate > best)
 				{
 					selection.CopyFrom(alternative);
@@ -411,34 +406,32 @@ public sealed class SegmentPlanner : PlacementListBase
 					result = true;
 				}
 			}
-			candidate = this.FillStrip(second, first, false, alternative, false, ref candidateChain);
+			candidate = this.FillStrip(second, first, false, alternative, secondPass, ref candidateChain);
 			if (candidate > best)
 			{
 				selection.CopyFrom(alternative);
 				bestChain = candidateChain;
 				best = candidate;
 				result = false;
-				crosswise = false;
 			}
 			if (extra > 0)
 			{
-				candidate = this.FillStrip(second + extra, first, false, alternative, false, ref candidateChain);
+				candidate = this.FillStrip(second + extra, first, false, alternative, secondPass, ref candidateChain);
 				if (candidate > best)
 				{
 					selection.CopyFrom(alternative);
 					bestChain = candidateChain;
 					best = candidate;
 					result = true;
-					crosswise = false;
 				}
 			}
 		}
 		else
 		{
-			best = this.FillStrip(second, first, false, selection, true, ref bestChain);
+			best = this.FillStrip(second, first, false, selection, !secondPass, ref bestChain);
 			if (extra > 0)
 			{
-				candidate = this.FillStrip(second, first + extra, false, alternative, true, ref candidateChain);
+				candidate = this.FillStrip(second, first + extra, false, alternative, !secondPass, ref candidateChain);
 				if (candidate > best)
 				{
 					selection.CopyFrom(alternative);
@@ -447,73 +440,36 @@ public sealed class SegmentPlanner : PlacementListBase
 					result = true;
 				}
 			}
-			candidate = this.FillStrip(first, second, false, alternative, false, ref candidateChain);
+			candidate = this.FillStrip(first, second, false, alternative, secondPass, ref candidateChain);
 			if (candidate > best)
 			{
 				selection.CopyFrom(alternative);
 				bestChain = candidateChain;
 				best = candidate;
 				result = false;
-				crosswise = false;
 			}
 			if (extra > 0)
 			{
-				candidate = this.FillStrip(first + extra, second, false, alternative, false, ref candidateChain);
+				candidate = this.FillStrip(first + extra, second, false, alternative, secondPass, ref candidateChain);
 				if (candidate > best)
 				{
 					selection.CopyFrom(alternative);
 					bestChain = candidateChain;
 					best = candidate;
 					result = true;
-					crosswise = false;
 				}
 			}
 		}
-		// A ready-made chain is laid out as wide as the capacity it was built for, which is the
-		// area's height when crosswise differs from horizontal; it is then turned as a whole.
-		this.LinkSelection(secondPass, target, selection, bestChain, crosswise, crosswise != horizontal);
+		this.LinkSelection(secondPass, target, selection, bestChain, result);
 		return result;
 	}
 
-	private bool IsChainEnabled(ChainNode chain)
-	{
-		for (; chain != null; chain = chain.Next)
-		{
-			if (!this.IsSubtreeEnabled(chain.Tree) || (chain.Branch != null && !this.IsChainEnabled(chain.Branch)))
-			{
-				return false;
-			}
-		}
-		return true;
-	}
-
-	private void TransposeChain(ChainNode chain)
-	{
-		for (; chain != null; chain = chain.Next)
-		{
-			chain.Transpose();
-			if (chain.Branch != null)
-			{
-				this.TransposeChain(chain.Branch);
-			}
-		}
-	}
-
-	private void LinkSelection(bool asNext, ChainNode target, IntList selection, ChainNode replacement, bool rotate, bool turnReplacement)
+	private void LinkSelection(bool asNext, ChainNode target, IntList selection, ChainNode replacement, bool rotate)
 	{
 		// A ready-made chain takes priority over the item selection; the selection is then ignored
-		// and its pieces are not marked as placed. A chain that would have to turn but holds a
-		// piece that cannot is left out.
+		// and its pieces are not marked as placed.
 		if (replacement != null)
 		{
-			if (turnReplacement)
-			{
-				if (!this.IsChainEnabled(replacement))
-				{
-					return;
-				}
-				this.TransposeChain(replacement);
-			}
 			if (asNext)
 			{
 				target.Next = replacement;
@@ -562,7 +518,7 @@ public sealed class SegmentPlanner : PlacementListBase
 	{
 		for (int i = 0; i < this.ItemCount; i++)
 		{
-			if (!this.placedItems[i])
+			if (this.ItemSourceIndices[i] == -1)
 			{
 				ChainNode strip = null;
 				int usedLength = this.BuildStrip(this.itemSizes.Get(i), ref strip);
@@ -611,33 +567,7 @@ public sealed class SegmentPlanner : PlacementListBase
 		}
 	}
 
-	/// <summary>
-	/// Re-plans the sheets: their strips, freed of trailing space, are regrouped into bands of
-	/// equal size with the leftover beside and below them filled, and the new sheets take the
-	/// place of the old ones.
-	/// </summary>
 	public void OnCompleted()
 	{
-		this.BuildItemList(true, true);
-		this.DetachConsumedNodes();
-		this.ComputeItemCosts();
-		this.ComputeItemSizes();
-		this.SortItemsBySize();
-		// The sizes again, now in sorted order, for the areas and flags that the sort leaves.
-		this.ComputeItemSizes();
-		this.createdStrips.ClearAll();
-		this.PlanStrips();
-		this.Segments.ClearAll();
-		for (int i = 0; i < this.createdStrips.Count(); i++)
-		{
-			this.Segments.Append(this.createdStrips.GetItem(i));
-		}
-		if (this.Segments.Count() == 0)
-		{
-			return;
-		}
-		this.RebuildFlaggedBranches();
-		this.RefillLastSegment();
-		this.ExecutePlan();
 	}
 }

@@ -134,6 +134,12 @@ public class EngineTests
             Assert.Equal(1200, width);
         }
 
+        CutEngine roomy = new CutEngine();
+        roomy.AddPart(600, 400, 12);
+        roomy.AddPart(500, 300, 9);
+        roomy.AddSheet(2000, 1000, 10);
+        AssertAllPlaced(roomy, roomy.GuillotineSheet());
+
         CutEngine tooLarge = SheetJob();
         tooLarge.AddPart(2500, 1200, false);
         Assert.NotEqual(string.Empty, tooLarge.GuillotineSheet());
@@ -150,9 +156,17 @@ public class EngineTests
     [InlineData(12)]
     public void GuillotineVariantsGiveValidLayouts(int method)
     {
-        CutEngine engine = SheetJob();
-        string message = method == 5 ? engine.GuillotineSheetTwoStage() : method == 7 ? engine.GuillotineSheetSimple() : method == 11 ? engine.GuillotineSheet_Z() : engine.GuillotineSheet_ZW();
-        Result result = AssertAllPlaced(engine, message);
+        System.Func<CutEngine, string> run = engine => method == 5 ? engine.GuillotineSheetTwoStage() : method == 7 ? engine.GuillotineSheetSimple() : method == 11 ? engine.GuillotineSheet_Z() : engine.GuillotineSheet_ZW();
+        CutEngine job = SheetJob();
+        Result result = AssertAllPlaced(job, run(job));
+        LayoutAssert.CutsSeparate(result.Cuts, result.Parts);
+
+        CutEngine roomy = new CutEngine();
+        roomy.AddPart(900, 400, 7);
+        roomy.AddPart(900, 800, 8);
+        roomy.AddPart(700, 700, 3);
+        roomy.AddSheet(2000, 1000, 10);
+        result = AssertAllPlaced(roomy, run(roomy));
         LayoutAssert.CutsSeparate(result.Cuts, result.Parts);
     }
 
@@ -412,7 +426,8 @@ public class EngineTests
     [Fact]
     public void LayoutsGroupIdenticalSheets()
     {
-        // On the same four sheets, layout minimization cuts three sheets alike instead of two.
+        // On the same four sheets, layout minimization cuts three sheets alike; without it no
+        // layout covers more than two. The layouts cover the used sheets in order.
         int first, count;
         foreach (bool minimize in new[] { false, true })
         {
@@ -427,9 +442,19 @@ public class EngineTests
             AssertAllPlaced(engine, engine.GuillotineSheet());
             Assert.Equal(4, engine.UsedSheetCount);
             Assert.Equal(minimize ? 2 : 3, engine.LayoutCount);
-            Assert.True(engine.GetLayoutInfo(0, out first, out count));
-            Assert.Equal(0, first);
-            Assert.Equal(minimize ? 3 : 2, count);
+            int covered = 0, widest = 0;
+            for (int i = 0; i < engine.LayoutCount; i++)
+            {
+                Assert.True(engine.GetLayoutInfo(i, out first, out count));
+                Assert.Equal(covered, first);
+                covered += count;
+                if (count > widest)
+                {
+                    widest = count;
+                }
+            }
+            Assert.Equal(4, covered);
+            Assert.Equal(minimize ? 3 : 2, widest);
             Assert.False(engine.GetLayoutInfo(engine.LayoutCount, out first, out count));
         }
     }

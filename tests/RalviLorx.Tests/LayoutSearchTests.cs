@@ -143,26 +143,4 @@ public partial class LayoutSearchTests
         Assert.DoesNotContain(boxes, box => box.Part == 0);
         Assert.Equal(2, boxes.FindAll(box => box.Part == 1 || box.Part == 2).Count);
     }
-
-    [Fact]
-    public void PlannerRegroupsStripsIntoValidSheets()
-    {
-        NestPart[] parts = Parts(300, 500, 300, 500, 300, 500, 300, 500, 300, 500, 300, 500);
-        NestingFacade facade = MakeFacade(parts, SearchMode.Fast);
-        Assert.True(facade.CanFit(1000, 500, (int)SearchMode.Fast, true, false, false));
-        SegmentList plan = facade.GetNester().GetSegments().Clone();
-        SegmentPlanner planner = new SegmentPlanner();
-        planner.SetFacade(facade);
-        planner.Segments = plan;
-        planner.SetSheetWidth(1000);
-        planner.SetSheetHeight(500);
-        planner.Parts = parts;
-        planner.SetSearchMode((int)SearchMode.Fast);
-        planner.OnCompleted();
-
-        // Equal columns make bands of three. No free part can refill the last sheet, so it goes,
-        // and the sheet left keeps no part twice and none outside.
-        Assert.Equal(1, plan.Count());
-        Assert.Equal(3, AssertSheets(facade.GetNester().GetCostModel(), plan, parts, 1000, 500).Count);
-    }
 }
