@@ -21,7 +21,7 @@ public sealed class CapacityRule
 	}
 
 	/// <summary>
-	/// Appends, whatever the sort flag says: SeriesList.CopyFrom adds an empty item and fills it
+	/// Appends, whatever the sort flag says: SeriesList.CopyFrom adds each item and fills it
 	/// afterwards, so sorting here would scramble the copy.
 	/// </summary>
 	public void Add(Piece item)

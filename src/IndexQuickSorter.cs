@@ -161,8 +161,9 @@ public sealed class IndexQuickSorter
 			this.Partition(0, this.permutation.GetCount() - 1, 0);
 			return;
 		}
-		// With a single item the total is that item's key; an empty list would fail here.
-		this.rangeTotal = this.secondaryKeys.Get(0);
+		// With a single item the total is that item's key; an empty list keeps the total zero.
+		if (this.permutation.GetCount() == 1)
+			this.rangeTotal = this.secondaryKeys.Get(0);
 	}
 
 	public void SortRange(int low, int high, int total)

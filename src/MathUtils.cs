@@ -77,7 +77,7 @@ public sealed class MathUtils {
     }
 
     // Выбираем на две альтернативы
-    if ((niceValues[lower] - mantissa) > (mantissa - niceValues[upper])) {
+    if ((mantissa - niceValues[lower]) > (niceValues[upper] - mantissa)) {
       mantissa = niceValues[upper];
     } else {
       mantissa = niceValues[lower];
@@ -154,11 +154,9 @@ public sealed class MathUtils {
     double scaled = value / factor;
     double whole = Math.Floor(scaled);
     double fraction = (scaled - whole) * 10;
-    // Any nonzero remainder moves up to the next half step, even though the method name says
-    // "floor"; e.g. 2.1 gives 2.5.
     if (fraction != 0) {
-      if (fraction > 5) {
-        fraction = 10;
+      if (fraction < 5) {
+        fraction = 0;
       }
       else {
         fraction = 5;
@@ -188,7 +186,7 @@ public sealed class MathUtils {
         fraction = 0;
       }
     }
-    scaled = whole + fraction / 10;
+    scaled = whole - fraction / 10;
     return factor * scaled;
   }
 
@@ -295,11 +293,10 @@ public sealed class MathUtils {
   //
   // Вычисляет НОД двух целых чисел
   //
-  public static int GreatestCommonDivisorLong(long first, long second) {
+  public static long GreatestCommonDivisorLong(long first, long second) {
     // Реализация алгоритма Евклида
     if (second == 0) {
-      // The cast to int truncates a result that does not fit in 32 bits.
-      return (int)first;
+      return first;
     } else {
       return GreatestCommonDivisorLong(second, first % second);
     }

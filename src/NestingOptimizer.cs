@@ -605,7 +605,7 @@ public class NestingOptimizer : NestingSolver
                 }
             }
         }
-        GetStocks().SortByArea(best.isMirrored);
+        GetStocks().SortByArea(!best.isMirrored);
         CommitCandidate(best);
     }
 
@@ -619,7 +619,8 @@ public class NestingOptimizer : NestingSolver
         ResetSegments();
         weightRatio = ratio;
         ToolSpacing = spacing;
-        GetStocks().SortByArea(mirrored);
+        // A pass that is not mirrored takes the larger stocks first.
+        GetStocks().SortByArea(!mirrored);
         NestingOptimizer.PlacementCandidate candidate = new NestingOptimizer.PlacementCandidate(mirrored);
         SelectedIndex = 0;
         IntList starts = CollectStripBreaks();

@@ -499,7 +499,13 @@ public sealed class OrderedIndexSet
     for (int index = 0; index < this.savedBinCount; ++index)
       this.TakeFirst();
     for (int index = 0; index < this.savedAssigned.GetCount(); ++index)
-      this.Assign(index, this.savedAssigned.Get(index));
+    {
+      int bin = this.savedAssigned.Get(index);
+      if (bin >= 0)
+        this.Assign(index, bin);
+      else if (bin == -2)
+        this.Disable(index);
+    }
   }
 
   public int CountChain(int index)

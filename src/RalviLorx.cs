@@ -56,6 +56,8 @@ public sealed class SortedIntTree
         /// </summary>
         void InsertValue(int value)
         {
+            if (values == null)
+                values = new IntList();
             for (int i = 0; i < values.GetCount(); i++)
             {
                 bool flag = values.Get(i) > value;
@@ -1208,7 +1210,7 @@ public sealed class SortedIntTree
 
     public bool ContainsKey(int key)
     {
-        return root.Contains(key);
+        return root != null && root.Contains(key);
     }
 
     public void Clear()
@@ -1276,6 +1278,8 @@ public sealed class SortedIntTree
     public void ExportKeys(IntList target, bool ascending)
     {
         target.SetCount(0);
+        if (root == null)
+            return;
         bool flag = ascending;
         if (flag)
         {

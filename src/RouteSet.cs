@@ -242,11 +242,11 @@ public sealed class RouteSet
 
     private void MarkDegenerate(RouteNode node)
     {
-        if (node == null || node.IsLeaf() || node.Start.X < 0.0)
+        if (node == null || node.IsLeaf())
         {
             return;
         }
-        if (node.Kind == SegmentKind.Line)
+        if (node.Kind == SegmentKind.Line && node.Start.X >= 0.0)
         {
             if ((MathUtils.IsNearZero(node.Start.X) && MathUtils.IsNearZero(node.End.X)) || (MathUtils.IsNearZero(node.Start.Y) && MathUtils.IsNearZero(node.End.Y)))
             {
@@ -259,11 +259,11 @@ public sealed class RouteSet
 
     private void MarkDuplicates(RouteNode node)
     {
-        if (node == null || node.IsLeaf() || node.Start.X < 0.0)
+        if (node == null || node.IsLeaf())
         {
             return;
         }
-        if (node.Kind == SegmentKind.Line)
+        if (node.Kind == SegmentKind.Line && node.Start.X >= 0.0)
         {
             // Coordinates are packed at powers of a million into a decimal key; values large
             // enough to overlap in the packing can map to the same key.
@@ -306,6 +306,7 @@ public sealed class RouteSet
         {
             this.GetNode(i).Transpose();
         }
+        this.ClearCaches();
     }
 
     public int GetNodeCount()

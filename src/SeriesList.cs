@@ -43,7 +43,7 @@ public sealed class SeriesList : Piece {
     for (int i = 0; i < source.GetCount(); i++) {
       RouteGroup item = source.GetItem(i);
       // Each item is copied into a new one; items are not shared with the source.
-      AddItem(0, 0).CopyFrom(item);
+      AddItem(item.GetWidth(), item.GetHeight()).CopyFrom(item);
     }
   }
 
@@ -290,10 +290,10 @@ public sealed class SeriesList : Piece {
       int  result = (second.GetRank() - first.GetRank());
       if (result == 0) {
 
-        // A zero area gives an infinite or NaN ratio; Math.Sign throws on NaN.
+        // A zero area gives an infinite or NaN ratio; CompareTo orders NaN first.
         double firstRatio = first.GetTotalLength() / first.GetArea();
         double secondRatio = second.GetTotalLength() / second.GetArea();
-        result = Math.Sign(secondRatio - firstRatio);
+        result = secondRatio.CompareTo(firstRatio);
         if (result == 0) {
           // The final tie breaks on labels in reverse order, so the order is fully decided.
           result = second.GetLabel().CompareTo(first.GetLabel());
@@ -346,8 +346,9 @@ public sealed class SeriesList : Piece {
                          -
                          first.GetWidth());
         }
-        // Only area and width ties are inverted; rank keeps higher first.
-        if (descending) {
+        // Larger areas come first; ascending order inverts only area and width ties, rank keeps
+        // higher first.
+        if (!descending) {
           result = -result;
         }
       }

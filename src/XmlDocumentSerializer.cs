@@ -286,9 +286,9 @@ public class XmlDocumentSerializer {
     int length;
     int offset = 0;
     for (int i = 0; i < list.GetCount(); i++) {
-      // Integer lengths use one digit each, so a value printing to 10 or more characters cannot be
-      // encoded; this must match WriteIntSeries.
-      length = Int32.Parse(sizes.Substring(i, 1));
+      // Integer lengths use one hex digit each, so 10 and 11 characters read as A and B; this
+      // must match WriteIntSeries.
+      length = Int32.Parse(sizes.Substring(i, 1), NumberStyles.HexNumber);
       // Int32.Parse uses the current culture here, while the writer uses the default ToString.
       list.Values[i] = Int32.Parse(data.Substring(offset, length));
       offset += length;
@@ -358,8 +358,8 @@ public class XmlDocumentSerializer {
       String  text;
       for (int i = 0; i < list.GetCount(); i++) {
         text = list.Values[i].ToString();
-        // One digit per value: Data "12345" with Sizes "23" decodes to 12 and 345.
-        sizesBuilder.Append(text.Length.ToString("0"));
+        // One hex digit per value: Data "12345" with Sizes "23" decodes to 12 and 345.
+        sizesBuilder.Append(text.Length.ToString("X"));
         dataBuilder.Append(text);
       }
       WriteAttribute("Sizes", sizesBuilder.ToString());

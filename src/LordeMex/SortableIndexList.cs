@@ -359,9 +359,7 @@ namespace LordeMex
       int index = 0;
       for (int candidate = 1; candidate < this.GetCount(); ++candidate)
       {
-        // Keeps the later item whenever the current one compares greater, so this finds the
-        // smallest under CompareItems.
-        if (this.CompareItems(index, candidate) > 0)
+        if (this.CompareItems(index, candidate) < 0)
           index = candidate;
       }
       return index;
@@ -372,7 +370,7 @@ namespace LordeMex
       int index = 0;
       for (int candidate = 1; candidate < this.GetCount(); ++candidate)
       {
-        if (this.CompareItems(index, candidate) < 0)
+        if (this.CompareItems(index, candidate) > 0)
           index = candidate;
       }
       return index;
