@@ -287,8 +287,8 @@ public sealed class CombinationSolver : SolverBase3 {
     }
 
     /// <summary>
-    /// A combination counts as dominated when some unmarked item exists and the first item's score
-    /// is at least the sum of the combination's two last items. Such an item could take their place
+    /// A combination counts as dominated when the first unmarked item's score is at least the sum
+    /// of the combination's two last items. Such an item could take their place
     /// and leave the same or less free space.
     /// </summary>
     private bool IsDominated(IntList items)
@@ -305,7 +305,7 @@ public sealed class CombinationSolver : SolverBase3 {
             // earlier mark in one step.
             if (this.marks.Get(index) < this.stamp)
             {
-                return this.indexSet.GetScores().Get(this.indexSet.GetFirstIndex()) >= twoSmallest;
+                return this.indexSet.GetScores().Get(index) >= twoSmallest;
             }
             index = this.indexSet.GetNext(index);
         }
@@ -689,7 +689,8 @@ public sealed class CombinationSolver : SolverBase3 {
     protected override void Solve()
     {
         // Optimal stays true on every early return, because each one occurs when the bounds have
-        // met or a step has proved the answer.
+        // met or a step has proved the answer. It is cleared before the branch search, which sets
+        // it again only when it reaches the lower bound.
         this.optimal = true;
         exactMode = true;
         this.SetLimit(20000);
@@ -747,6 +748,7 @@ public sealed class CombinationSolver : SolverBase3 {
             this.indexSet.SaveSnapshot();
             this.upperBound = this.altRangeSolver.UpperBound;
         }
+        this.optimal = false;
         if (this.UseBranchSearch())
         {
             this.BranchSearch();

@@ -92,12 +92,12 @@ public abstract class CuttingOptimizerBase
 	}
 
 	/// <summary>
-	/// Every stock needs a positive width and height. Otherwise waste and fit checks would divide
-	/// by zero or accept nothing.
+	/// There must be a stock, and every stock needs a positive width and height. Otherwise waste
+	/// and fit checks would divide by zero or accept nothing.
 	/// </summary>
 	protected virtual bool ValidateInput()
 	{
-		if (this.GetParts() == null || this.GetStocks() == null)
+		if (this.GetParts() == null || this.GetStocks() == null || this.GetStocks().GetCount() == 0)
 		{
 			return false;
 		}
@@ -516,7 +516,7 @@ public abstract class CuttingOptimizerBase
 				}
 				num2 = -1;
 			}
-			else if (sheet.GetLabel() != text || i - num2 == num)
+			else if (num2 == -1 || sheet.GetLabel() != text || i - num2 == num)
 			{
 				text = sheet.GetLabel();
 				if (num2 != -1)

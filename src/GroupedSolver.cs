@@ -110,20 +110,18 @@ public sealed class GroupedSolver : NestingOptimizer
 					size = 1;
 					width = nestPart.Width;
 					height = nestPart.Height;
+					area = nestPart.GetArea();
 				}
 				else
 				{
 					size = size + 1;
-					// The area is set only when a run grows past its first part, so single-part
-					// runs keep the area of an earlier run.
 					area = nestPart.GetArea();
 				}
 			}
 		}
 		if (size > 0)
 		{
-			// The final run is added without an area weight, unlike the runs above.
-			groups.Add(new Coordinate(start, size));
+			groups.Add(new Coordinate(start, size, area));
 			if (size > 1)
 			{
 				result = true;

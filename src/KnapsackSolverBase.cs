@@ -48,8 +48,8 @@ public abstract class KnapsackSolverBase
 	}
 
 	/// <summary>
-	/// True only when totalValue matches the selected sum and no unselected item is strictly
-	/// smaller than the leftover room.
+	/// True only when totalValue matches the selected sum within capacity and no unselected item
+	/// would still fit in the leftover room.
 	/// </summary>
 	public bool IsFeasible()
 	{
@@ -62,7 +62,7 @@ public abstract class KnapsackSolverBase
 				sum = sum + items.Get(index);
 			}
 		}
-		if (totalValue != sum)
+		if (totalValue != sum || sum > capacity)
 		{
 			bool result;
 			result = false;
@@ -72,7 +72,7 @@ public abstract class KnapsackSolverBase
 		sum = capacity - sum;
 		for (index = 0; index < itemCount; index++)
 		{
-			if (!selected[index] && items.Get(index) < sum)
+			if (!selected[index] && items.Get(index) <= sum)
 			{
 				bool result;
 				result = false;

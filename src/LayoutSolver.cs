@@ -90,9 +90,9 @@ public sealed class LayoutSolver : SolverBase
 	}
 	/// <summary>
 	/// Skips a repeat of the previous part's size once its run has used up the remaining length.
-	/// The assignment to remaining only changes the local copy and is never seen by the caller.
+	/// A new size resets the caller's remaining to the whole length.
 	/// </summary>
-	private bool IsNewSize(NestPart part, int length, int remaining, ref int lastWidth, ref int lastHeight, bool vertical)
+	private bool IsNewSize(NestPart part, int length, ref int remaining, ref int lastWidth, ref int lastHeight, bool vertical)
 	{
 		if (part.Height == lastHeight && part.Width == lastWidth)
 		{
@@ -104,8 +104,8 @@ public sealed class LayoutSolver : SolverBase
 		return true;
 	}
 	/// <summary>
-	/// Builds the rotated option and keeps whichever of it and best scores higher, releasing the
-	/// other's usage. If candidate wins, best is not reassigned.
+	/// Builds the rotated option and keeps whichever of it and best leaves less free area (the lower
+	/// cost score), releasing the other's usage. If candidate wins, it becomes best.
 	/// </summary>
 	private void PlaceRotated(int depth, int index, int height, int width, ref TreeNode best, ref TreeNode candidate, bool vertical)
 	{
@@ -259,7 +259,7 @@ public sealed class LayoutSolver : SolverBase
 						int restWidth = width - candidatePart.Width;
 						// A gap narrower than the kerf cannot hold a cut, so that placement is
 						// skipped.
-						if (restWidth < this.kerf || !this.IsNewSize(candidatePart, free, remaining, ref lastWidth, ref lastHeight, true))
+						if (restWidth < this.kerf || !this.IsNewSize(candidatePart, free, ref remaining, ref lastWidth, ref lastHeight, true))
 						{
 							continue;
 						}
@@ -269,7 +269,7 @@ public sealed class LayoutSolver : SolverBase
 					if (candidatePart.CanRotate() && candidatePart.Width <= free && candidatePart.Height <= width)
 					{
 						int rotatedRestWidth = width - candidatePart.Height;
-						if (rotatedRestWidth >= this.kerf && this.IsNewSize(candidatePart, free, remaining, ref lastWidth, ref lastHeight, false))
+						if (rotatedRestWidth >= this.kerf && this.IsNewSize(candidatePart, free, ref remaining, ref lastWidth, ref lastHeight, false))
 						{
 							TreeNode rotated = null;
 							this.PlaceRotated(depth, k, candidatePart.Width, rotatedRestWidth, ref node, ref rotated, false);
@@ -403,7 +403,7 @@ public sealed class LayoutSolver : SolverBase
 					if (candidatePart.Height < height && candidatePart.Width <= free)
 					{
 						int restHeight = height - candidatePart.Height;
-						if (restHeight < this.kerf || !this.IsNewSize(candidatePart, free, remaining, ref lastWidth, ref lastHeight, false))
+						if (restHeight < this.kerf || !this.IsNewSize(candidatePart, free, ref remaining, ref lastWidth, ref lastHeight, false))
 						{
 							continue;
 						}
@@ -413,7 +413,7 @@ public sealed class LayoutSolver : SolverBase
 					if (candidatePart.CanRotate() && candidatePart.Width <= height && candidatePart.Height <= free)
 					{
 						int rotatedRestHeight = height - candidatePart.Width;
-						if (rotatedRestHeight >= this.kerf && this.IsNewSize(candidatePart, free, remaining, ref lastWidth, ref lastHeight, true))
+						if (rotatedRestHeight >= this.kerf && this.IsNewSize(candidatePart, free, ref remaining, ref lastWidth, ref lastHeight, true))
 						{
 							TreeNode rotated = null;
 							this.PlaceRotated(depth, k, rotatedRestHeight, candidatePart.Height, ref node, ref rotated, true);
@@ -704,14 +704,14 @@ public sealed class LayoutSolver : SolverBase
 		int selected = this.SolveSelection(length);
 		// If the leftover is positive but thinner than the kerf, it solves again with one kerf
 		// less, so the trailing free space, if any, is at least one kerf wide.
-		if (this.kerf > 0 && length - selected < this.kerf)
+		if (this.kerf > 0 && length > selected && length - selected < this.kerf)
 		{
 			selected = this.SolveSelection(length - this.kerf);
 		}
 		used = selected;
 		TreeNode[] kept = new TreeNode[this.selection.Length];
-		// Releases the usage of parts that were not selected. Kept nodes are collected in reverse,
-		// then added back so the original order is restored.
+		// Releases the usage of parts that were not selected. Kept nodes stay at their own index,
+		// then are added back in the original order.
 		for (int i = this.selection.Length - 1; i >= 0; i--)
 		{
 			if (!this.selection[i])
@@ -725,7 +725,7 @@ public sealed class LayoutSolver : SolverBase
 			}
 		}
 		this.chainNodes.Clear();
-		for (int i = this.selection.Length - 1; i >= 0; i--)
+		for (int i = 0; i < this.selection.Length; i++)
 		{
 			if (kept[i] != null)
 			{

@@ -66,8 +66,9 @@ public sealed class LoadDispatcher : SolverBase
     private void BalancePair(int index)
     {
         int maxSecondRows = this.rowCounts.Get(index + 1);
-        int firstPerRow = this.sheetWidth / this.widths.Get(index);
-        int secondPerRow = this.sheetWidth / this.widths.Get(index + 1);
+        // Per-row counts as PlanRows left them, with a too-thin remainder already dropped.
+        int firstPerRow = (this.sheetWidth - this.rowWaste.Get(index)) / this.widths.Get(index);
+        int secondPerRow = (this.sheetWidth - this.rowWaste.Get(index + 1)) / this.widths.Get(index + 1);
         int bestSecondRows = 0;
         int bestFirstRows = 0;
         // Starts from the whole sheetHeight by sheetWidth area, so any real split scores lower than it.
@@ -75,7 +76,7 @@ public sealed class LoadDispatcher : SolverBase
         int pairTotal = this.remainingQuantities.Get(index / 2);
         int secondHeight = this.heights.Get(index + 1);
         int firstHeight = this.heights.Get(index);
-        for (int secondRows = 0; secondRows <= maxSecondRows; secondRows++)
+        for (int secondRows = 0; secondRows <= maxSecondRows && secondRows * secondPerRow <= pairTotal; secondRows++)
         {
             int waste = this.rowWaste.Get(index + 1) * secondHeight * secondRows;
             int remaining = pairTotal - secondRows * secondPerRow;
@@ -180,10 +181,11 @@ public sealed class LoadDispatcher : SolverBase
         }
         solver.Run();
         // If the gap left after selection is nonzero but narrower than kerf, the capacity is
-        // lowered by kerf; the solver is not run again afterwards.
-        if (this.kerf > 0 && solver.GetCapacity() - solver.GetSelectedSum() < this.kerf)
+        // lowered by kerf and the solver runs again.
+        if (this.kerf > 0 && solver.GetCapacity() > solver.GetSelectedSum() && solver.GetCapacity() - solver.GetSelectedSum() < this.kerf)
         {
             solver.SetCapacity(this.sheetHeight - this.kerf);
+            solver.Run();
         }
         IntList selected = new IntList();
         for (int k = 0; k < solver.GetItemCount(); k++)

@@ -361,10 +361,11 @@ public class NestingOptimizer : NestingSolver
         workers[workerIndex].isSecondary = IsNestingEnabled();
         workers[workerIndex].skipSplit = uniformWidth;
         // activeFacade follows whichever worker last passed CanRun. With two threads this is the
-        // mirrored worker when it is allowed to run.
+        // mirrored worker when it is allowed to run. The placement context follows it.
         if (workers[workerIndex].CanRun())
         {
             activeFacade = workers[workerIndex].facade;
+            placementContext.SetFacade(activeFacade);
         }
         if (threadCount > 1)
         {
@@ -710,7 +711,7 @@ public class NestingOptimizer : NestingSolver
     /// <summary>
     /// Works on a deep copy. It drops each entry's last item when that item weighs below
     /// ToolSpacing, then refills. The copy is kept only when it places everything at a lower total
-    /// weight. Afterwards the source's placements are reapplied.
+    /// weight. Afterwards the copy's placements are released and the source's reapplied.
     /// </summary>
     private void TryImproveCandidate(int index, int step, IntList starts, NestingOptimizer.PlacementCandidate source, ref double bestTotal)
     {
@@ -737,6 +738,7 @@ public class NestingOptimizer : NestingSolver
             candidates.Add(copy);
             bestTotal = copy.GetTotalWeight();
         }
+        ApplyCandidate(copy, false);
         ApplyCandidate(source, true);
     }
 

@@ -161,7 +161,7 @@ public sealed class RandomizedSearchSolver : KnapsackSolverBase
 		attempt = 0;
 		while (attempt < chosen.GetCount())
 		{
-			slot = random.Next(chosen.GetCount() - 1);
+			slot = random.Next(chosen.GetCount());
 			item = chosen.Get(slot);
 			replacement = FindReplacement(items.Get(item));
 			if (replacement != -1)

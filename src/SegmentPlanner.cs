@@ -293,7 +293,7 @@ public sealed class SegmentPlanner : PlacementListBase
 		this.spareList.SetCount(0);
 		for (int i = 0; i < this.ItemCount; i++)
 		{
-			if (this.ItemSourceIndices[i] == -1 && this.FitsSize(this.itemSizes.Get(i), size, exact) && (this.eligibleItems[i] || !eligibleOnly))
+			if (this.ItemSourceIndices[i] == -1 && !this.placedItems[i] && this.FitsSize(this.itemSizes.Get(i), size, exact) && (this.eligibleItems[i] || !eligibleOnly))
 			{
 				this.candidateWeights.Add((int)this.itemAreas[i]);
 				this.candidateLengths.Add(this.ItemCosts.Get(i));
@@ -305,10 +305,11 @@ public sealed class SegmentPlanner : PlacementListBase
 		this.GetFacade().GetNester().GetCover().SetValues(this.candidateWeights);
 		this.GetFacade().GetNester().GetCover().Run();
 		// When the chosen total comes within GetKerf() of the capacity without filling it, the
-		// capacity is lowered by GetKerf() so the leftover stays usable.
-		if (this.GetFacade().GetNester().GetCover().GetSelectedSum() > capacity - this.GetKerf())
+		// capacity is lowered by GetKerf() and the cover runs again, so the leftover stays usable.
+		if (this.GetFacade().GetNester().GetCover().GetSelectedSum() > capacity - this.GetKerf() && this.GetFacade().GetNester().GetCover().GetSelectedSum() < capacity)
 		{
 			this.GetFacade().GetNester().GetCover().SetCapacity(capacity - this.GetKerf());
+			this.GetFacade().GetNester().GetCover().Run();
 		}
 		selection.SetCount(0);
 		double total = 0.0;
@@ -518,7 +519,7 @@ public sealed class SegmentPlanner : PlacementListBase
 	{
 		for (int i = 0; i < this.ItemCount; i++)
 		{
-			if (this.ItemSourceIndices[i] == -1)
+			if (this.ItemSourceIndices[i] == -1 && !this.placedItems[i])
 			{
 				ChainNode strip = null;
 				int usedLength = this.BuildStrip(this.itemSizes.Get(i), ref strip);

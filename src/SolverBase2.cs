@@ -45,7 +45,7 @@ public abstract class SolverBase2
         sum = this.capacity - sum;
         for (int i = 0; i < this.itemCount; i++)
         {
-            if (!this.selection[i] && this.weights.Get(i) < sum)
+            if (!this.selection[i] && this.weights.Get(i) <= sum)
             {
                 return false;
             }

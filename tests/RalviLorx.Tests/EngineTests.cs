@@ -67,6 +67,21 @@ public class EngineTests
         return engine;
     }
 
+    /// <summary>
+    /// Parts that fill four 2000x1000 sheets, the fewest their area allows.
+    /// </summary>
+    private static CutEngine FourSheetJob()
+    {
+        CutEngine engine = new CutEngine();
+        engine.UseLayoutMinimization = true;
+        engine.AddPart(750, 410, 9, false);
+        engine.AddPart(100, 470, 5, true);
+        engine.AddPart(540, 520, 8, true);
+        engine.AddPart(420, 560, 5, true);
+        engine.AddSheet(2000, 1000, 8);
+        return engine;
+    }
+
     private static Result AssertAllPlaced(CutEngine engine, string message)
     {
         Assert.Equal(string.Empty, message);
@@ -140,6 +155,10 @@ public class EngineTests
         roomy.AddSheet(2000, 1000, 10);
         AssertAllPlaced(roomy, roomy.GuillotineSheet());
 
+        CutEngine full = FourSheetJob();
+        AssertAllPlaced(full, full.GuillotineSheet());
+        Assert.Equal(4, full.UsedSheetCount);
+
         CutEngine tooLarge = SheetJob();
         tooLarge.AddPart(2500, 1200, false);
         Assert.NotEqual(string.Empty, tooLarge.GuillotineSheet());
@@ -168,6 +187,10 @@ public class EngineTests
         roomy.AddSheet(2000, 1000, 10);
         result = AssertAllPlaced(roomy, run(roomy));
         LayoutAssert.CutsSeparate(result.Cuts, result.Parts);
+
+        CutEngine full = FourSheetJob();
+        AssertAllPlaced(full, run(full));
+        Assert.Equal(4, full.UsedSheetCount);
     }
 
     [Fact]
@@ -421,6 +444,15 @@ public class EngineTests
         engine.WastePartMode = 0;
         result = AssertAllPlaced(engine, engine.GuillotineSheet());
         Assert.True(ReadRemnants(engine, result) < 100);
+
+        // Parts that fill a sheet exactly leave no remnant to keep, so one sheet holds them all.
+        CutEngine exact = new CutEngine();
+        exact.SawWidth = 4;
+        exact.WasteSizeMin = 50;
+        exact.AddPart(497, 247, 16, false);
+        exact.AddSheet(2000, 1000, 4);
+        AssertAllPlaced(exact, exact.GuillotineSheet());
+        Assert.Equal(1, exact.UsedSheetCount);
     }
 
     [Fact]

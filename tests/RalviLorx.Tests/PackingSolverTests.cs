@@ -8,6 +8,12 @@ public class PackingSolverTests
     /// </summary>
     private static int Pack(int capacity, int[] sizes)
     {
+        bool optimal;
+        return Pack(capacity, sizes, out optimal);
+    }
+
+    private static int Pack(int capacity, int[] sizes, out bool optimal)
+    {
         OrderedIndexSet set = new OrderedIndexSet(capacity);
         foreach (int size in sizes)
         {
@@ -17,6 +23,7 @@ public class PackingSolverTests
         solver.indexSet = set;
         set.SyncWeights();
         solver.Run();
+        optimal = solver.IsOptimal();
         set.CommitPending();
         int[] loads = new int[set.GetWeightCount()];
         for (int i = 0; i < sizes.Length; i++)
@@ -86,6 +93,12 @@ public class PackingSolverTests
             Assert.True(bound.GetBound() <= optimum, $"bound {bound.GetBound()} over optimum {optimum} for {string.Join(",", sizes)}");
             Assert.Equal(optimum, Pack(100, sizes));
         }
+
+        // The branch search gives up on these before it reaches the optimum of 5 bins, and says so.
+        int[] hard = { 50, 23, 48, 25, 50, 56, 19, 16, 49, 28, 20, 32, 59, 22 };
+        bool optimal;
+        int bins = Pack(100, hard, out optimal);
+        Assert.True(bins == Optimum(100, hard) || !optimal, $"{bins} bins reported optimal");
     }
 
     private static IntList List(params int[] values)

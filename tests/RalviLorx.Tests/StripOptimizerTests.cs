@@ -52,7 +52,7 @@ public class StripOptimizerTests
     }
 
     [Fact]
-    public void PartLargerThanEverySheetIsReported()
+    public void PartLargerThanEverySheetOrNoSheetIsReported()
     {
         XmlTextStore task = new XmlTextStore();
         task.SetCuttingMethod(1);
@@ -63,5 +63,9 @@ public class StripOptimizerTests
 
         Assert.False(packer.Optimize());
         Assert.Contains("huge", packer.GetErrorMessage());
+
+        SheetPacker noSheet = Prepare(task, new CapacityRule(), new SeriesList(0, 0));
+        noSheet.SetStocks(new SeriesList(0, 0));
+        Assert.False(noSheet.Optimize());
     }
 }
