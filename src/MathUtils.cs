@@ -179,7 +179,7 @@ public sealed class MathUtils {
     // stays 3.
     double fraction = (whole - scaled) * 10;
     if (fraction != 0) {
-      if (fraction > 5) {
+      if (fraction >= 5) {
         fraction = 5;
       }
       else {

@@ -47,6 +47,7 @@ public class CollectionTests
         Assert.Equal(2.0, MathUtils.FloorToHalfStep(2.1, 0), 9);
         Assert.Equal(2.5, MathUtils.FloorToHalfStep(2.7, 0), 9);
         Assert.Equal(2.5, MathUtils.CeilingToHalfStep(2.3, 0), 9);
+        Assert.Equal(2.5, MathUtils.CeilingToHalfStep(2.5, 0), 9);
         Assert.Equal(3.0, MathUtils.CeilingToHalfStep(2.7, 0), 9);
     }
 
