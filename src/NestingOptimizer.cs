@@ -267,16 +267,16 @@ public class NestingOptimizer : NestingSolver
     {
         group.GetWeights().SetCount(group.Count());
         ChainNode node;
-        double num, num2;
+        double chainArea, freeArea;
         for (int i = 0; i < group.Count(); i++)
         {
             node = group.GetItem(i);
-            num = activeFacade.GetNester().GetCostModel().GetChainArea(node);
-            num2 = activeFacade.GetNester().GetCostModel().GetFreeArea(node);
-            // Weight is the fraction num / (num + num2), between 0 and 1 when both are
-            // nonnegative. For example, 3 / (3 + 1) = 0.75. Trimming and improvement compare
-            // against it.
-            group.GetWeights().Set(i, num / (num + num2));
+            chainArea = activeFacade.GetNester().GetCostModel().GetChainArea(node);
+            freeArea = activeFacade.GetNester().GetCostModel().GetFreeArea(node);
+            // Weight is the fraction chainArea / (chainArea + freeArea), between 0 and 1 when
+            // both are nonnegative. For example, 3 / (3 + 1) = 0.75. Trimming and improvement
+            // compare against it.
+            group.GetWeights().Set(i, chainArea / (chainArea + freeArea));
         }
     }
 
@@ -981,26 +981,26 @@ public class NestingOptimizer : NestingSolver
         {
             DoubleList weights = new DoubleList();
             weights.SetCount(group.Count());
-            int num = 0;
-            for (; num < weights.GetCount(); num++)
+            int i = 0;
+            for (; i < weights.GetCount(); i++)
             {
-                weights.Set(num, this.facade.GetNester().GetCostModel().GetChainArea(group.GetItem(num)));
+                weights.Set(i, this.facade.GetNester().GetCostModel().GetChainArea(group.GetItem(i)));
             }
-            double num2 = weights.Get(0);
+            double firstWeight = weights.Get(0);
             // Uses the second-to-last weight, so at least two items are needed. Items after the
             // first that fall below (first + that) / 1.85 are removed.
-            double num3 = weights.Get(weights.GetCount() - 2);
-            double num4 = (num3 + num2) / 1.85;
-            int num5 = group.Count();
-            num = 1;
-            for (; num < weights.GetCount(); num++)
+            double secondLastWeight = weights.Get(weights.GetCount() - 2);
+            double threshold = (secondLastWeight + firstWeight) / 1.85;
+            int keepCount = group.Count();
+            i = 1;
+            for (; i < weights.GetCount(); i++)
             {
-                if (weights.Get(num) < num4)
+                if (weights.Get(i) < threshold)
                 {
-                    num5--;
+                    keepCount--;
                 }
             }
-            this.facade.TrimPlacements(group, num5);
+            this.facade.TrimPlacements(group, keepCount);
         }
 
         private void ReleaseGroups()
@@ -1022,43 +1022,43 @@ public class NestingOptimizer : NestingSolver
             // Mirrored and not-mirrored are passed as opposites, and the split pass below swaps
             // them to get the other orientation.
             this.facade.CanFit(this.stockIndex, this.pairIndex, this.sheetIndex, mirrored, !mirrored, false);
-            SegmentList gclass = this.facade.GetNester().GetSegments();
-            this.facade.ApplyParts(gclass);
-            int num8 = Math.Min(gclass.Count(), last - first + 1);
-            if (num8 <= 0)
+            SegmentList segments = this.facade.GetNester().GetSegments();
+            this.facade.ApplyParts(segments);
+            int count = Math.Min(segments.Count(), last - first + 1);
+            if (count <= 0)
             {
                 return;
             }
-            int num12 = 0;
-            this.facade.TrimPlacements(gclass, num8);
+            int splitCount = 0;
+            this.facade.TrimPlacements(segments, count);
 
-            if (num8 > 0)
+            if (count > 0)
             {
-                this.PlanSegments(gclass);
-                SegmentList gclass56 = gclass.Clone();
-                gclass56.SetMarked(true);
-                GetGroups().Add(gclass56);
+                this.PlanSegments(segments);
+                SegmentList group = segments.Clone();
+                group.SetMarked(true);
+                GetGroups().Add(group);
 
-                SegmentList gclass56_2 = null;
-                if (gclass56.Count() >= 2)
+                SegmentList splitGroup = null;
+                if (group.Count() >= 2)
                 {
                     if (split)
                     {
-                        gclass56_2 = gclass56.Clone();
-                        this.TrimToAverage(gclass56_2);
+                        splitGroup = group.Clone();
+                        this.TrimToAverage(splitGroup);
                         this.facade.CanFit(this.stockIndex, this.pairIndex, this.sheetIndex, !mirrored, mirrored, false);
-                        gclass = this.facade.GetNester().GetSegments();
-                        if (gclass.Count() > 0)
+                        segments = this.facade.GetNester().GetSegments();
+                        if (segments.Count() > 0)
                         {
-                            this.facade.ApplyParts(gclass);
-                            for (int i = 0; i < gclass.Count(); i++)
+                            this.facade.ApplyParts(segments);
+                            for (int i = 0; i < segments.Count(); i++)
                             {
-                                gclass56_2.Append(gclass.GetItem(i).Clone());
+                                splitGroup.Append(segments.GetItem(i).Clone());
                             }
-                            num12 = Math.Min(gclass56_2.Count(), last - first + 1);
-                            this.facade.TrimPlacements(gclass56_2, num12);
-                            GetGroups().Add(gclass56_2);
-                            this.PlanSegments(gclass56_2);
+                            splitCount = Math.Min(splitGroup.Count(), last - first + 1);
+                            this.facade.TrimPlacements(splitGroup, splitCount);
+                            GetGroups().Add(splitGroup);
+                            this.PlanSegments(splitGroup);
                         }
                     }
                 }
