@@ -570,7 +570,7 @@ public sealed class CombinationSolver : SolverBase3 {
         int index = this.indexSet.GetFirstIndex();
         while (index != -1)
         {
-            sum += (double)this.indexSet.GetScores().Get(index);
+            sum += this.indexSet.GetScores().Get(index);
             index = this.indexSet.GetNext(index);
         }
         sum = System.Math.Ceiling(sum / this.indexSet.GetCapacity());
@@ -701,7 +701,7 @@ public sealed class CombinationSolver : SolverBase3 {
         {
             return;
         }
-        this.lowerBound = (int)System.Math.Ceiling((double)this.totalWeight / (double)this.indexSet.GetCapacity());
+        this.lowerBound = (int)System.Math.Ceiling(this.totalWeight / (double)this.indexSet.GetCapacity());
         this.boundCalculator.Run();
         this.lowerBound = System.Math.Max(this.lowerBound, this.boundCalculator.GetBound());
         this.reduction.Run();

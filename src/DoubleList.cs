@@ -64,7 +64,7 @@ public sealed class DoubleList : SortableIndexList
             IntList intList = (IntList)source;
             for (int i = 0; i < source.GetCount(); i++)
             {
-                this.Values[i] = (double)intList.Values[i];
+                this.Values[i] = intList.Values[i];
             }
             return;
         }
@@ -73,7 +73,7 @@ public sealed class DoubleList : SortableIndexList
             FloatList floatList = (FloatList)source;
             for (int i = 0; i < source.GetCount(); i++)
             {
-                this.Values[i] = (double)floatList.Values[i];
+                this.Values[i] = floatList.Values[i];
             }
             return;
         }
@@ -106,7 +106,7 @@ public sealed class DoubleList : SortableIndexList
             IntList intList = (IntList)source;
             for (int i = 0; i < source.GetCount(); i++)
             {
-                this.Values[i] = (double)intList.Values[indexes.Values[i]];
+                this.Values[i] = intList.Values[indexes.Values[i]];
             }
             return;
         }
@@ -115,7 +115,7 @@ public sealed class DoubleList : SortableIndexList
             FloatList floatList = (FloatList)source;
             for (int i = 0; i < source.GetCount(); i++)
             {
-                this.Values[i] = (double)floatList.Values[indexes.Values[i]];
+                this.Values[i] = floatList.Values[indexes.Values[i]];
             }
             return;
         }

@@ -53,7 +53,7 @@ public sealed class ExactSolver : SolverBase2
             half++;
         }
         // Holds 2^ceil(n/2) entries per half. For example, 13 items give 7 and 128 entries.
-        this.halfCount = (int)Math.Pow(2.0, (double)half);
+        this.halfCount = (int)Math.Pow(2.0, half);
         this.firstHalfMasks = new uint[this.halfCount];
         this.secondHalfMasks = new uint[this.halfCount];
         this.firstHalfSums.SetCount(this.halfCount);

@@ -64,7 +64,7 @@ public sealed class FloatList : SortableIndexList
             IntList intList = (IntList)source;
             for (int i = 0; i < source.GetCount(); i++)
             {
-                this.Values[i] = (float)intList.Values[i];
+                this.Values[i] = intList.Values[i];
             }
             return;
         }
@@ -106,7 +106,7 @@ public sealed class FloatList : SortableIndexList
             IntList intList = (IntList)source;
             for (int i = 0; i < source.GetCount(); i++)
             {
-                this.Values[i] = (float)intList.Values[indexes.Values[i]];
+                this.Values[i] = intList.Values[indexes.Values[i]];
             }
             return;
         }

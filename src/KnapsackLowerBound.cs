@@ -30,10 +30,10 @@ public sealed class KnapsackLowerBound : ChainSolverBase
         int item = this.indexSet.GetFirstIndex();
         while (item != -1)
         {
-            total += (double)this.indexSet.GetScores().Get(item);
+            total += this.indexSet.GetScores().Get(item);
             item = this.indexSet.GetNext(item);
         }
-        total /= (double)this.indexSet.GetCapacity();
+        total /= this.indexSet.GetCapacity();
         this.bound = (int)Math.Ceiling(total) + this.indexSet.GetWeightCount();
     }
 
@@ -86,7 +86,7 @@ public sealed class KnapsackLowerBound : ChainSolverBase
     /// </summary>
     private int EstimateBins(int sum)
     {
-        double bins = (double)(sum + this.pairedSum) / (double)this.indexSet.GetCapacity() - (double)this.pairedCount;
+        double bins = (sum + this.pairedSum) / (double)this.indexSet.GetCapacity() - this.pairedCount;
         bins = Math.Ceiling(bins);
         return this.largeCount + (int)bins;
     }

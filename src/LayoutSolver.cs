@@ -67,9 +67,9 @@ public sealed class LayoutSolver : SolverBase
 	private void EvaluateScore()
 	{
 		double usedArea = this.costModel.GetUsedArea();
-		double width = (double)this.sheetWidth;
-		double height = (double)this.sheetHeight;
-		double count = (double)this.candidateSegments.Count();
+		double width = this.sheetWidth;
+		double height = this.sheetHeight;
+		double count = this.candidateSegments.Count();
 		double score = usedArea / (width * height * count);
 		if (score > this.bestScore)
 		{
@@ -784,13 +784,13 @@ public sealed class LayoutSolver : SolverBase
 			if (vertical)
 			{
 				size = this.costModel.GetWidth(normalNode);
-				area = (double)size * (double)this.sheetHeight;
+				area = size * (double)this.sheetHeight;
 				normalNode.AttachChild(this.FillVertical(size, this.sheetHeight - this.costModel.GetHeight(normalNode), 0));
 			}
 			else
 			{
 				size = this.costModel.GetHeight(normalNode);
-				area = (double)size * (double)this.sheetWidth;
+				area = size * (double)this.sheetWidth;
 				normalNode.AttachChild(this.FillHorizontal(this.sheetWidth - this.costModel.GetWidth(normalNode), size, 0));
 			}
 			normalScore = this.costModel.GetArea(normalNode) / area;
@@ -804,13 +804,13 @@ public sealed class LayoutSolver : SolverBase
 			if (vertical)
 			{
 				size = this.costModel.GetWidth(rotatedNode);
-				area = (double)size * (double)this.sheetHeight;
+				area = size * (double)this.sheetHeight;
 				rotatedNode.AttachChild(this.FillVertical(size, this.sheetHeight - this.costModel.GetHeight(rotatedNode), 0));
 			}
 			else
 			{
 				size = this.costModel.GetHeight(rotatedNode);
-				area = (double)size * (double)this.sheetWidth;
+				area = size * (double)this.sheetWidth;
 				rotatedNode.AttachChild(this.FillHorizontal(this.sheetWidth - this.costModel.GetWidth(rotatedNode), size, 0));
 			}
 			rotatedScore = this.costModel.GetArea(rotatedNode) / area;

@@ -309,9 +309,9 @@ public sealed class MathUtils {
   //
   public static long Determinant2x2Long (int a11, int a12, int a21, int a22) {
 	    // Widening before multiplying keeps an int overflow out of the product.
-	    long  mainProduct = (long)(a11) * (long)(a22);
-    long  sideProduct = (long)(a12) * (long)(a21);
-    return (long)(mainProduct - sideProduct);
+	    long  mainProduct = a11 * (long)a22;
+    long  sideProduct = a12 * (long)a21;
+    return mainProduct - sideProduct;
   }
 
 

@@ -70,7 +70,7 @@ public sealed class NestPart
     /// </summary>
     public long GetArea()
     {
-        return (long) this.Width * (long) this.Height;
+        return this.Width * (long) this.Height;
     }
 
     public bool CanRotate()

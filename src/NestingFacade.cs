@@ -31,8 +31,8 @@ public sealed class NestingFacade
     public ChainNode FindFirstPlacement(int width, int height, int mode, bool allowRotation, bool strictOrder, bool useFinalStep)
     {
         if (this.RunLayout(width, height, mode, allowRotation, strictOrder, useFinalStep, true))
-            return this.layoutSolver.SegmentCount() > 0 ? this.layoutSolver.GetSegments().GetItem(0) : (ChainNode) null;
-        return (ChainNode) null;
+            return this.layoutSolver.SegmentCount() > 0 ? this.layoutSolver.GetSegments().GetItem(0) : null;
+        return null;
     }
 
     public void ApplyParts(SegmentList segments)

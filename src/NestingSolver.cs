@@ -37,7 +37,7 @@ public class NestingSolver : LineSolver
     protected void RecalculateStrip()
     {
         this.stripPartCount = (int) System.Math.Round(this.GetCurrentSheet().GetHeight() / this.precisionScale);
-        this.StripCapacity = (double) this.stripPartCount * (double) this.span;
+        this.StripCapacity = this.stripPartCount * (double) this.span;
     }
 
     /// <summary>
@@ -66,8 +66,8 @@ public class NestingSolver : LineSolver
     /// </summary>
     private void ShiftNode(RouteNode node)
     {
-        node.Start.Y -= (double) this.stripOffset;
-        node.End.Y -= (double) this.stripOffset;
+        node.Start.Y -= this.stripOffset;
+        node.End.Y -= this.stripOffset;
         if (node.GetFirstChild() != null)
             this.ShiftNode(node.GetFirstChild());
         if (node.GetSecondChild() == null)
@@ -83,7 +83,7 @@ public class NestingSolver : LineSolver
     {
         this.PlacedIndexes.SetCount(0);
         this.maxPlacedRight = 0;
-        double offsetY = (double) this.stripOffset * this.precisionScale;
+        double offsetY = this.stripOffset * this.precisionScale;
         // Parts and pieces share indexes, so Parts must hold at least as many entries as the piece
         // list.
         for (int index = 0; index < this.GetParts().GetCount(); ++index)
@@ -98,8 +98,8 @@ public class NestingSolver : LineSolver
                 // solver rotated the part, so both rotations are applied in this order.
                 if (this.initialStates[index] != line.IsRotated())
                     line.Rotate();
-                line.SetX((double) part.X * this.precisionScale);
-                line.SetY((double) part.Y * this.precisionScale - offsetY);
+                line.SetX(part.X * this.precisionScale);
+                line.SetY(part.Y * this.precisionScale - offsetY);
                 line.SetSheetIndex(this.GetCurrentStockIndex());
                 if (part.IsRotated())
                     line.Rotate();
@@ -126,9 +126,9 @@ public class NestingSolver : LineSolver
             return;
         // Height is stripLimit minus level, so a level at the strip top would yield a zero-height
         // piece; the caller only calls this when the level is below the limit.
-        CutLine line = new CutLine((double) this.span * this.precisionScale, (double) (this.stripLimit - level) * this.precisionScale);
-        line.SetX((double) this.GetStartBound() * this.precisionScale);
-        line.SetY((double) (level - this.stripOffset) * this.precisionScale);
+        CutLine line = new CutLine(this.span * this.precisionScale, (this.stripLimit - level) * this.precisionScale);
+        line.SetX(this.GetStartBound() * this.precisionScale);
+        line.SetY((level - this.stripOffset) * this.precisionScale);
         line.SetSheetIndex(this.GetCurrentStockIndex());
         line.SetIsWaste(true);
         this.GetWastePieces().Add(line);
@@ -220,7 +220,7 @@ public class NestingSolver : LineSolver
             this.CommitRow();
             if (this.maxPlacedRight > this.bestExtent)
                 this.bestExtent = this.maxPlacedRight;
-            this.RecordRowPieces(this.GetCurrentStockIndex(), (double) this.stripOffset * this.precisionScale);
+            this.RecordRowPieces(this.GetCurrentStockIndex(), this.stripOffset * this.precisionScale);
             this.RebuildProfile();
             this.CloseRow();
             this.FillProfile(this.CurrentLevel);
@@ -228,9 +228,9 @@ public class NestingSolver : LineSolver
             if (this.PlacedCount > 0 && remaining > 0)
             {
                 node.Start.X = this.GetStartBound();
-                node.Start.Y = (double) this.CurrentLevel;
+                node.Start.Y = this.CurrentLevel;
                 node.End.X = this.GetEndBound();
-                node.End.Y = (double) this.CurrentLevel;
+                node.End.Y = this.CurrentLevel;
                 node.SetSecondChild(new RouteNode());
                 node = node.GetSecondChild();
             }
@@ -415,7 +415,7 @@ public class NestingSolver : LineSolver
             }
             if (!flag)
             {
-                this.ErrorMessage = string.Format("Part {0} cannot be placed because it exceeds the sheet size", (object) line.GetName());
+                this.ErrorMessage = string.Format("Part {0} cannot be placed because it exceeds the sheet size", line.GetName());
                 return false;
             }
         }

@@ -63,7 +63,7 @@ public class Piece
 	/// </summary>
 	public void RoundDimensions(int digits, ref int roundedHeight, ref int roundedWidth)
 	{
-		double factor = Math.Pow(10.0, (double)digits);
+		double factor = Math.Pow(10.0, digits);
 		roundedHeight = (int)Math.Round(GetHeight() * factor);
 		roundedWidth = (int)Math.Round(GetWidth() * factor);
 	}

@@ -46,7 +46,7 @@ public class PlacementListBase : CostModel
                     ChainNode skipped = node;
                     node = node.Next;
                     if (detach)
-                        skipped.Next = (ChainNode) null;
+                        skipped.Next = null;
                 }
                 else
                 {
@@ -54,7 +54,7 @@ public class PlacementListBase : CostModel
                     this.ItemSourceIndices[position] = index;
                     node = node.Next;
                     if (detach)
-                        this.ItemNodes[position].Next = (ChainNode) null;
+                        this.ItemNodes[position].Next = null;
                     ++position;
                 }
             }
@@ -104,7 +104,7 @@ public class PlacementListBase : CostModel
             this.ItemNodes[itemIndex - 1].Next = node.Next;
         else
             this.Segments.SetItem(index, node.Next);
-        node.Next = (ChainNode) null;
+        node.Next = null;
         this.UpdateSheetLoad(index, this.SheetLoads.Get(index) + this.ItemCosts.Get(itemIndex));
     }
 
@@ -134,7 +134,7 @@ public class PlacementListBase : CostModel
                 previous = previous.Next;
         }
         else
-            previous = (ChainNode) null;
+            previous = null;
         if (last.Tree.CheckFlag())
         {
             if (load > 0)
@@ -146,7 +146,7 @@ public class PlacementListBase : CostModel
                     filler.SetSecondValue(load);
             }
             else if (previous != null)
-                previous.Next = (ChainNode) null;
+                previous.Next = null;
         }
         else if (load > 0)
         {
@@ -155,9 +155,9 @@ public class PlacementListBase : CostModel
             previous = last;
             last = last.Next;
             if (last.IsVertical)
-                last.Tree = (TreeNode) new SwappableTreeNode(load, this.GetNodeHeight(previous));
+                last.Tree = new SwappableTreeNode(load, this.GetNodeHeight(previous));
             else
-                last.Tree = (TreeNode) new SwappableTreeNode(this.GetNodeWidth(previous), load);
+                last.Tree = new SwappableTreeNode(this.GetNodeWidth(previous), load);
         }
         this.SheetLoads.Set(segmentIndex, load);
     }

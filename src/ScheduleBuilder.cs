@@ -130,7 +130,7 @@ public sealed class ScheduleBuilder : StockCutter
     this.preferredMode = mode;
     this.BuildLayout();
     this.ImproveByRotation();
-    if ((double) this.maxExtent * this.precisionScale >= this.GetCurrentSheet().GetHeight())
+    if (this.maxExtent * this.precisionScale >= this.GetCurrentSheet().GetHeight())
       return;
     this.ApplyResults();
   }

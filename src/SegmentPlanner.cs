@@ -217,7 +217,7 @@ public sealed class SegmentPlanner : PlacementListBase
 				this.itemSizes.Set(i, this.GetNodeWidth(this.ItemNodes[i]));
 			}
 			this.ItemSourceIndices[i] = -1;
-			double area = (double)this.itemSizes.Get(i) * (double)this.ItemCosts.Get(i);
+			double area = this.itemSizes.Get(i) * (double)this.ItemCosts.Get(i);
 			this.itemAreas[i] = area;
 			if (this.areaScale > area)
 			{
@@ -319,7 +319,7 @@ public sealed class SegmentPlanner : PlacementListBase
 			{
 				int itemIndex = this.spareList.Get(i);
 				selection.Add(itemIndex);
-				total += (double)this.itemSizes.Get(itemIndex) * (double)this.ItemCosts.Get(itemIndex);
+				total += this.itemSizes.Get(itemIndex) * (double)this.ItemCosts.Get(itemIndex);
 			}
 		}
 		// For non-exact strips a ready-made chain is tried too, and it replaces the item selection
@@ -336,12 +336,12 @@ public sealed class SegmentPlanner : PlacementListBase
 					selection.SetCount(0);
 					// Both returns scale the covered area by size over capacity, so scores from
 					// differently shaped strips can be compared.
-					return candidateArea / (double)capacity * (double)size;
+					return candidateArea / capacity * size;
 				}
 			}
 		}
 		chain = null;
-		return total / (double)capacity * (double)size;
+		return total / capacity * size;
 	}
 
 	private int BuildStrip(int size, ref ChainNode chain)

@@ -58,7 +58,7 @@ public sealed class SeriesList : Piece {
       RouteGroup item = GetItem(i);
       item.SetCanRotate(false);
       item.SetLabel("");
-      item.SetTotalLength((double)0);
+      item.SetTotalLength(0);
     }
   }
 

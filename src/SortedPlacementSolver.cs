@@ -14,7 +14,7 @@ public sealed class SortedPlacementSolver : SolverBase2
     private KnapsackSolverBase knapsackSolver;
     private DoubleList ratios = new DoubleList();
     private BitArray maxRatioFlags = new BitArray(1);
-    private SolverBase2 generalSolver = (SolverBase2) new GeneralKnapsackSolver();
+    private SolverBase2 generalSolver = new GeneralKnapsackSolver();
 
     private void ComputeRatios()
     {
@@ -25,9 +25,9 @@ public sealed class SortedPlacementSolver : SolverBase2
         {
             double ratio;
             if (this.weights.Get(index) != 0)
-                ratio = (double) this.values.Get(index) / (double) this.weights.Get(index);
+                ratio = this.values.Get(index) / (double) this.weights.Get(index);
             else
-                ratio = (double) int.MaxValue;
+                ratio = int.MaxValue;
             this.ratios.Set(index, ratio);
             if (ratio > this.maxRatio)
                 this.maxRatio = ratio;
@@ -67,7 +67,7 @@ public sealed class SortedPlacementSolver : SolverBase2
                 if (this.selection[index])
                     this.bestValue += this.values.Get(index);
             }
-            this.knapsackSolver = (KnapsackSolverBase) null;
+            this.knapsackSolver = null;
         }
         else
         {

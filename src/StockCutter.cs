@@ -292,7 +292,7 @@ public partial class StockCutter : CuttingOptimizerBase {
 		int i;
 		for (i = 0; i < positions.GetCount(); i++) {
 			if (positions.Get(i) > position) {
-				next = (Int32)positions.Get(i);
+				next = positions.Get(i);
 				break;
 			}
 		}
@@ -419,11 +419,11 @@ public partial class StockCutter : CuttingOptimizerBase {
 			if (i == groupStarts.GetCount() - 1) {
 				ny = this.nestParts.Length;
 			} else {
-				ny = (int)groupStarts.Get(i + 1);
+				ny = groupStarts.Get(i + 1);
 			}
 
 			sum = 0;
-			for (int j = (int)groupStarts.Get(i); j < ny; j++) {
+			for (int j = groupStarts.Get(i); j < ny; j++) {
 				if (!this.nestParts[j].Placed) {
 					sum++;
 				}

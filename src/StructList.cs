@@ -79,7 +79,7 @@ public sealed class StructList : SortableIndexList
             IntList intList = (IntList)source;
             for (int i = 0; i < source.GetCount(); i++)
             {
-                this.Values[i].X = (double)intList.Values[i];
+                this.Values[i].X = intList.Values[i];
                 this.Values[i].Y = this.Values[i].X;
             }
             return;
@@ -89,7 +89,7 @@ public sealed class StructList : SortableIndexList
             FloatList floatList = (FloatList)source;
             for (int i = 0; i < source.GetCount(); i++)
             {
-                this.Values[i].X = (double)floatList.Values[i];
+                this.Values[i].X = floatList.Values[i];
                 this.Values[i].Y = this.Values[i].X;
             }
             return;
@@ -125,7 +125,7 @@ public sealed class StructList : SortableIndexList
             IntList intList = (IntList)source;
             for (int i = 0; i < source.GetCount(); i++)
             {
-                this.Values[i].X = (double)intList.Values[indexes.Values[i]];
+                this.Values[i].X = intList.Values[indexes.Values[i]];
                 this.Values[i].Y = this.Values[i].X;
             }
             return;
@@ -135,7 +135,7 @@ public sealed class StructList : SortableIndexList
             FloatList floatList = (FloatList)source;
             for (int i = 0; i < source.GetCount(); i++)
             {
-                this.Values[i].X = (double)floatList.Values[indexes.Values[i]];
+                this.Values[i].X = floatList.Values[indexes.Values[i]];
                 this.Values[i].Y = this.Values[i].X;
             }
             return;

@@ -22,14 +22,14 @@ public sealed class UnitCategory
 	/// </summary>
 	private int GetSlot(ushort code)
 	{
-		return (int)(code - this.GetBaseCode());
+		return code - this.GetBaseCode();
 	}
 
 	private void EnsureSize(int size)
 	{
 		for (int i = this.units.Count; i < size; i++)
 		{
-			this.units.Add((NamedUnit)null);
+			this.units.Add(null);
 		}
 	}
 

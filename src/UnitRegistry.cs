@@ -37,7 +37,7 @@ public sealed class UnitRegistry
 	{
 		for (int i = this.categories.Count; i < size; i++)
 		{
-			this.categories.Add((UnitCategory)null);
+			this.categories.Add(null);
 		}
 	}
 
@@ -52,7 +52,7 @@ public sealed class UnitRegistry
 	/// </summary>
 	private int GetCategoryIndex(ushort code)
 	{
-		return (int)code / 4096;
+		return code / 4096;
 	}
 
 	/// <summary>

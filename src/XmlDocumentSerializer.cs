@@ -193,10 +193,10 @@ public class XmlDocumentSerializer {
         // reads as 0.
         result = Double.Parse(value, usNumberFormat);
       } catch {
-        result = (double)0;
+        result = 0;
       }
     } else {
-      return (double)0;
+      return 0;
     }
     return result;
   }

@@ -21,7 +21,7 @@ namespace LordeMex
       this.stripHeight = (int) Math.Round(this.GetCurrentSheet().GetHeight() / this.precisionScale);
       // Area in scaled units; long avoids overflow when strip height times the end bound exceeds
       // int range.
-      this.stripArea = (long) this.stripHeight * (long) this.GetEndBound();
+      this.stripArea = this.stripHeight * (long) this.GetEndBound();
     }
 
     private bool ValidateParts()
@@ -38,9 +38,9 @@ namespace LordeMex
         int height = this.nestParts[index].Height;
         // A part fails when it cannot fit lying either way across the strip, or when its height
         // exceeds the strip height.
-        if (width > this.stripHeight & (long) width > (long) this.GetEndBound() | height > this.stripHeight)
+        if (width > this.stripHeight & width > (long) this.GetEndBound() | height > this.stripHeight)
         {
-          this.ErrorMessage = string.Format("The part {0} exceeds the stock sizes.", (object) ((CutLine) this.GetParts().GetItem(index)).GetName());
+          this.ErrorMessage = string.Format("The part {0} exceeds the stock sizes.", ((CutLine) this.GetParts().GetItem(index)).GetName());
           return false;
         }
       }
@@ -227,7 +227,7 @@ namespace LordeMex
     {
       this.bestIndexes.SetCount(0);
       // Stored positions are relative to the strip start so each strip begins at y 0 on its sheet.
-      double stripOffset = (double) this.stripStart * this.precisionScale;
+      double stripOffset = this.stripStart * this.precisionScale;
       for (int index = 0; index < this.GetParts().GetCount(); ++index)
       {
         NestPart part = this.nestParts[index];
@@ -238,8 +238,8 @@ namespace LordeMex
           // layout uses.
           if (this.initialStates[index] != cutLine.IsRotated())
             cutLine.Rotate();
-          cutLine.SetX((double) part.X * this.precisionScale);
-          cutLine.SetY((double) part.Y * this.precisionScale - stripOffset);
+          cutLine.SetX(part.X * this.precisionScale);
+          cutLine.SetY(part.Y * this.precisionScale - stripOffset);
           cutLine.SetSheetIndex(this.GetCurrentStockIndex());
           if (part.IsRotated())
             cutLine.Rotate();
@@ -416,7 +416,7 @@ namespace LordeMex
       int num1 = this.GetParts().GetCount();
       // Stock sizes are compared only with several stocks, several strip breaks and a bounded
       // stock-width product; otherwise stock 0 is used.
-      if (this.GetStocks().GetCount() > 1 && (long) this.GetStocks().GetCount() * (long) this.GetEndBound() < 10000000L && breaks.GetCount() > 1)
+      if (this.GetStocks().GetCount() > 1 && this.GetStocks().GetCount() * (long) this.GetEndBound() < 10000000L && breaks.GetCount() > 1)
       {
         int stockIndex = 0;
         while (stockIndex < this.GetStocks().GetCount())

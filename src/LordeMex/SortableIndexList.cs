@@ -65,9 +65,9 @@ namespace LordeMex
         int pivot = low + high >> 1;
         while (left <= right)
         {
-          while (this.CompareItems(left, pivot) * (int) this.sortDirection < 0)
+          while (this.CompareItems(left, pivot) * this.sortDirection < 0)
             ++left;
-          while (this.CompareItems(right, pivot) * (int) this.sortDirection > 0)
+          while (this.CompareItems(right, pivot) * this.sortDirection > 0)
             --right;
           if (left <= right)
           {
@@ -130,9 +130,9 @@ namespace LordeMex
         int pivot = low + high >> 1;
         while (left <= right)
         {
-          while (this.CompareItems(this.sortIndexes.Values[left], this.sortIndexes.Values[pivot]) * (int) this.sortDirection < 0)
+          while (this.CompareItems(this.sortIndexes.Values[left], this.sortIndexes.Values[pivot]) * this.sortDirection < 0)
             ++left;
-          while (this.CompareItems(this.sortIndexes.Values[right], this.sortIndexes.Values[pivot]) * (int) this.sortDirection > 0)
+          while (this.CompareItems(this.sortIndexes.Values[right], this.sortIndexes.Values[pivot]) * this.sortDirection > 0)
             --right;
           if (left <= right)
           {
@@ -164,9 +164,9 @@ namespace LordeMex
         int pivot = low + high >> 1;
         while (left <= right)
         {
-          while (this.CompareItems(this.sortIndexes.Values[left], this.sortIndexes.Values[pivot]) * (int) this.sortDirection < 0)
+          while (this.CompareItems(this.sortIndexes.Values[left], this.sortIndexes.Values[pivot]) * this.sortDirection < 0)
             ++left;
-          while (this.CompareItems(this.sortIndexes.Values[right], this.sortIndexes.Values[pivot]) * (int) this.sortDirection > 0)
+          while (this.CompareItems(this.sortIndexes.Values[right], this.sortIndexes.Values[pivot]) * this.sortDirection > 0)
             --right;
           if (left <= right)
           {
@@ -268,7 +268,7 @@ namespace LordeMex
       if (this.GetCount() <= 1)
         return;
       this.QuickSortWithComparer(0, this.GetCount() - 1);
-      this.comparer = (IntPairDelegate) null;
+      this.comparer = null;
     }
 
     public void SortWithDirection(bool ascending)
@@ -276,9 +276,9 @@ namespace LordeMex
       if (this.GetCount() <= 1)
         return;
       if (ascending)
-        this.sortDirection = (sbyte) 1;
+        this.sortDirection = 1;
       else
-        this.sortDirection = (sbyte) -1;
+        this.sortDirection = -1;
       this.QuickSort(0, this.GetCount() - 1);
     }
 
@@ -293,9 +293,9 @@ namespace LordeMex
         return;
       this.sortIndexes = indexes;
       if (ascending)
-        this.sortDirection = (sbyte) 1;
+        this.sortDirection = 1;
       else
-        this.sortDirection = (sbyte) -1;
+        this.sortDirection = -1;
       this.QuickSortByIndex(0, this.GetCount() - 1);
     }
 
@@ -305,9 +305,9 @@ namespace LordeMex
         return;
       this.sortIndexes = indexes;
       if (ascending)
-        this.sortDirection = (sbyte) 1;
+        this.sortDirection = 1;
       else
-        this.sortDirection = (sbyte) -1;
+        this.sortDirection = -1;
       this.QuickSortIndexes(0, this.sortIndexes.GetCount() - 1);
     }
 

@@ -50,7 +50,7 @@ namespace LordeMex
     private void ClearEdgeMarks()
     {
       for (int index = 0; index < this.edgeMarks.Length; ++index)
-        this.edgeMarks[index] = (BitArray) null;
+        this.edgeMarks[index] = null;
     }
 
     /// <summary>
@@ -273,35 +273,35 @@ namespace LordeMex
         int remaining = this.xCoords.GetCount() - num - 2;
         if (remaining >= 0)
         {
-          start.X = (double) this.xCoords.Values[num] * cellSize;
-          start.Y = (double) this.yCoords.Values[num] * cellSize;
-          end.X = (double) this.xCoords.Values[num + 1] * cellSize;
-          end.Y = (double) this.yCoords.Values[num + 1] * cellSize;
+          start.X = this.xCoords.Values[num] * cellSize;
+          start.Y = this.yCoords.Values[num] * cellSize;
+          end.X = this.xCoords.Values[num + 1] * cellSize;
+          end.Y = this.yCoords.Values[num + 1] * cellSize;
         }
         else if (remaining < -2)
         {
           if (!this.hasTopGap)
-            throw new Exception(string.Format("GetSegment: Index out of bounds {0}", (object) segment));
-          start.X = (double) (this.lastColumn + 1) * cellSize;
-          start.Y = (double) (this.lastRow + 1) * cellSize;
-          end.X = (double) (this.lastColumn + 1) * cellSize;
-          end.Y = (double) this.firstRow * cellSize;
+            throw new Exception(string.Format("GetSegment: Index out of bounds {0}", segment));
+          start.X = (this.lastColumn + 1) * cellSize;
+          start.Y = (this.lastRow + 1) * cellSize;
+          end.X = (this.lastColumn + 1) * cellSize;
+          end.Y = this.firstRow * cellSize;
         }
         else if (this.hasLeftGap)
         {
-          start.X = (double) this.firstColumn * cellSize;
-          start.Y = (double) (this.lastRow + 1) * cellSize;
-          end.X = (double) (this.lastColumn + 1) * cellSize;
-          end.Y = (double) (this.lastRow + 1) * cellSize;
+          start.X = this.firstColumn * cellSize;
+          start.Y = (this.lastRow + 1) * cellSize;
+          end.X = (this.lastColumn + 1) * cellSize;
+          end.Y = (this.lastRow + 1) * cellSize;
         }
         else
         {
           if (!this.hasTopGap)
-            throw new Exception(string.Format("GetSegment: Index out of bounds {0}", (object) segment));
-          start.X = (double) (this.lastColumn + 1) * cellSize;
-          start.Y = (double) (this.lastRow + 1) * cellSize;
-          end.X = (double) (this.lastColumn + 1) * cellSize;
-          end.Y = (double) this.firstRow * cellSize;
+            throw new Exception(string.Format("GetSegment: Index out of bounds {0}", segment));
+          start.X = (this.lastColumn + 1) * cellSize;
+          start.Y = (this.lastRow + 1) * cellSize;
+          end.X = (this.lastColumn + 1) * cellSize;
+          end.Y = this.firstRow * cellSize;
         }
         start.X = start.X + (offset + offsetX);
         start.Y = start.Y + (offset + offsetY);

@@ -14,14 +14,14 @@ namespace LordeMex
       XmlTextReader xmlTextReader = new XmlTextReader(fileName);
       xmlTextReader.WhitespaceHandling = WhitespaceHandling.None;
       // No resolver, so external entities and DTDs referenced by the file are not fetched.
-      xmlTextReader.XmlResolver = (XmlResolver) null;
-      return (XmlReader) xmlTextReader;
+      xmlTextReader.XmlResolver = null;
+      return xmlTextReader;
     }
 
     protected override XmlWriter OpenWriter(string fileName)
     {
       // Null encoding writes UTF-8 without a declared encoding attribute.
-      return (XmlWriter) new XmlTextWriter(fileName, (System.Text.Encoding) null);
+      return new XmlTextWriter(fileName, null);
     }
   }
 }
