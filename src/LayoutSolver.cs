@@ -177,7 +177,7 @@ public sealed class LayoutSolver : SolverBase
 		int lastHeight = -1;
 		int lastWidth = -1;
 		int free = height;
-		int minLeftover = 2147483647;
+		int minLeftover = int.MaxValue;
 		TreeNode first = null;
 		TreeNode last = null;
 		TreeNode node = null;
@@ -219,7 +219,7 @@ public sealed class LayoutSolver : SolverBase
 		if (first != null && free < 0)
 		{
 			free = height - this.SelectChain(ref first, height, true);
-			if (first != null && minLeftover < 2147483647)
+			if (first != null && minLeftover < int.MaxValue)
 			{
 				if (free < minLeftover)
 				{
@@ -327,7 +327,7 @@ public sealed class LayoutSolver : SolverBase
 		int lastWidth = -1;
 		int lastHeight = -1;
 		int free = width;
-		int minLeftover = 2147483647;
+		int minLeftover = int.MaxValue;
 		TreeNode first = null;
 		TreeNode last = null;
 		TreeNode node = null;
@@ -367,7 +367,7 @@ public sealed class LayoutSolver : SolverBase
 		if (first != null && free < 0)
 		{
 			free = width - this.SelectChain(ref first, width, false);
-			if (first != null && minLeftover < 2147483647)
+			if (first != null && minLeftover < int.MaxValue)
 			{
 				if (free < minLeftover)
 				{

@@ -15,11 +15,11 @@ public sealed class SortedIntTree
     /// </summary>
     sealed class Node
     {
-        public int Key = -2147483648;
+        public int Key = int.MinValue;
 
-        public int SecondKey = -2147483648;
+        public int SecondKey = int.MinValue;
 
-        public int ThirdKey = -2147483648;
+        public int ThirdKey = int.MinValue;
 
         public Node Left;
 
@@ -43,7 +43,7 @@ public sealed class SortedIntTree
         public Node(int key, int value)
         {
             Key = key;
-            if (value != -2147483648)
+            if (value != int.MinValue)
             {
                 values = new IntList();
                 InsertValue(value);
@@ -78,14 +78,14 @@ public sealed class SortedIntTree
         /// </summary>
         public int RemoveFromKeys(int value, out bool isEmpty)
         {
-            int num = -2147483648;
+            int num = int.MinValue;
             bool flag = values != null && values.GetCount() > 0;
             if (flag)
             {
-                bool flag2 = value != -2147483648;
+                bool flag2 = value != int.MinValue;
                 if (flag2)
                 {
-                    num = -2147483648;
+                    num = int.MinValue;
                     for (int i = 0; i < values.GetCount(); i++)
                     {
                         bool flag3 = values.Get(i) == value;
@@ -174,8 +174,8 @@ public sealed class SortedIntTree
         /// </summary>
         void AddChild(int key, int value, out int lowKey, out int splitKey)
         {
-            lowKey = -2147483648;
-            splitKey = -2147483648;
+            lowKey = int.MinValue;
+            splitKey = int.MinValue;
             SortedIntTree.Node node = new SortedIntTree.Node(key, value);
             bool flag = Left == null;
             if (flag)
@@ -221,7 +221,7 @@ public sealed class SortedIntTree
                 }
                 else
                 {
-                    SecondKey = -2147483648;
+                    SecondKey = int.MinValue;
                 }
                 bool flag6 = Right != null;
                 if (flag6)
@@ -230,7 +230,7 @@ public sealed class SortedIntTree
                 }
                 else
                 {
-                    ThirdKey = -2147483648;
+                    ThirdKey = int.MinValue;
                 }
             }
         }
@@ -243,7 +243,7 @@ public sealed class SortedIntTree
         /// </summary>
         SortedIntTree.Node SplitWithChild(int key, int value, out int lowKey, out int splitKey)
         {
-            SortedIntTree.Node sibling = new SortedIntTree.Node(-2147483648);
+            SortedIntTree.Node sibling = new SortedIntTree.Node(int.MinValue);
             SortedIntTree.Node node = new SortedIntTree.Node(key, value);
             bool flag = key < Left.Key;
             if (flag)
@@ -280,7 +280,7 @@ public sealed class SortedIntTree
             // This node is back to two children, so it must lose its third slot before the
             // separators are recomputed.
             Right = null;
-            ThirdKey = -2147483648;
+            ThirdKey = int.MinValue;
             SecondKey = Middle.Key;
             sibling.SecondKey = sibling.Middle.Key;
             lowKey = Left.Key;
@@ -294,13 +294,13 @@ public sealed class SortedIntTree
         /// </summary>
         SortedIntTree.Node InsertIntoChildren(int key, int value, out int lowKey, out int splitKey)
         {
-            lowKey = -2147483648;
-            splitKey = -2147483648;
+            lowKey = int.MinValue;
+            splitKey = int.MinValue;
             bool flag = Left != null && Left.Key == key;
             SortedIntTree.Node result;
             if (flag)
             {
-                bool flag2 = value != -2147483648;
+                bool flag2 = value != int.MinValue;
                 if (flag2)
                 {
                     Left.InsertValue(value);
@@ -312,7 +312,7 @@ public sealed class SortedIntTree
                 bool flag3 = SecondKey == key;
                 if (flag3)
                 {
-                    bool flag4 = value != -2147483648;
+                    bool flag4 = value != int.MinValue;
                     if (flag4)
                     {
                         Middle.InsertValue(value);
@@ -324,7 +324,7 @@ public sealed class SortedIntTree
                     bool flag5 = ThirdKey == key;
                     if (flag5)
                     {
-                        bool flag6 = value != -2147483648;
+                        bool flag6 = value != int.MinValue;
                         if (flag6)
                         {
                             Right.InsertValue(value);
@@ -386,7 +386,7 @@ public sealed class SortedIntTree
                 }
                 else
                 {
-                    bool flag3 = value != -2147483648;
+                    bool flag3 = value != int.MinValue;
                     if (flag3)
                     {
                         InsertValue(value);
@@ -419,20 +419,20 @@ public sealed class SortedIntTree
 
                             // A new minimum under Middle changes this node's SecondKey. It is then
                             // cleared, because the parent's separator for this node is unaffected.
-                            if (lowKey != -2147483648)
+                            if (lowKey != int.MinValue)
                             {
                                 SecondKey = lowKey;
-                                lowKey = -2147483648;
+                                lowKey = int.MinValue;
                             }
                         }
                         else
                         {
                             child = Right.Insert(key, value, out lowKey, out splitKey);
 
-                            if (lowKey != -2147483648)
+                            if (lowKey != int.MinValue)
                             {
                                 ThirdKey = lowKey;
-                                lowKey = -2147483648;
+                                lowKey = int.MinValue;
                             }
                         }
                     }
@@ -466,8 +466,8 @@ public sealed class SortedIntTree
                         }
                         else
                         {
-                            SortedIntTree.Node sibling = new SortedIntTree.Node(-2147483648);
-                            lowKey = -2147483648;
+                            SortedIntTree.Node sibling = new SortedIntTree.Node(int.MinValue);
+                            lowKey = int.MinValue;
                             bool flag8 = SecondKey > splitKey;
                             if (flag8)
                             {
@@ -499,7 +499,7 @@ public sealed class SortedIntTree
                                 }
                             }
                             Right = null;
-                            ThirdKey = -2147483648;
+                            ThirdKey = int.MinValue;
                             result = sibling;
                         }
                     }
@@ -516,7 +516,7 @@ public sealed class SortedIntTree
         {
             lowKey = Left.Key;
             bool flag = false;
-            int result = -2147483648;
+            int result = int.MinValue;
             bool flag2 = Left.Key == key;
             if (flag2)
             {
@@ -553,7 +553,7 @@ public sealed class SortedIntTree
             if (flag7)
             {
                 Right = null;
-                ThirdKey = -2147483648;
+                ThirdKey = int.MinValue;
                 SecondKey = Middle.Key;
                 lowKey = Left.Key;
             }
@@ -568,7 +568,7 @@ public sealed class SortedIntTree
         {
             lowKey = Left.Key;
             bool flag = false;
-            removed = -2147483648;
+            removed = int.MinValue;
             bool flag2 = Left.Key == key;
             if (flag2)
             {
@@ -591,7 +591,7 @@ public sealed class SortedIntTree
             if (flag5)
             {
                 Middle = null;
-                SecondKey = -2147483648;
+                SecondKey = int.MinValue;
                 lowKey = Left.Key;
             }
             return flag;
@@ -599,9 +599,9 @@ public sealed class SortedIntTree
 
         int RemoveLeafChild(int key, int value, out int lowKey, out bool underflow)
         {
-            lowKey = -2147483648;
+            lowKey = int.MinValue;
             underflow = false;
-            int result = -2147483648;
+            int result = int.MinValue;
             bool flag = !HasRightChild();
             if (flag)
             {
@@ -649,7 +649,7 @@ public sealed class SortedIntTree
                     right.Middle = right.Right;
                     right.SecondKey = right.ThirdKey;
                     right.Right = null;
-                    right.ThirdKey = -2147483648;
+                    right.ThirdKey = int.MinValue;
                 }
             }
             else
@@ -668,7 +668,7 @@ public sealed class SortedIntTree
                     right.Left = left.Right;
                     separator = left.ThirdKey;
                     left.Right = null;
-                    left.ThirdKey = -2147483648;
+                    left.ThirdKey = int.MinValue;
                 }
             }
         }
@@ -713,7 +713,7 @@ public sealed class SortedIntTree
         /// </summary>
         public int Remove(int key, int value, out int lowKey, out bool underflow)
         {
-            lowKey = -2147483648;
+            lowKey = int.MinValue;
             underflow = false;
             bool flag = Left.IsLeaf();
             int result;
@@ -724,7 +724,7 @@ public sealed class SortedIntTree
             else
             {
                 bool flag2 = false;
-                int num = -2147483648;
+                int num = int.MinValue;
                 int num2 = ChildIndexOf(key);
                 if (num2 == 1)
                 {
@@ -746,7 +746,7 @@ public sealed class SortedIntTree
                     if (num2 == 2)
                     {
                         num = Middle.Remove(key, value, out lowKey, out underflow);
-                        bool flag5 = lowKey != -2147483648;
+                        bool flag5 = lowKey != int.MinValue;
                         if (flag5)
                         {
                             SecondKey = lowKey;
@@ -764,12 +764,12 @@ public sealed class SortedIntTree
                         }
                         // The parent's separator for this node does not change when a key is
                         // removed from the Middle or Right subtree, so it must not be passed up.
-                        lowKey = -2147483648;
+                        lowKey = int.MinValue;
                     }
                     else
                     {
                         num = Right.Remove(key, value, out lowKey, out underflow);
-                        bool flag8 = lowKey != -2147483648;
+                        bool flag8 = lowKey != int.MinValue;
                         if (flag8)
                         {
                             ThirdKey = lowKey;
@@ -779,14 +779,14 @@ public sealed class SortedIntTree
                         {
                             Rebalance(Middle, Right, ref ThirdKey, out flag2);
                         }
-                        lowKey = -2147483648;
+                        lowKey = int.MinValue;
                     }
                 }
                 bool flag10 = flag2;
                 if (flag10)
                 {
                     Right = null;
-                    ThirdKey = -2147483648;
+                    ThirdKey = int.MinValue;
                 }
                 // After any merge, this node's own child count decides whether the caller must
                 // repair it.
@@ -818,7 +818,7 @@ public sealed class SortedIntTree
                 }
                 else
                 {
-                    result = -2147483648;
+                    result = int.MinValue;
                 }
             }
             else
@@ -862,7 +862,7 @@ public sealed class SortedIntTree
             int result;
             if (flag)
             {
-                value = -2147483648;
+                value = int.MinValue;
                 bool flag2 = key >= Key;
                 if (flag2)
                 {
@@ -875,7 +875,7 @@ public sealed class SortedIntTree
                 }
                 else
                 {
-                    result = -2147483648;
+                    result = int.MinValue;
                 }
             }
             else
@@ -926,7 +926,7 @@ public sealed class SortedIntTree
                 }
                 else
                 {
-                    result = -2147483648;
+                    result = int.MinValue;
                 }
             }
             else
@@ -935,7 +935,7 @@ public sealed class SortedIntTree
                 if (flag3)
                 {
                     int num = Left.CeilingKey(key);
-                    bool flag4 = num == -2147483648;
+                    bool flag4 = num == int.MinValue;
                     if (flag4)
                     {
                         result = Middle.CeilingKey(key);
@@ -954,7 +954,7 @@ public sealed class SortedIntTree
                         if (flag6)
                         {
                             int num2 = Middle.CeilingKey(key);
-                            bool flag7 = num2 == -2147483648;
+                            bool flag7 = num2 == int.MinValue;
                             if (flag7)
                             {
                                 result = Right.CeilingKey(key);
@@ -984,7 +984,7 @@ public sealed class SortedIntTree
             int result;
             if (flag)
             {
-                value = -2147483648;
+                value = int.MinValue;
                 bool flag2 = Key >= key;
                 if (flag2)
                 {
@@ -997,7 +997,7 @@ public sealed class SortedIntTree
                 }
                 else
                 {
-                    result = -2147483648;
+                    result = int.MinValue;
                 }
             }
             else
@@ -1006,7 +1006,7 @@ public sealed class SortedIntTree
                 if (flag4)
                 {
                     int num = Left.CeilingKeyWithNext(key, out value);
-                    bool flag5 = num == -2147483648;
+                    bool flag5 = num == int.MinValue;
                     if (flag5)
                     {
                         result = Middle.CeilingKeyWithNext(key, out value);
@@ -1025,7 +1025,7 @@ public sealed class SortedIntTree
                         if (flag7)
                         {
                             int num2 = Middle.CeilingKeyWithNext(key, out value);
-                            bool flag8 = num2 == -2147483648;
+                            bool flag8 = num2 == int.MinValue;
                             if (flag8)
                             {
                                 result = Right.CeilingKeyWithNext(key, out value);
@@ -1065,7 +1065,7 @@ public sealed class SortedIntTree
                 }
                 else
                 {
-                    value = -2147483648;
+                    value = int.MinValue;
                 }
                 result = Key;
             }
@@ -1097,7 +1097,7 @@ public sealed class SortedIntTree
                 }
                 else
                 {
-                    value = -2147483648;
+                    value = int.MinValue;
                 }
                 result = Key;
             }
@@ -1140,14 +1140,14 @@ public sealed class SortedIntTree
     {
         if (root != null)
         {
-            int num = -2147483648;
-            int num2 = -2147483648;
+            int num = int.MinValue;
+            int num2 = int.MinValue;
             SortedIntTree.Node sibling = root.Insert(key, value, out num, out num2);
             bool flag = sibling != null;
             if (flag)
             {
                 SortedIntTree.Node oldRoot = root;
-                root = new SortedIntTree.Node(-2147483648);
+                root = new SortedIntTree.Node(int.MinValue);
                 root.Left = oldRoot;
                 root.Middle = sibling;
                 root.SecondKey = num2;
@@ -1161,12 +1161,12 @@ public sealed class SortedIntTree
 
     public void AddKey(int key)
     {
-        AddPair(key, -2147483648);
+        AddPair(key, int.MinValue);
     }
 
     public int RemoveKey(int key)
     {
-        return RemovePair(key, -2147483648);
+        return RemovePair(key, int.MinValue);
     }
 
     /// <summary>
@@ -1176,7 +1176,7 @@ public sealed class SortedIntTree
     /// </summary>
     public int RemovePair(int key, int value)
     {
-        int num = -2147483648;
+        int num = int.MinValue;
         bool flag = root.IsLeaf();
         if (flag)
         {
@@ -1338,7 +1338,7 @@ public sealed class SortedIntTree
         }
         else
         {
-            result = -2147483648;
+            result = int.MinValue;
         }
         return result;
     }
@@ -1353,8 +1353,8 @@ public sealed class SortedIntTree
         }
         else
         {
-            value = -2147483648;
-            result = -2147483648;
+            value = int.MinValue;
+            result = int.MinValue;
         }
         return result;
     }
@@ -1369,7 +1369,7 @@ public sealed class SortedIntTree
         }
         else
         {
-            result = -2147483648;
+            result = int.MinValue;
         }
         return result;
     }
@@ -1384,8 +1384,8 @@ public sealed class SortedIntTree
         }
         else
         {
-            value = -2147483648;
-            result = -2147483648;
+            value = int.MinValue;
+            result = int.MinValue;
         }
         return result;
     }
@@ -1400,8 +1400,8 @@ public sealed class SortedIntTree
         }
         else
         {
-            value = -2147483648;
-            result = -2147483648;
+            value = int.MinValue;
+            result = int.MinValue;
         }
         return result;
     }
@@ -1416,8 +1416,8 @@ public sealed class SortedIntTree
         }
         else
         {
-            value = -2147483648;
-            result = -2147483648;
+            value = int.MinValue;
+            result = int.MinValue;
         }
         return result;
     }
