@@ -60,8 +60,7 @@ public sealed class SortedIntTree
                 values = new IntList();
             for (int i = 0; i < values.GetCount(); i++)
             {
-                bool flag = values.Get(i) > value;
-                if (flag)
+                if (values.Get(i) > value)
                 {
                     values.Insert(i, value);
                     return;
@@ -78,20 +77,17 @@ public sealed class SortedIntTree
         /// </summary>
         public int RemoveFromKeys(int value, out bool isEmpty)
         {
-            int num = int.MinValue;
-            bool flag = values != null && values.GetCount() > 0;
-            if (flag)
+            int removed = int.MinValue;
+            if (values != null && values.GetCount() > 0)
             {
-                bool flag2 = value != int.MinValue;
-                if (flag2)
+                if (value != int.MinValue)
                 {
-                    num = int.MinValue;
+                    removed = int.MinValue;
                     for (int i = 0; i < values.GetCount(); i++)
                     {
-                        bool flag3 = values.Get(i) == value;
-                        if (flag3)
+                        if (values.Get(i) == value)
                         {
-                            num = value;
+                            removed = value;
                             values.RemoveAt(i);
                             break;
                         }
@@ -99,7 +95,7 @@ public sealed class SortedIntTree
                 }
                 else
                 {
-                    num = values.Get(0);
+                    removed = values.Get(0);
                     values.RemoveAt(0);
                 }
                 isEmpty = (values.GetCount() == 0);
@@ -108,7 +104,7 @@ public sealed class SortedIntTree
             {
                 isEmpty = true;
             }
-            return num;
+            return removed;
         }
 
         /// <summary>
@@ -130,26 +126,22 @@ public sealed class SortedIntTree
         /// </summary>
         bool Find(int key)
         {
-            bool flag = IsLeaf();
             bool result;
-            if (flag)
+            if (IsLeaf())
             {
                 result = (Key == key);
             }
             else
             {
-                bool flag2 = key < SecondKey;
-                if (flag2)
+                if (key < SecondKey)
                 {
                     result = Left.Find(key);
                 }
                 else
                 {
-                    bool flag3 = Right != null;
-                    if (flag3)
+                    if (Right != null)
                     {
-                        bool flag4 = key >= SecondKey && key < ThirdKey;
-                        if (flag4)
+                        if (key >= SecondKey && key < ThirdKey)
                         {
                             result = Middle.Find(key);
                         }
@@ -177,16 +169,14 @@ public sealed class SortedIntTree
             lowKey = int.MinValue;
             splitKey = int.MinValue;
             SortedIntTree.Node node = new SortedIntTree.Node(key, value);
-            bool flag = Left == null;
-            if (flag)
+            if (Left == null)
             {
                 Left = node;
                 lowKey = key;
             }
             else
             {
-                bool flag2 = Left.Key > key;
-                if (flag2)
+                if (Left.Key > key)
                 {
                     Right = Middle;
                     Middle = Left;
@@ -195,11 +185,9 @@ public sealed class SortedIntTree
                 }
                 else
                 {
-                    bool flag3 = Middle != null;
-                    if (flag3)
+                    if (Middle != null)
                     {
-                        bool flag4 = Middle.Key > key;
-                        if (flag4)
+                        if (Middle.Key > key)
                         {
                             Right = Middle;
                             Middle = node;
@@ -214,8 +202,7 @@ public sealed class SortedIntTree
                         Middle = node;
                     }
                 }
-                bool flag5 = Middle != null;
-                if (flag5)
+                if (Middle != null)
                 {
                     SecondKey = Middle.Key;
                 }
@@ -223,8 +210,7 @@ public sealed class SortedIntTree
                 {
                     SecondKey = int.MinValue;
                 }
-                bool flag6 = Right != null;
-                if (flag6)
+                if (Right != null)
                 {
                     ThirdKey = Right.Key;
                 }
@@ -245,8 +231,7 @@ public sealed class SortedIntTree
         {
             SortedIntTree.Node sibling = new SortedIntTree.Node(int.MinValue);
             SortedIntTree.Node node = new SortedIntTree.Node(key, value);
-            bool flag = key < Left.Key;
-            if (flag)
+            if (key < Left.Key)
             {
                 sibling.Left = Middle;
                 sibling.Middle = Right;
@@ -255,8 +240,7 @@ public sealed class SortedIntTree
             }
             else
             {
-                bool flag2 = key > Left.Key && key < Middle.Key;
-                if (flag2)
+                if (key > Left.Key && key < Middle.Key)
                 {
                     sibling.Left = Middle;
                     sibling.Middle = Right;
@@ -264,8 +248,7 @@ public sealed class SortedIntTree
                 }
                 else
                 {
-                    bool flag3 = key > Middle.Key && key < Right.Key;
-                    if (flag3)
+                    if (key > Middle.Key && key < Right.Key)
                     {
                         sibling.Left = node;
                         sibling.Middle = Right;
@@ -296,12 +279,10 @@ public sealed class SortedIntTree
         {
             lowKey = int.MinValue;
             splitKey = int.MinValue;
-            bool flag = Left != null && Left.Key == key;
             SortedIntTree.Node result;
-            if (flag)
+            if (Left != null && Left.Key == key)
             {
-                bool flag2 = value != int.MinValue;
-                if (flag2)
+                if (value != int.MinValue)
                 {
                     Left.InsertValue(value);
                 }
@@ -309,11 +290,9 @@ public sealed class SortedIntTree
             }
             else
             {
-                bool flag3 = SecondKey == key;
-                if (flag3)
+                if (SecondKey == key)
                 {
-                    bool flag4 = value != int.MinValue;
-                    if (flag4)
+                    if (value != int.MinValue)
                     {
                         Middle.InsertValue(value);
                     }
@@ -321,11 +300,9 @@ public sealed class SortedIntTree
                 }
                 else
                 {
-                    bool flag5 = ThirdKey == key;
-                    if (flag5)
+                    if (ThirdKey == key)
                     {
-                        bool flag6 = value != int.MinValue;
-                        if (flag6)
+                        if (value != int.MinValue)
                         {
                             Right.InsertValue(value);
                         }
@@ -333,8 +310,7 @@ public sealed class SortedIntTree
                     }
                     else
                     {
-                        bool flag7 = HasRightChild();
-                        if (flag7)
+                        if (HasRightChild())
                         {
                             result = SplitWithChild(key, value, out lowKey, out splitKey);
                         }
@@ -356,8 +332,7 @@ public sealed class SortedIntTree
         public SortedIntTree.Node CloneNode()
         {
             SortedIntTree.Node node = new SortedIntTree.Node(Key);
-            bool flag = values != null;
-            if (flag)
+            if (values != null)
             {
                 node.values = new IntList();
                 node.values.CopyFrom(values);
@@ -371,23 +346,20 @@ public sealed class SortedIntTree
         /// </summary>
         public SortedIntTree.Node Insert(int key, int value, out int lowKey, out int splitKey)
         {
-            bool flag = IsLeaf();
             SortedIntTree.Node result;
-            if (flag)
+            if (IsLeaf())
             {
                 // A leaf receiving a different key becomes an inner node: its own contents move
                 // down to Left and the new key is added beside it. This is how a single-key root
                 // grows.
-                bool flag2 = Key != key;
-                if (flag2)
+                if (Key != key)
                 {
                     Left = CloneNode();
                     InsertIntoChildren(key, value, out lowKey, out splitKey);
                 }
                 else
                 {
-                    bool flag3 = value != int.MinValue;
-                    if (flag3)
+                    if (value != int.MinValue)
                     {
                         InsertValue(value);
                     }
@@ -398,22 +370,21 @@ public sealed class SortedIntTree
             }
             else
             {
-                bool flag4 = Left.IsLeaf();
-                if (flag4)
+                if (Left.IsLeaf())
                 {
                     result = InsertIntoChildren(key, value, out lowKey, out splitKey);
                 }
                 else
                 {
                     SortedIntTree.Node child = null;
-                    int num = ChildIndexOf(key);
-                    if (num == 1)
+                    int childIndex = ChildIndexOf(key);
+                    if (childIndex == 1)
                     {
                         child = Left.Insert(key, value, out lowKey, out splitKey);
                     }
                     else
                     {
-                        if (num == 2)
+                        if (childIndex == 2)
                         {
                             child = Middle.Insert(key, value, out lowKey, out splitKey);
 
@@ -436,8 +407,7 @@ public sealed class SortedIntTree
                             }
                         }
                     }
-                    bool flag5 = child == null;
-                    if (flag5)
+                    if (child == null)
                     {
                         result = null;
                     }
@@ -446,11 +416,9 @@ public sealed class SortedIntTree
                         // The child split. With a free slot, the sibling is placed by its
                         // splitKey. Otherwise this node splits too, and splitKey is replaced by
                         // the separator the parent must use for the new sibling.
-                        bool flag6 = Right == null;
-                        if (flag6)
+                        if (Right == null)
                         {
-                            bool flag7 = SecondKey > splitKey;
-                            if (flag7)
+                            if (SecondKey > splitKey)
                             {
                                 Right = Middle;
                                 ThirdKey = SecondKey;
@@ -468,8 +436,7 @@ public sealed class SortedIntTree
                         {
                             SortedIntTree.Node sibling = new SortedIntTree.Node(int.MinValue);
                             lowKey = int.MinValue;
-                            bool flag8 = SecondKey > splitKey;
-                            if (flag8)
+                            if (SecondKey > splitKey)
                             {
                                 sibling.Left = Middle;
                                 sibling.Middle = Right;
@@ -477,14 +444,13 @@ public sealed class SortedIntTree
                                 Middle = child;
                                 // The old SecondKey becomes the lowest key of the sibling and is
                                 // passed up in place of the child's splitKey.
-                                int num2 = SecondKey;
+                                int oldSecondKey = SecondKey;
                                 SecondKey = splitKey;
-                                splitKey = num2;
+                                splitKey = oldSecondKey;
                             }
                             else
                             {
-                                bool flag9 = ThirdKey > splitKey;
-                                if (flag9)
+                                if (ThirdKey > splitKey)
                                 {
                                     sibling.Left = child;
                                     sibling.Middle = Right;
@@ -515,14 +481,12 @@ public sealed class SortedIntTree
         int RemoveFromThreeChildren(int key, int value, out int lowKey)
         {
             lowKey = Left.Key;
-            bool flag = false;
+            bool emptied = false;
             int result = int.MinValue;
-            bool flag2 = Left.Key == key;
-            if (flag2)
+            if (Left.Key == key)
             {
-                result = Left.RemoveFromKeys(value, out flag);
-                bool flag3 = flag;
-                if (flag3)
+                result = Left.RemoveFromKeys(value, out emptied);
+                if (emptied)
                 {
                     Left = Middle;
                     Middle = Right;
@@ -530,27 +494,23 @@ public sealed class SortedIntTree
             }
             else
             {
-                bool flag4 = Middle.Key == key;
-                if (flag4)
+                if (Middle.Key == key)
                 {
-                    result = Middle.RemoveFromKeys(value, out flag);
-                    bool flag5 = flag;
-                    if (flag5)
+                    result = Middle.RemoveFromKeys(value, out emptied);
+                    if (emptied)
                     {
                         Middle = Right;
                     }
                 }
                 else
                 {
-                    bool flag6 = Right.Key == key;
-                    if (flag6)
+                    if (Right.Key == key)
                     {
-                        result = Right.RemoveFromKeys(value, out flag);
+                        result = Right.RemoveFromKeys(value, out emptied);
                     }
                 }
             }
-            bool flag7 = flag;
-            if (flag7)
+            if (emptied)
             {
                 Right = null;
                 ThirdKey = int.MinValue;
@@ -567,34 +527,30 @@ public sealed class SortedIntTree
         bool RemoveFromTwoChildren(int key, int value, out int lowKey, out int removed)
         {
             lowKey = Left.Key;
-            bool flag = false;
+            bool emptied = false;
             removed = int.MinValue;
-            bool flag2 = Left.Key == key;
-            if (flag2)
+            if (Left.Key == key)
             {
-                removed = Left.RemoveFromKeys(value, out flag);
-                bool flag3 = flag;
-                if (flag3)
+                removed = Left.RemoveFromKeys(value, out emptied);
+                if (emptied)
                 {
                     Left = Middle;
                 }
             }
             else
             {
-                bool flag4 = Middle.Key == key;
-                if (flag4)
+                if (Middle.Key == key)
                 {
-                    removed = Middle.RemoveFromKeys(value, out flag);
+                    removed = Middle.RemoveFromKeys(value, out emptied);
                 }
             }
-            bool flag5 = flag;
-            if (flag5)
+            if (emptied)
             {
                 Middle = null;
                 SecondKey = int.MinValue;
                 lowKey = Left.Key;
             }
-            return flag;
+            return emptied;
         }
 
         int RemoveLeafChild(int key, int value, out int lowKey, out bool underflow)
@@ -602,11 +558,9 @@ public sealed class SortedIntTree
             lowKey = int.MinValue;
             underflow = false;
             int result = int.MinValue;
-            bool flag = !HasRightChild();
-            if (flag)
+            if (!HasRightChild())
             {
-                bool flag2 = RemoveFromTwoChildren(key, value, out lowKey, out result);
-                if (flag2)
+                if (RemoveFromTwoChildren(key, value, out lowKey, out result))
                 {
                     underflow = true;
                 }
@@ -628,11 +582,9 @@ public sealed class SortedIntTree
         void Rebalance(SortedIntTree.Node left, SortedIntTree.Node right, ref int separator, out bool merged)
         {
             merged = false;
-            bool flag = left.Middle == null;
-            if (flag)
+            if (left.Middle == null)
             {
-                bool flag2 = right.Right == null;
-                if (flag2)
+                if (right.Right == null)
                 {
                     merged = true;
                     left.Middle = right.Left;
@@ -654,8 +606,7 @@ public sealed class SortedIntTree
             }
             else
             {
-                bool flag3 = left.Right == null;
-                if (flag3)
+                if (left.Right == null)
                 {
                     merged = true;
                     left.Right = right.Left;
@@ -678,33 +629,29 @@ public sealed class SortedIntTree
         /// </summary>
         int ChildIndexOf(int key)
         {
-            int num = 1;
-            bool flag = Right != null;
-            if (flag)
+            int index = 1;
+            if (Right != null)
             {
-                bool flag2 = key >= SecondKey && key < ThirdKey && Middle != null;
-                if (flag2)
+                if (key >= SecondKey && key < ThirdKey && Middle != null)
                 {
-                    num = 2;
+                    index = 2;
                 }
                 else
                 {
-                    bool flag3 = key >= ThirdKey;
-                    if (flag3)
+                    if (key >= ThirdKey)
                     {
-                        num = 3;
+                        index = 3;
                     }
                 }
             }
             else
             {
-                bool flag4 = key >= SecondKey && Middle != null;
-                if (flag4)
+                if (key >= SecondKey && Middle != null)
                 {
-                    num = 2;
+                    index = 2;
                 }
             }
-            return num;
+            return index;
         }
 
         /// <summary>
@@ -715,26 +662,23 @@ public sealed class SortedIntTree
         {
             lowKey = int.MinValue;
             underflow = false;
-            bool flag = Left.IsLeaf();
             int result;
-            if (flag)
+            if (Left.IsLeaf())
             {
                 result = RemoveLeafChild(key, value, out lowKey, out underflow);
             }
             else
             {
-                bool flag2 = false;
-                int num = int.MinValue;
-                int num2 = ChildIndexOf(key);
-                if (num2 == 1)
+                bool merged = false;
+                int removed = int.MinValue;
+                int childIndex = ChildIndexOf(key);
+                if (childIndex == 1)
                 {
-                    num = Left.Remove(key, value, out lowKey, out underflow);
-                    bool flag3 = underflow;
-                    if (flag3)
+                    removed = Left.Remove(key, value, out lowKey, out underflow);
+                    if (underflow)
                     {
-                        Rebalance(Left, Middle, ref SecondKey, out flag2);
-                        bool flag4 = flag2;
-                        if (flag4)
+                        Rebalance(Left, Middle, ref SecondKey, out merged);
+                        if (merged)
                         {
                             Middle = Right;
                             SecondKey = ThirdKey;
@@ -743,20 +687,17 @@ public sealed class SortedIntTree
                 }
                 else
                 {
-                    if (num2 == 2)
+                    if (childIndex == 2)
                     {
-                        num = Middle.Remove(key, value, out lowKey, out underflow);
-                        bool flag5 = lowKey != int.MinValue;
-                        if (flag5)
+                        removed = Middle.Remove(key, value, out lowKey, out underflow);
+                        if (lowKey != int.MinValue)
                         {
                             SecondKey = lowKey;
                         }
-                        bool flag6 = underflow;
-                        if (flag6)
+                        if (underflow)
                         {
-                            Rebalance(Left, Middle, ref SecondKey, out flag2);
-                            bool flag7 = flag2;
-                            if (flag7)
+                            Rebalance(Left, Middle, ref SecondKey, out merged);
+                            if (merged)
                             {
                                 Middle = Right;
                                 SecondKey = ThirdKey;
@@ -768,22 +709,19 @@ public sealed class SortedIntTree
                     }
                     else
                     {
-                        num = Right.Remove(key, value, out lowKey, out underflow);
-                        bool flag8 = lowKey != int.MinValue;
-                        if (flag8)
+                        removed = Right.Remove(key, value, out lowKey, out underflow);
+                        if (lowKey != int.MinValue)
                         {
                             ThirdKey = lowKey;
                         }
-                        bool flag9 = underflow;
-                        if (flag9)
+                        if (underflow)
                         {
-                            Rebalance(Middle, Right, ref ThirdKey, out flag2);
+                            Rebalance(Middle, Right, ref ThirdKey, out merged);
                         }
                         lowKey = int.MinValue;
                     }
                 }
-                bool flag10 = flag2;
-                if (flag10)
+                if (merged)
                 {
                     Right = null;
                     ThirdKey = int.MinValue;
@@ -791,7 +729,7 @@ public sealed class SortedIntTree
                 // After any merge, this node's own child count decides whether the caller must
                 // repair it.
                 underflow = (Middle == null);
-                result = num;
+                result = removed;
             }
             return result;
         }
@@ -807,12 +745,10 @@ public sealed class SortedIntTree
         /// </summary>
         public int FloorKey(int key)
         {
-            bool flag = IsLeaf();
             int result;
-            if (flag)
+            if (IsLeaf())
             {
-                bool flag2 = key >= Key;
-                if (flag2)
+                if (key >= Key)
                 {
                     result = Key;
                 }
@@ -823,18 +759,15 @@ public sealed class SortedIntTree
             }
             else
             {
-                bool flag3 = key < SecondKey;
-                if (flag3)
+                if (key < SecondKey)
                 {
                     result = Left.FloorKey(key);
                 }
                 else
                 {
-                    bool flag4 = Right != null;
-                    if (flag4)
+                    if (Right != null)
                     {
-                        bool flag5 = key >= SecondKey && key < ThirdKey;
-                        if (flag5)
+                        if (key >= SecondKey && key < ThirdKey)
                         {
                             result = Middle.FloorKey(key);
                         }
@@ -858,16 +791,13 @@ public sealed class SortedIntTree
         /// </summary>
         public int FloorKeyWithNext(int key, out int value)
         {
-            bool flag = IsLeaf();
             int result;
-            if (flag)
+            if (IsLeaf())
             {
                 value = int.MinValue;
-                bool flag2 = key >= Key;
-                if (flag2)
+                if (key >= Key)
                 {
-                    bool flag3 = values != null && values.GetCount() > 0;
-                    if (flag3)
+                    if (values != null && values.GetCount() > 0)
                     {
                         value = values.Get(0);
                     }
@@ -880,18 +810,15 @@ public sealed class SortedIntTree
             }
             else
             {
-                bool flag4 = key < SecondKey;
-                if (flag4)
+                if (key < SecondKey)
                 {
                     result = Left.FloorKeyWithNext(key, out value);
                 }
                 else
                 {
-                    bool flag5 = Right != null;
-                    if (flag5)
+                    if (Right != null)
                     {
-                        bool flag6 = key >= SecondKey && key < ThirdKey;
-                        if (flag6)
+                        if (key >= SecondKey && key < ThirdKey)
                         {
                             result = Middle.FloorKeyWithNext(key, out value);
                         }
@@ -915,12 +842,10 @@ public sealed class SortedIntTree
         /// </summary>
         public int CeilingKey(int key)
         {
-            bool flag = IsLeaf();
             int result;
-            if (flag)
+            if (IsLeaf())
             {
-                bool flag2 = Key >= key;
-                if (flag2)
+                if (Key >= key)
                 {
                     result = Key;
                 }
@@ -931,37 +856,32 @@ public sealed class SortedIntTree
             }
             else
             {
-                bool flag3 = key < SecondKey;
-                if (flag3)
+                if (key < SecondKey)
                 {
-                    int num = Left.CeilingKey(key);
-                    bool flag4 = num == int.MinValue;
-                    if (flag4)
+                    int leftCeiling = Left.CeilingKey(key);
+                    if (leftCeiling == int.MinValue)
                     {
                         result = Middle.CeilingKey(key);
                     }
                     else
                     {
-                        result = num;
+                        result = leftCeiling;
                     }
                 }
                 else
                 {
-                    bool flag5 = Right != null;
-                    if (flag5)
+                    if (Right != null)
                     {
-                        bool flag6 = key >= SecondKey && key < ThirdKey;
-                        if (flag6)
+                        if (key >= SecondKey && key < ThirdKey)
                         {
-                            int num2 = Middle.CeilingKey(key);
-                            bool flag7 = num2 == int.MinValue;
-                            if (flag7)
+                            int middleCeiling = Middle.CeilingKey(key);
+                            if (middleCeiling == int.MinValue)
                             {
                                 result = Right.CeilingKey(key);
                             }
                             else
                             {
-                                result = num2;
+                                result = middleCeiling;
                             }
                         }
                         else
@@ -980,16 +900,13 @@ public sealed class SortedIntTree
 
         public int CeilingKeyWithNext(int key, out int value)
         {
-            bool flag = IsLeaf();
             int result;
-            if (flag)
+            if (IsLeaf())
             {
                 value = int.MinValue;
-                bool flag2 = Key >= key;
-                if (flag2)
+                if (Key >= key)
                 {
-                    bool flag3 = values != null && values.GetCount() > 0;
-                    if (flag3)
+                    if (values != null && values.GetCount() > 0)
                     {
                         value = values.Get(0);
                     }
@@ -1002,37 +919,32 @@ public sealed class SortedIntTree
             }
             else
             {
-                bool flag4 = key < SecondKey;
-                if (flag4)
+                if (key < SecondKey)
                 {
-                    int num = Left.CeilingKeyWithNext(key, out value);
-                    bool flag5 = num == int.MinValue;
-                    if (flag5)
+                    int leftCeiling = Left.CeilingKeyWithNext(key, out value);
+                    if (leftCeiling == int.MinValue)
                     {
                         result = Middle.CeilingKeyWithNext(key, out value);
                     }
                     else
                     {
-                        result = num;
+                        result = leftCeiling;
                     }
                 }
                 else
                 {
-                    bool flag6 = Right != null;
-                    if (flag6)
+                    if (Right != null)
                     {
-                        bool flag7 = key >= SecondKey && key < ThirdKey;
-                        if (flag7)
+                        if (key >= SecondKey && key < ThirdKey)
                         {
-                            int num2 = Middle.CeilingKeyWithNext(key, out value);
-                            bool flag8 = num2 == int.MinValue;
-                            if (flag8)
+                            int middleCeiling = Middle.CeilingKeyWithNext(key, out value);
+                            if (middleCeiling == int.MinValue)
                             {
                                 result = Right.CeilingKeyWithNext(key, out value);
                             }
                             else
                             {
-                                result = num2;
+                                result = middleCeiling;
                             }
                         }
                         else
@@ -1054,12 +966,10 @@ public sealed class SortedIntTree
         /// </summary>
         public int MaxKey(out int value)
         {
-            bool flag = IsLeaf();
             int result;
-            if (flag)
+            if (IsLeaf())
             {
-                bool flag2 = values != null && values.GetCount() > 0;
-                if (flag2)
+                if (values != null && values.GetCount() > 0)
                 {
                     value = values.Get(0);
                 }
@@ -1071,8 +981,7 @@ public sealed class SortedIntTree
             }
             else
             {
-                bool flag3 = Right != null;
-                if (flag3)
+                if (Right != null)
                 {
                     result = Right.MaxKey(out value);
                 }
@@ -1086,12 +995,10 @@ public sealed class SortedIntTree
 
         public int MinKey(out int value)
         {
-            bool flag = IsLeaf();
             int result;
-            if (flag)
+            if (IsLeaf())
             {
-                bool flag2 = values != null && values.GetCount() > 0;
-                if (flag2)
+                if (values != null && values.GetCount() > 0)
                 {
                     value = values.Get(0);
                 }
@@ -1114,8 +1021,7 @@ public sealed class SortedIntTree
         /// </summary>
         public void CopyKeysTo(IntList target)
         {
-            bool flag = values != null;
-            if (flag)
+            if (values != null)
             {
                 for (int i = 0; i < values.GetCount(); i++)
                 {
@@ -1140,17 +1046,16 @@ public sealed class SortedIntTree
     {
         if (root != null)
         {
-            int num = int.MinValue;
-            int num2 = int.MinValue;
-            SortedIntTree.Node sibling = root.Insert(key, value, out num, out num2);
-            bool flag = sibling != null;
-            if (flag)
+            int lowKey = int.MinValue;
+            int splitKey = int.MinValue;
+            SortedIntTree.Node sibling = root.Insert(key, value, out lowKey, out splitKey);
+            if (sibling != null)
             {
                 SortedIntTree.Node oldRoot = root;
                 root = new SortedIntTree.Node(int.MinValue);
                 root.Left = oldRoot;
                 root.Middle = sibling;
-                root.SecondKey = num2;
+                root.SecondKey = splitKey;
             }
         }
         else
@@ -1176,17 +1081,14 @@ public sealed class SortedIntTree
     /// </summary>
     public int RemovePair(int key, int value)
     {
-        int num = int.MinValue;
-        bool flag = root.IsLeaf();
-        if (flag)
+        int removed = int.MinValue;
+        if (root.IsLeaf())
         {
-            bool flag2 = root.Key == key;
-            if (flag2)
+            if (root.Key == key)
             {
-                bool flag3;
-                num = root.RemoveFromKeys(value, out flag3);
-                bool flag4 = flag3;
-                if (flag4)
+                bool emptied;
+                removed = root.RemoveFromKeys(value, out emptied);
+                if (emptied)
                 {
                     root = null;
                 }
@@ -1194,18 +1096,17 @@ public sealed class SortedIntTree
         }
         else
         {
-            int num2;
-            bool flag5;
-            num = root.Remove(key, value, out num2, out flag5);
-            bool flag6 = flag5;
+            int lowKey;
+            bool underflow;
+            removed = root.Remove(key, value, out lowKey, out underflow);
             // The root was left with one child, so that child becomes the root and the tree loses
             // a level.
-            if (flag6)
+            if (underflow)
             {
                 root = root.Left;
             }
         }
-        return num;
+        return removed;
     }
 
     public bool ContainsKey(int key)
@@ -1225,17 +1126,14 @@ public sealed class SortedIntTree
 
     void CollectAscending(SortedIntTree.Node node, IntList target)
     {
-        bool flag = !node.IsLeaf();
-        if (flag)
+        if (!node.IsLeaf())
         {
             CollectAscending(node.Left, target);
-            bool flag2 = node.Middle != null;
-            if (flag2)
+            if (node.Middle != null)
             {
                 CollectAscending(node.Middle, target);
             }
-            bool flag3 = node.Right != null;
-            if (flag3)
+            if (node.Right != null)
             {
                 CollectAscending(node.Right, target);
             }
@@ -1251,16 +1149,13 @@ public sealed class SortedIntTree
     /// </summary>
     void CollectDescending(SortedIntTree.Node node, IntList target)
     {
-        bool flag = !node.IsLeaf();
-        if (flag)
+        if (!node.IsLeaf())
         {
-            bool flag2 = node.Right != null;
-            if (flag2)
+            if (node.Right != null)
             {
                 CollectDescending(node.Right, target);
             }
-            bool flag3 = node.Middle != null;
-            if (flag3)
+            if (node.Middle != null)
             {
                 CollectDescending(node.Middle, target);
             }
@@ -1280,8 +1175,7 @@ public sealed class SortedIntTree
         target.SetCount(0);
         if (root == null)
             return;
-        bool flag = ascending;
-        if (flag)
+        if (ascending)
         {
             CollectAscending(root, target);
         }
@@ -1297,28 +1191,25 @@ public sealed class SortedIntTree
     /// </summary>
     void DescribeNode(string indent, SortedIntTree.Node node, System.Collections.Generic.List<string> lines)
     {
-        bool flag = node == null;
-        if (!flag)
+        if (node != null)
         {
-            bool flag2 = !node.IsLeaf();
-            string text2;
-            if (flag2)
+            string leafText;
+            if (!node.IsLeaf())
             {
-                string text = string.Format("Node: Low Second {0};  ", node.SecondKey);
-                bool flag3 = node.Right != null;
-                if (flag3)
+                string nodeText = string.Format("Node: Low Second {0};  ", node.SecondKey);
+                if (node.Right != null)
                 {
-                    text += string.Format("Low Third: {0}", node.ThirdKey);
+                    nodeText += string.Format("Low Third: {0}", node.ThirdKey);
                 }
-                lines.Add(indent + text);
+                lines.Add(indent + nodeText);
                 DescribeNode(indent + "  ", node.Left, lines);
                 DescribeNode(indent + "  ", node.Middle, lines);
                 DescribeNode(indent + "  ", node.Right, lines);
             }
             else
             {
-                text2 = string.Format("Leaf Key: {0}", node.Key);
-                lines.Add(indent + text2);
+                leafText = string.Format("Leaf Key: {0}", node.Key);
+                lines.Add(indent + leafText);
             }
         }
     }
@@ -1330,9 +1221,8 @@ public sealed class SortedIntTree
 
     public int FindFloor(int key)
     {
-        bool flag = root != null;
         int result;
-        if (flag)
+        if (root != null)
         {
             result = root.FloorKey(key);
         }
@@ -1345,9 +1235,8 @@ public sealed class SortedIntTree
 
     public int FindFloorWithNext(int key, out int value)
     {
-        bool flag = root != null;
         int result;
-        if (flag)
+        if (root != null)
         {
             result = root.FloorKeyWithNext(key, out value);
         }
@@ -1361,9 +1250,8 @@ public sealed class SortedIntTree
 
     public int FindCeiling(int key)
     {
-        bool flag = root != null;
         int result;
-        if (flag)
+        if (root != null)
         {
             result = root.CeilingKey(key);
         }
@@ -1376,9 +1264,8 @@ public sealed class SortedIntTree
 
     public int FindCeilingWithNext(int key, out int value)
     {
-        bool flag = root != null;
         int result;
-        if (flag)
+        if (root != null)
         {
             result = root.CeilingKeyWithNext(key, out value);
         }
@@ -1392,9 +1279,8 @@ public sealed class SortedIntTree
 
     public int GetMax(out int value)
     {
-        bool flag = root != null;
         int result;
-        if (flag)
+        if (root != null)
         {
             result = root.MaxKey(out value);
         }
@@ -1408,9 +1294,8 @@ public sealed class SortedIntTree
 
     public int GetMin(out int value)
     {
-        bool flag = root != null;
         int result;
-        if (flag)
+        if (root != null)
         {
             result = root.MinKey(out value);
         }
@@ -1949,25 +1834,21 @@ public sealed class BestCandidateSelector : SheetSelectorBase
 {
     protected override bool Select()
     {
-        long num = 0L;
+        long bestArea = 0L;
         for (int i = 0; i < Parts.Length; i++)
         {
             NestPart part = Parts[i];
-            bool flag = IsUsable(i);
-            if (flag)
+            if (IsUsable(i))
             {
-                bool flag2 = part.Width <= PositionX && part.Height <= PositionY;
-                if (flag2)
+                if (part.Width <= PositionX && part.Height <= PositionY)
                 {
-                    bool flag3 = FitsWithKerf(part.Width, part.Height);
-                    if (flag3)
+                    if (FitsWithKerf(part.Width, part.Height))
                     {
-                        long num2 = part.GetArea();
+                        long area = part.GetArea();
                         // Strict greater-than: among equal areas, the earliest index wins.
-                        bool flag4 = num2 > num;
-                        if (flag4)
+                        if (area > bestArea)
                         {
-                            num = num2;
+                            bestArea = area;
                             SelectedIndex = i;
                             Rotated = false;
                         }
@@ -1975,14 +1856,12 @@ public sealed class BestCandidateSelector : SheetSelectorBase
                 }
                 else
                 {
-                    bool flag5 = part.CanRotate() && part.Height <= PositionX && part.Width <= PositionY && FitsWithKerf(part.Height, part.Width);
-                    if (flag5)
+                    if (part.CanRotate() && part.Height <= PositionX && part.Width <= PositionY && FitsWithKerf(part.Height, part.Width))
                     {
-                        long num2 = part.GetArea();
-                        bool flag6 = num2 > num;
-                        if (flag6)
+                        long area = part.GetArea();
+                        if (area > bestArea)
                         {
-                            num = num2;
+                            bestArea = area;
                             SelectedIndex = i;
                             Rotated = true;
                         }
@@ -1991,6 +1870,6 @@ public sealed class BestCandidateSelector : SheetSelectorBase
             }
         }
         // Returns false when nothing fits. SelectedIndex and Rotated are then left as they were.
-        return num > 0L;
+        return bestArea > 0L;
     }
 }
