@@ -1,7 +1,7 @@
 using System.Runtime.InteropServices;
 
 [ComVisible(false)]
-public sealed class BoundaryAdjuster : SolverBase3
+public sealed class BoundaryAdjuster : BinPackingSolverBase
 {
 	protected override void Solve()
 	{

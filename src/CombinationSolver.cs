@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 [ComVisible(false)]
-public sealed class CombinationSolver : SolverBase3 {
+public sealed class CombinationSolver : BinPackingSolverBase {
     private sealed class WeightComparer : IComparer<IntList>
     {
         private OrderedIndexSet indexSet;

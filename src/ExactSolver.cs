@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 
 [ComVisible(false)]
-public sealed class ExactSolver : SolverBase2
+public sealed class ExactSolver : WeightedKnapsackSolverBase
 {
     private uint[] bitMasks;
 

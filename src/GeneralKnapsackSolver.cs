@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 /// by the fractional (greedy) bound.
 /// </summary>
 [ComVisible(false)]
-public sealed class GeneralKnapsackSolver : SolverBase2
+public sealed class GeneralKnapsackSolver : WeightedKnapsackSolverBase
 {
     private int[] order;
 

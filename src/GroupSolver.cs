@@ -1,7 +1,7 @@
 using System.Runtime.InteropServices;
 
 [ComVisible(false)]
-public sealed class GroupSolver : SolverBase3
+public sealed class GroupSolver : BinPackingSolverBase
 {
     private IntList weights = new IntList();
 

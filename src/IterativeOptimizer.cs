@@ -1,7 +1,7 @@
 using System.Runtime.InteropServices;
 
 [ComVisible(false)]
-public sealed class IterativeOptimizer : SolverBase3
+public sealed class IterativeOptimizer : BinPackingSolverBase
 {
   private int startStamp;
   private ReassignmentStep lookahead = new ReassignmentStep();

@@ -56,7 +56,7 @@ public sealed class LayoutManager
 		task.ExpandWasteSizes();
 		double saw = task.GetSawWidth();
 		int repeatCount = task.CanPrecut() ? task.GetPrecutMaxCount() : 0;
-		CuttingOptimizerBase optimizer = SolverFactory2.Create(task.GetCuttingMethod(), repeatCount, task.GetPrecutMin(), task.GetPrecutMax(), task.GetPrecutGap(), task.GetPrecutMinCutoff(), cuts, remainingParts, layouts, task.GetMaxReferenceCount(), 0.0, 0.0, 0.0, 0.0, task.GetWastePartControl(), task.GetWasteSizeMin(), task.GetWasteSizeMax(), task.GetMultiSheetFillRatioMin(), task.GetPatternScale(), task.GetMaxPatternSize(), task.PrecisionDigits);
+		CuttingOptimizerBase optimizer = OptimizerFactory.Create(task.GetCuttingMethod(), repeatCount, task.GetPrecutMin(), task.GetPrecutMax(), task.GetPrecutGap(), task.GetPrecutMinCutoff(), cuts, remainingParts, layouts, task.GetMaxReferenceCount(), 0.0, 0.0, 0.0, 0.0, task.GetWastePartControl(), task.GetWasteSizeMin(), task.GetWasteSizeMax(), task.GetMultiSheetFillRatioMin(), task.GetPatternScale(), task.GetMaxPatternSize(), task.PrecisionDigits);
 		optimizer.SetParts(resultParts);
 		optimizer.SetStocks(sheets);
 		optimizer.SetCutMode(task.GetOrientation());

@@ -33,7 +33,7 @@ public sealed class LayoutSolver : SolverBase
 	DoubleList values = new DoubleList();
 	DoubleList optionalValues = new DoubleList();	
 	SortedPlacementSolver cover = new SortedPlacementSolver();
-	SolverBase3 partitioner = new CombinationSolver();	
+	BinPackingSolverBase partitioner = new CombinationSolver();	
 	BitArray selection = new BitArray(1);	
 	IntList lengths = new IntList();	
 	CostModel costModel = new CostModel();
@@ -45,11 +45,11 @@ public sealed class LayoutSolver : SolverBase
 		selector.PositionX = this.sheetWidth;
 		selector.PositionY = this.sheetHeight;
 		selector.Kerf = this.kerf;
-		selector.WorkList1 = this.quantities;
-		selector.WorkList2 = this.remainingQuantities;
-		selector.WorkList3 = this.widths;
-		selector.WorkList4 = this.heights;
-		selector.WorkList5 = this.priorities;
+		selector.Quantities = this.quantities;
+		selector.RemainingQuantities = this.remainingQuantities;
+		selector.Widths = this.widths;
+		selector.Heights = this.heights;
+		selector.Priorities = this.priorities;
 		selector.UsedCounts = this.order;
 		return selector;
 	}
@@ -1220,7 +1220,7 @@ public sealed class LayoutSolver : SolverBase
 	{
 		return this.cover;
 	}
-	public SolverBase3 GetPartitioner()
+	public BinPackingSolverBase GetPartitioner()
 	{
 		return this.partitioner;
 	}

@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 /// takes it. The first count that holds every item becomes the new UpperBound.
 /// </summary>
 [ComVisible(false)]
-public class RangeSolver : SolverBase3
+public class RangeSolver : BinPackingSolverBase
 {
     public int LowerBound;
 

@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 /// TakeFirst when none is found.
 /// </summary>
 [ComVisible(false)]
-public sealed class ReassignmentStep : SolverBase3
+public sealed class ReassignmentStep : BinPackingSolverBase
 {
 	public ReassignmentStep()
 	{

@@ -9,15 +9,15 @@ public abstract class SheetSelectorBase
 
 	public int Kerf;
 
-	public IntList WorkList1;
+	public IntList Quantities;
 
-	public IntList WorkList2;
+	public IntList RemainingQuantities;
 
-	public IntList WorkList3;
+	public IntList Widths;
 
-	public IntList WorkList4;
+	public IntList Heights;
 
-	public IntList WorkList5;
+	public IntList Priorities;
 
 	public IntList UsedCounts;
 

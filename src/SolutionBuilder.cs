@@ -1,7 +1,7 @@
 using System.Runtime.InteropServices;
 
 [ComVisible(false)]
-public sealed class SolutionBuilder : SolverBase3
+public sealed class SolutionBuilder : BinPackingSolverBase
 {
     private IntList bestAssignments = new IntList();
 
@@ -58,7 +58,7 @@ public sealed class SolutionBuilder : SolverBase3
     /// Reset first so each heuristic starts from the same unsolved state rather than the previous
     /// heuristic's result.
     /// </summary>
-    private void TryHeuristic(SolverBase3 solver)
+    private void TryHeuristic(BinPackingSolverBase solver)
     {
         this.indexSet.ResetAll();
         solver.indexSet = this.indexSet;

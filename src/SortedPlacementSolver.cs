@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 /// weight-only solver is enough; otherwise a general knapsack solver is used.
 /// </summary>
 [ComVisible(false)]
-public sealed class SortedPlacementSolver : SolverBase2
+public sealed class SortedPlacementSolver : WeightedKnapsackSolverBase
 {
     private double maxRatio;
     private int maxRatioCount;
@@ -14,7 +14,7 @@ public sealed class SortedPlacementSolver : SolverBase2
     private KnapsackSolverBase knapsackSolver;
     private DoubleList ratios = new DoubleList();
     private BitArray maxRatioFlags = new BitArray(1);
-    private SolverBase2 generalSolver = new GeneralKnapsackSolver();
+    private WeightedKnapsackSolverBase generalSolver = new GeneralKnapsackSolver();
 
     private void ComputeRatios()
     {

@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 /// it, or into a new bin.
 /// </summary>
 [ComVisible(false)]
-public sealed class ValueHeuristic : SolverBase3
+public sealed class ValueHeuristic : BinPackingSolverBase
 {
     public ValueHeuristic()
     {

@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 /// even that one is too full.
 /// </summary>
 [ComVisible(false)]
-public sealed class WeightHeuristic : SolverBase3
+public sealed class WeightHeuristic : BinPackingSolverBase
 {
     public WeightHeuristic()
     {

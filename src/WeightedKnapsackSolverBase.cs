@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 
 [DefaultMember("Item")]
 [ComVisible(false)]
-public abstract class SolverBase2
+public abstract class WeightedKnapsackSolverBase
 {
     /// <summary>
     /// Runs Solve and times it in whole seconds; DateTime ticks are 100 ns, so 10000000 ticks make

@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 /// Run calls once.
 /// </summary>
 [ComVisible(false)]
-public abstract class SolverBase3
+public abstract class BinPackingSolverBase
 {
     /// <summary>
     /// The problem being packed: item sizes, bins and the current assignment.

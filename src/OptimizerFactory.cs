@@ -4,9 +4,9 @@ using LordeMex;
 
 
 [ComVisible(false)]
-public sealed class SolverFactory2
+public sealed class OptimizerFactory
 {
-	public SolverFactory2()
+	public OptimizerFactory()
 	{
 	}
 
