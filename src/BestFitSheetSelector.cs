@@ -7,7 +7,7 @@ public sealed class BestFitSheetSelector : SheetSelectorBase
 {
 	protected override bool Select()
 	{
-		int num = 0;
+		int bestHeight = 0;
 		for (int i = 0; i < this.Parts.Length; i++)
 		{
 			NestPart part = this.Parts[i];
@@ -16,22 +16,22 @@ public sealed class BestFitSheetSelector : SheetSelectorBase
 				// The rotated orientation is tried only when the part does not fit unrotated.
 				if (part.Width <= this.PositionX && part.Height <= this.PositionY)
 				{
-					if (this.FitsWithKerf(part.Width, part.Height) && num < part.Height)
+					if (this.FitsWithKerf(part.Width, part.Height) && bestHeight < part.Height)
 					{
 						this.SelectedIndex = i;
 						this.Rotated = false;
-						num = part.Height;
+						bestHeight = part.Height;
 					}
 				}
-				else if (part.CanRotate() && part.Height <= this.PositionX && part.Width <= this.PositionY && this.FitsWithKerf(part.Height, part.Width) && num < part.Width)
+				else if (part.CanRotate() && part.Height <= this.PositionX && part.Width <= this.PositionY && this.FitsWithKerf(part.Height, part.Width) && bestHeight < part.Width)
 				{
 					this.SelectedIndex = i;
 					this.Rotated = true;
-					num = part.Width;
+					bestHeight = part.Width;
 				}
 			}
 		}
-		// If nothing fits, num stays 0 and SelectedIndex is left unchanged.
-		return num > 0;
+		// If nothing fits, bestHeight stays 0 and SelectedIndex is left unchanged.
+		return bestHeight > 0;
 	}
 }

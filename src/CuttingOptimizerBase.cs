@@ -21,18 +21,18 @@ public abstract class CuttingOptimizerBase
 				}
 				return 1;
 			}
-			int num = first.GetSheetIndex() - second.GetSheetIndex();
-			if (num == 0)
+			int order = first.GetSheetIndex() - second.GetSheetIndex();
+			if (order == 0)
 			{
 				// Math.Sign turns a double difference into -1, 0 or 1, so fractional gaps are not
 				// lost when casting to int.
-				num = Math.Sign(first.GetY() - second.GetY());
-				if (num == 0)
+				order = Math.Sign(first.GetY() - second.GetY());
+				if (order == 0)
 				{
-					num = Math.Sign(first.GetX() - second.GetX());
+					order = Math.Sign(first.GetX() - second.GetX());
 				}
 			}
-			return num;
+			return order;
 		}
 	}
 
@@ -119,20 +119,20 @@ public abstract class CuttingOptimizerBase
 	/// </summary>
 	protected void ComputeWaste()
 	{
-		double num = 1.0;
+		double total = 1.0;
 		if (this.GetStocks().GetActiveCount() == 0)
 		{
 			if (this.CurrentSheet != null)
 			{
-				num = this.CurrentSheet.GetArea();
+				total = this.CurrentSheet.GetArea();
 			}
 		}
 		else
 		{
-			num = this.GetStocks().GetTotalValue();
+			total = this.GetStocks().GetTotalValue();
 		}
-		double num2 = this.GetStocks().GetActiveTotal();
-		this.wasteRatio = 1.0 - num2 / num;
+		double activeTotal = this.GetStocks().GetActiveTotal();
+		this.wasteRatio = 1.0 - activeTotal / total;
 	}
 
 	/// <summary>
@@ -141,13 +141,13 @@ public abstract class CuttingOptimizerBase
 	/// </summary>
 	protected void SelectLargestStock()
 	{
-		double num = 0.0;
+		double maxWidth = 0.0;
 		for (int i = 0; i < this.stocks.GetCount(); i++)
 		{
-			if (this.stocks.GetItem(i).GetWidth() > num)
+			if (this.stocks.GetItem(i).GetWidth() > maxWidth)
 			{
 				this.CurrentSheet = this.stocks.GetItem(i);
-				num = this.CurrentSheet.GetWidth();
+				maxWidth = this.CurrentSheet.GetWidth();
 			}
 		}
 	}
@@ -223,12 +223,12 @@ public abstract class CuttingOptimizerBase
 			for (int i = 0; i < rule.GetCount(); i++)
 			{
 				Piece piece = rule.GetItem(i);
-				double num = piece.GetX();
+				double swap = piece.GetX();
 				piece.SetX(piece.GetY());
-				piece.SetY(num);
-				num = piece.GetWidth();
+				piece.SetY(swap);
+				swap = piece.GetWidth();
 				piece.SetWidth(piece.GetHeight());
-				piece.SetHeight(num);
+				piece.SetHeight(swap);
 			}
 		}
 	}
@@ -336,27 +336,26 @@ public abstract class CuttingOptimizerBase
 	/// </summary>
 	protected bool CheckCutLength()
 	{
-		bool flag = this.GetMaxCutLength() < this.GetCurrentSheet().GetWidth();
+		bool widthTooLong = this.GetMaxCutLength() < this.GetCurrentSheet().GetWidth();
 		if (this.IsCoil())
 		{
-			bool flag2 = this.GetMaxCutLength() < this.GetCurrentSheet().GetHeight();
-			if (flag2)
+			if (this.GetMaxCutLength() < this.GetCurrentSheet().GetHeight())
 			{
-				if (flag)
+				if (widthTooLong)
 				{
 					this.ErrorMessage = "Maximum cut length is smaller then sheet width or height.";
 					return false;
 				}
 				this.SetCutMode(CutDirection.Horizontal);
 			}
-			else if (flag)
+			else if (widthTooLong)
 			{
 				this.SetCutMode(CutDirection.Vertical);
 			}
 		}
 		else
 		{
-			if (flag)
+			if (widthTooLong)
 			{
 				this.ErrorMessage = "Maximum cut length is smaller then coil width.";
 				return false;
@@ -452,14 +451,14 @@ public abstract class CuttingOptimizerBase
 			{
 				continue;
 			}
-			int num = this.GetPattern().GetValue(i);
-			int num2 = this.GetPattern().GetOffset(i);
-			for (int j = 0; j < num; j++)
+			int count = this.GetPattern().GetValue(i);
+			int offset = this.GetPattern().GetOffset(i);
+			for (int j = 0; j < count; j++)
 			{
 				this.GetPattern().Combine(i, j, ref start, ref end);
 				for (int k = 0; k < this.GetParts().GetCount(); k++)
 				{
-					if (this.OverlapsPartRegion(k, num2, start.X, start.Y, end.X, end.Y))
+					if (this.OverlapsPartRegion(k, offset, start.X, start.Y, end.X, end.Y))
 					{
 						this.ErrorMessage = string.Format("Nesting intersection error ({0}.{1}:{2}). Please contact the vender.", i, j, ((CutLine)this.GetParts().GetItem(k)).GetName());
 						return false;
@@ -500,35 +499,35 @@ public abstract class CuttingOptimizerBase
 	/// </summary>
 	protected virtual void BuildSegments()
 	{
-		int num = this.GetMaxSegmentSize();
+		int maxSize = this.GetMaxSegmentSize();
 		this.segments.Clear();
-		string text = string.Empty;
-		int num2 = -1;
+		string label = string.Empty;
+		int runStart = -1;
 		for (int i = 0; i < this.GetStocks().GetCount(); i++)
 		{
 			RouteGroup sheet = this.GetStocks().GetItem(i);
 			if (!sheet.GetCanRotate())
 			{
-				text = string.Empty;
-				if (num2 != -1)
+				label = string.Empty;
+				if (runStart != -1)
 				{
-					this.segments.Add(new Coordinate(num2, i - num2));
+					this.segments.Add(new Coordinate(runStart, i - runStart));
 				}
-				num2 = -1;
+				runStart = -1;
 			}
-			else if (num2 == -1 || sheet.GetLabel() != text || i - num2 == num)
+			else if (runStart == -1 || sheet.GetLabel() != label || i - runStart == maxSize)
 			{
-				text = sheet.GetLabel();
-				if (num2 != -1)
+				label = sheet.GetLabel();
+				if (runStart != -1)
 				{
-					this.segments.Add(new Coordinate(num2, i - num2));
+					this.segments.Add(new Coordinate(runStart, i - runStart));
 				}
-				num2 = i;
+				runStart = i;
 			}
 		}
-		if (num2 != -1)
+		if (runStart != -1)
 		{
-			this.segments.Add(new Coordinate(num2, this.GetStocks().GetCount() - num2));
+			this.segments.Add(new Coordinate(runStart, this.GetStocks().GetCount() - runStart));
 		}
 	}
 
@@ -559,33 +558,33 @@ public abstract class CuttingOptimizerBase
 			return false;
 		}
 		this.OnBeforePlace();
-		bool flag = false;
+		bool success = false;
 		try
 		{
-			flag = this.PlaceParts();
+			success = this.PlaceParts();
 		}
 		catch (Exception ex)
 		{
 			this.ErrorMessage = "Internal error: " + ex.Message;
 		}
-		if (flag)
+		if (success)
 		{
 			this.OnBeforeLayout();
-			flag = this.CheckIntersections();
-			if (flag)
+			success = this.CheckIntersections();
+			if (success)
 			{
 				this.ComputeWaste();
 				this.GetParts().Sort(new PartComparer());
 				this.BuildResult();
-				flag = this.CheckNestingIntersections();
-				if (flag && this.GetSegments() != null)
+				success = this.CheckNestingIntersections();
+				if (success && this.GetSegments() != null)
 				{
 					this.BuildSegments();
 				}
 				this.unplacedCount = this.GetParts().GetCount() - this.PlacedCount;
 			}
 		}
-		return flag;
+		return success;
 	}
 
 	public RouteGroup GetCurrentSheet()

@@ -1074,7 +1074,7 @@ public sealed class LayoutSolver : SolverBase
 		}
 		return true;
 	}
-	public void ReleaseEdge(TreeNode node, bool flag)
+	public void ReleaseEdge(TreeNode node, bool used)
 	{
 		if (node == null)
 		{
@@ -1082,31 +1082,31 @@ public sealed class LayoutSolver : SolverBase
 		}
 		if (!node.CheckFlag())
 		{
-			this.ReleasePart(node.GetIndex(), flag);
+			this.ReleasePart(node.GetIndex(), used);
 		}
-		this.ReleaseEdge(node.GetSibling(), flag);
-		this.ReleaseEdge(node.GetChild(), flag);
+		this.ReleaseEdge(node.GetSibling(), used);
+		this.ReleaseEdge(node.GetChild(), used);
 	}
-	public void ReleaseTree(ChainNode chain, bool flag)
+	public void ReleaseTree(ChainNode chain, bool used)
 	{
 		if (chain != null)
 		{
-			this.ReleaseEdge(chain.Tree, flag);
-			this.ReleaseTree(chain.Branch, flag);
-			this.ReleaseTree(chain.Next, flag);
+			this.ReleaseEdge(chain.Tree, used);
+			this.ReleaseTree(chain.Branch, used);
+			this.ReleaseTree(chain.Next, used);
 		}
 	}
-	private void ReleaseAll(bool flag)
+	private void ReleaseAll(bool used)
 	{
-		this.ReleaseRange(0, this.SegmentCount() - 1, flag);
+		this.ReleaseRange(0, this.SegmentCount() - 1, used);
 	}
-	public void ReleaseRange(int from, int to, bool flag)
+	public void ReleaseRange(int from, int to, bool used)
 	{
 		while (from <= to)
 		{
 			for (ChainNode node = this.GetSegment(from); node != null; node = node.Next)
 			{
-				this.ReleaseEdge(node.Tree, flag);
+				this.ReleaseEdge(node.Tree, used);
 			}
 			from++;
 		}

@@ -207,11 +207,11 @@ public class NestingSolver : LineSolver
             this.BaseLevel = this.profile[this.GetStartBound()];
             // LevelLimit is twice the strip limit, giving a row room to look past the strip top.
             this.LevelLimit = this.stripLimit * 2;
-            bool flag = this.PlaceRow(remaining);
+            bool placed = this.PlaceRow(remaining);
             ++this.RowCount;
             // A failed row ends the strip at once; the sheet rotation flag records only whether
             // any part was placed.
-            if (!flag)
+            if (!placed)
             {
                 node.CopyFrom(this.CurrentNode);
                 this.GetCurrentSheet().SetCanRotate(partsBefore > this.PlacedCount);
@@ -323,17 +323,17 @@ public class NestingSolver : LineSolver
         double emptyArea = 0.0;
         // Sheet indexes are stock indexes, so the last sheet is the highest one a part is on.
         int index = -1;
-        for (int index1 = 0; index1 < this.GetParts().GetCount(); ++index1)
+        for (int partIndex = 0; partIndex < this.GetParts().GetCount(); ++partIndex)
         {
-            if (this.nestParts[index1].Placed)
-                index = Math.Max(index, ((CutLine) this.GetParts().GetItem(index1)).GetSheetIndex());
+            if (this.nestParts[partIndex].Placed)
+                index = Math.Max(index, ((CutLine) this.GetParts().GetItem(partIndex)).GetSheetIndex());
         }
         if (index < 0)
             return emptyArea;
         double freeArea = this.GetStocks().GetItem(index).GetArea();
-        for (int index1 = 0; index1 < this.GetParts().GetCount(); ++index1)
+        for (int partIndex = 0; partIndex < this.GetParts().GetCount(); ++partIndex)
         {
-            CutLine line = (CutLine) this.GetParts().GetItem(index1);
+            CutLine line = (CutLine) this.GetParts().GetItem(partIndex);
             if (line.GetSheetIndex() == index)
                 freeArea -= line.GetArea();
         }
@@ -346,7 +346,7 @@ public class NestingSolver : LineSolver
     /// </summary>
     protected bool TryNestWithSheet(int sheetIndex)
     {
-        bool flag = false;
+        bool nested = false;
         // A very large saved count makes any real second-pass result count as better when the
         // first pass saved nothing.
         this.SavedSelectedIndex = 2000000000;
@@ -359,13 +359,13 @@ public class NestingSolver : LineSolver
                 return false;
             if (this.RunStripNesting())
             {
-                flag = true;
+                nested = true;
                 this.ApplySegmentSelection();
             }
             this.RotateParts();
             this.GetCutTree().ResetAllNodes();
             this.SwapPartDimensions(this.GetWastePieces());
-            if (flag && this.IsCuttingEnabled())
+            if (nested && this.IsCuttingEnabled())
             {
                 this.SaveState();
                 firstFreeArea = this.GetLastSheetFreeArea();
@@ -377,16 +377,16 @@ public class NestingSolver : LineSolver
                 return false;
             if (this.RunStripNesting())
             {
-                flag = true;
+                nested = true;
                 if (this.SavedSelectedIndex < this.GetSelectedIndex())
                     this.RestoreState();
                 else if (this.SavedSelectedIndex == this.GetSelectedIndex() && firstFreeArea > this.GetLastSheetFreeArea())
                     this.RestoreState();
             }
-            else if (flag)
+            else if (nested)
                 this.RestoreState();
         }
-        return flag;
+        return nested;
     }
 
     /// <summary>
@@ -398,22 +398,22 @@ public class NestingSolver : LineSolver
         for (int index = 0; index < this.GetParts().GetCount(); ++index)
         {
             CutLine line = (CutLine) this.GetParts().GetItem(index);
-            bool flag = false;
-            for (int index1 = 0; index1 < this.GetStocks().GetCount(); ++index1)
+            bool fits = false;
+            for (int stockIndex = 0; stockIndex < this.GetStocks().GetCount(); ++stockIndex)
             {
-                RouteGroup sheet = this.GetStocks().GetItem(index1);
+                RouteGroup sheet = this.GetStocks().GetItem(stockIndex);
                 if (line.GetWidth() <= sheet.GetWidth() && line.GetHeight() <= sheet.GetHeight())
                 {
-                    flag = true;
+                    fits = true;
                     break;
                 }
                 if (line.IsRotatable() && line.GetWidth() <= sheet.GetHeight() && line.GetHeight() <= sheet.GetWidth())
                 {
-                    flag = true;
+                    fits = true;
                     break;
                 }
             }
-            if (!flag)
+            if (!fits)
             {
                 this.ErrorMessage = string.Format("Part {0} cannot be placed because it exceeds the sheet size", line.GetName());
                 return false;
@@ -441,7 +441,7 @@ public class NestingSolver : LineSolver
     /// </summary>
     protected override bool PlaceParts()
     {
-        bool flag = false;
+        bool found = false;
         int bestIndex = -1;
         double bestCost = 1E+10;
         this.GetStocks().SetItemsFlag(true);
@@ -463,19 +463,19 @@ public class NestingSolver : LineSolver
                     {
                         bestIndex = sheetIndex;
                         bestCost = this.GetWasteRatio();
-                        flag = true;
+                        found = true;
                     }
                     remainingBefore = this.PlacedCount;
                 }
                 if (!this.TryFindNextPosition(ref sheetIndex, sheetOrder))
                     break;
             }
-            if (flag)
+            if (found)
                 this.TryNestWithSheet(bestIndex);
         }
         else
-            flag = this.TryNestWithSheet(0);
-        return flag;
+            found = this.TryNestWithSheet(0);
+        return found;
     }
 
     public double GetLeadInLength()

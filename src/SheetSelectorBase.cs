@@ -52,9 +52,9 @@ public abstract class SheetSelectorBase
 	{
 		if (this.Kerf > 0)
 		{
-			int num = this.PositionX - width;
-			int num2 = this.PositionY - height;
-			return (num == 0 || num >= this.Kerf) && (num2 == 0 || num2 >= this.Kerf);
+			int spareX = this.PositionX - width;
+			int spareY = this.PositionY - height;
+			return (spareX == 0 || spareX >= this.Kerf) && (spareY == 0 || spareY >= this.Kerf);
 		}
 		return true;
 	}

@@ -762,10 +762,10 @@ public partial class StockCutter : CuttingOptimizerBase {
 		// wins. The index is left unchanged when no part is placed.
 		for (int i = this.nestParts.Length - 1; i >= 0; i--) {
 			if (this.nestParts[i].Placed) {
-				int num = this.nestParts[i].Y + this.nestParts[i].Height;
-				if (num > maxEnd) {
+				int end = this.nestParts[i].Y + this.nestParts[i].Height;
+				if (end > maxEnd) {
 					index = i;
-					maxEnd = num;
+					maxEnd = end;
 				}
 			}
 		}

@@ -135,13 +135,13 @@ namespace LordeMex
       // placed, meaning the strip cannot take more.
       while (this.PlacedCount > 0)
       {
-        bool flag = false;
+        bool placedAny = false;
         this.FindLowestRunCount();
         while (this.minRunLength > 0)
         {
           if (this.IsSegmentAllowed(this.minRunLength))
           {
-            flag = true;
+            placedAny = true;
             if (this.preferredMode != StockCutter.CutMode.None)
               this.PlaceSegmentByDirection((sbyte) this.preferredMode);
             else
@@ -149,7 +149,7 @@ namespace LordeMex
           }
           else
           {
-            if (!flag && this.minRunLength == this.GetEndBound())
+            if (!placedAny && this.minRunLength == this.GetEndBound())
               return;
             // An unfillable run is raised to its lowest neighbour so the next pass sees a wider
             // run.
@@ -259,11 +259,11 @@ namespace LordeMex
       this.ResetProfile();
       this.ResetStripParts();
       this.placedArea = 0L;
-      long num = -1L;
+      long previousArea = -1L;
       // Repeats fill and rotate passes while each pass adds placed area.
-      while (num < this.placedArea)
+      while (previousArea < this.placedArea)
       {
-        num = this.placedArea;
+        previousArea = this.placedArea;
         this.FillStrip();
         this.RotateLastParts();
       }
@@ -371,7 +371,7 @@ namespace LordeMex
 
     protected bool TryStockSize(int stockIndex)
     {
-      bool flag = false;
+      bool packed = false;
       // Large sentinel so any cutting result counts as fewer strips than an unset nesting result.
       this.SavedSelectedIndex = 2000000000;
       this.StepCount = stockIndex;
@@ -380,9 +380,9 @@ namespace LordeMex
         this.RotateParts();
         base.PlaceParts();
         if (this.PackAllStrips())
-          flag = true;
+          packed = true;
         this.RotateParts();
-        if (flag && this.IsCuttingEnabled())
+        if (packed && this.IsCuttingEnabled())
         {
           // The placed flags go onto the parts first, so RestoreState brings them back.
           this.ApplySegmentSelection();
@@ -394,26 +394,26 @@ namespace LordeMex
         base.PlaceParts();
         if (this.PackAllStrips())
         {
-          flag = true;
+          packed = true;
           // Keeps the nesting layout when it used fewer strips than the cutting pass.
           if ((double) this.SavedSelectedIndex < this.GetSelectedIndex())
             this.RestoreState();
         }
-        else if (flag)
+        else if (packed)
           this.RestoreState();
       }
-      return flag;
+      return packed;
     }
 
     protected override bool PlaceParts()
     {
-      bool flag = false;
+      bool found = false;
       int bestIndex = -1;
       double bestWaste = 1E+10;
       this.GetStocks().SetItemsFlag(true);
       this.TryResizeBuffer();
       IntList breaks = this.CollectStripBreaks();
-      int num1 = this.GetParts().GetCount();
+      int remainingBefore = this.GetParts().GetCount();
       // Stock sizes are compared only with several stocks, several strip breaks and a bounded
       // stock-width product; otherwise stock 0 is used.
       if (this.GetStocks().GetCount() > 1 && this.GetStocks().GetCount() * (long) this.GetEndBound() < 10000000L && breaks.GetCount() > 1)
@@ -422,26 +422,26 @@ namespace LordeMex
         while (stockIndex < this.GetStocks().GetCount())
         {
           // A candidate counts only if it places no fewer parts than the best try so far.
-          if (this.TryStockSize(stockIndex) && this.PlacedCount <= num1)
+          if (this.TryStockSize(stockIndex) && this.PlacedCount <= remainingBefore)
           {
             this.ComputeWaste();
             if (this.GetWasteRatio() < bestWaste)
             {
               bestIndex = stockIndex;
               bestWaste = this.GetWasteRatio();
-              flag = true;
+              found = true;
             }
-            num1 = this.PlacedCount;
+            remainingBefore = this.PlacedCount;
           }
           if (!this.TryFindNextPosition(ref stockIndex, breaks))
             break;
         }
-        if (flag)
+        if (found)
           this.TryStockSize(bestIndex);
       }
       else
-        flag = this.TryStockSize(0);
-      return flag;
+        found = this.TryStockSize(0);
+      return found;
     }
   }
 }

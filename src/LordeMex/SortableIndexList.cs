@@ -322,8 +322,8 @@ namespace LordeMex
       for (int index = indexes.GetCount() - 1; index >= 0; --index)
       {
         int position = indexes.Values[index];
-        int num = position + 1;
-        this.CopyRange(position - index, num, end - num);
+        int target = position + 1;
+        this.CopyRange(position - index, target, end - target);
         end = position;
       }
     }
@@ -334,17 +334,17 @@ namespace LordeMex
     /// </summary>
     public void RemoveIndexes(IntList indexes)
     {
-      int num1 = 0;
+      int target = 0;
       for (int index = 0; index < indexes.GetCount(); ++index)
       {
         int removedIndex = indexes.Values[index];
-        int source = num1 + index;
-        this.CopyRange(source, num1, removedIndex - source);
-        num1 = removedIndex - index;
+        int source = target + index;
+        this.CopyRange(source, target, removedIndex - source);
+        target = removedIndex - index;
       }
-      int num2 = this.GetCount();
-      int lastSource = num1 + indexes.GetCount();
-      this.CopyRange(lastSource, num1, num2 - lastSource);
+      int count = this.GetCount();
+      int lastSource = target + indexes.GetCount();
+      this.CopyRange(lastSource, target, count - lastSource);
       this.SetCount(this.GetCount() - indexes.GetCount());
     }
 

@@ -255,12 +255,12 @@ namespace LordeMex
       /// </summary>
       public int GetEdgeCount()
       {
-        int num = this.xCoords.GetCount() / 2;
+        int count = this.xCoords.GetCount() / 2;
         if (this.hasLeftGap)
-          ++num;
+          ++count;
         if (this.hasTopGap)
-          ++num;
-        return num;
+          ++count;
+        return count;
       }
 
       /// <summary>
@@ -269,14 +269,14 @@ namespace LordeMex
       /// </summary>
       public void ComputeSegment(int segment, double cellSize, double offset, double offsetX, double offsetY, ref DoublePoint start, ref DoublePoint end)
       {
-        int num = segment * 2;
-        int remaining = this.xCoords.GetCount() - num - 2;
+        int coordIndex = segment * 2;
+        int remaining = this.xCoords.GetCount() - coordIndex - 2;
         if (remaining >= 0)
         {
-          start.X = this.xCoords.Values[num] * cellSize;
-          start.Y = this.yCoords.Values[num] * cellSize;
-          end.X = this.xCoords.Values[num + 1] * cellSize;
-          end.Y = this.yCoords.Values[num + 1] * cellSize;
+          start.X = this.xCoords.Values[coordIndex] * cellSize;
+          start.Y = this.yCoords.Values[coordIndex] * cellSize;
+          end.X = this.xCoords.Values[coordIndex + 1] * cellSize;
+          end.Y = this.yCoords.Values[coordIndex + 1] * cellSize;
         }
         else if (remaining < -2)
         {
