@@ -848,8 +848,7 @@ public sealed class GroupedSolver : NestingOptimizer
 		{
 			Coordinate first = x;
 			Coordinate second = y;
-			int result = Math.Sign(second.Y - first.Y);
-			return result;
+			return Math.Sign(second.Y - first.Y);
 		}
 	}
 
@@ -871,8 +870,7 @@ public sealed class GroupedSolver : NestingOptimizer
 			{
 				double firstArea = first.Weight * first.Y;
 				double secondArea = second.Weight * second.Y;
-				int result = Math.Sign(secondArea - firstArea);
-				return result;
+				return Math.Sign(secondArea - firstArea);
 			}
 			return second.Y - first.Y;
 		}

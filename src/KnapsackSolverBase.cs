@@ -44,7 +44,7 @@ public abstract class KnapsackSolverBase
 		ticks = DateTime.Now.Ticks - ticks;
 		// Ticks are 100 ns units, so dividing by 10,000,000 gives seconds; 25,000,000 ticks is 2.5
 		// s.
-		elapsedSeconds = (double)ticks / 0x989680;
+		elapsedSeconds = (double)ticks / TimeSpan.TicksPerSecond;
 	}
 
 	/// <summary>

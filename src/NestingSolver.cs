@@ -459,7 +459,7 @@ public class NestingSolver : LineSolver
                 {
                     this.ApplySegmentSelection();
                     this.ComputeWaste();
-                    if ((double) this.GetWasteRatio() < bestCost)
+                    if (this.GetWasteRatio() < bestCost)
                     {
                         bestIndex = sheetIndex;
                         bestCost = this.GetWasteRatio();

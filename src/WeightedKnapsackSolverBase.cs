@@ -21,7 +21,7 @@ public abstract class WeightedKnapsackSolverBase
         this.selection = new BitArray(this.itemCount);
         this.Solve();
         ticks = DateTime.Now.Ticks - ticks;
-        this.elapsedSeconds = (int)(ticks / 10000000L);
+        this.elapsedSeconds = (int)(ticks / TimeSpan.TicksPerSecond);
     }
 
     /// <summary>
