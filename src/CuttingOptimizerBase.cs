@@ -42,7 +42,7 @@ public abstract class CuttingOptimizerBase
 
 	private int sheetLimit;
 
-	private int unplacedCount;
+	private int placedCount;
 
 	private CapacityRule parts;
 
@@ -74,7 +74,7 @@ public abstract class CuttingOptimizerBase
 
 	protected int StepCount;
 
-	protected int PlacedCount;
+	protected int RemainingCount;
 
 	protected int SavedSelectedIndex;
 
@@ -581,7 +581,7 @@ public abstract class CuttingOptimizerBase
 				{
 					this.BuildSegments();
 				}
-				this.unplacedCount = this.GetParts().GetCount() - this.PlacedCount;
+				this.placedCount = this.GetParts().GetCount() - this.RemainingCount;
 			}
 		}
 		return success;
@@ -722,8 +722,8 @@ public abstract class CuttingOptimizerBase
 		this.enforceMinWidth = value;
 	}
 
-	public int GetUnplacedCount()
+	public int GetPlacedCount()
 	{
-		return this.unplacedCount;
+		return this.placedCount;
 	}
 }

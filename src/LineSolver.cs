@@ -107,7 +107,7 @@ public class LineSolver : StockCutter {
 		RouteNode node = this.RootNode;
 		InitializeArea(this.span, int.MaxValue);
 		this.CurrentLevel = 0;
-		while (this.PlacedCount > 0) {
+		while (this.RemainingCount > 0) {
 			this.CurrentNode = new RouteNode();
 			node.SetFirstChild(this.CurrentNode);
 			this.RowScore = 0.0;
@@ -123,7 +123,7 @@ public class LineSolver : StockCutter {
 			RebuildProfile();
 			CloseRow();
 			FillProfile(this.CurrentLevel);
-			if (this.PlacedCount > 0) {
+			if (this.RemainingCount > 0) {
 				node.Start.X = GetStartBound();
 				node.Start.Y = this.CurrentLevel;
 				node.End.X = GetEndBound();
@@ -244,7 +244,7 @@ public class LineSolver : StockCutter {
 			part.X = x;
 			part.Y = this.BaseLevel;
 			part.Placed = true;
-			this.PlacedCount--;
+			this.RemainingCount--;
 			this.RowScore += (double)part.Width * part.Height;
 			RouteNode slot = node;
 			if (x + part.Width < right) {
@@ -268,7 +268,7 @@ public class LineSolver : StockCutter {
 			}
 			x += part.Width;
 			rotate = false;
-			index = this.PlacedCount > 0 ? SelectRowPart(right - x, this.rowHeight, false, ref rotate) : -1;
+			index = this.RemainingCount > 0 ? SelectRowPart(right - x, this.rowHeight, false, ref rotate) : -1;
 		}
 		if (x < right) {
 			this.rowGaps.Add(new IntRect(x, this.BaseLevel, right - x, this.rowHeight));

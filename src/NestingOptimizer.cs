@@ -247,9 +247,8 @@ public class NestingOptimizer : NestingSolver
         StartPlacementJob(placementContext.Segments, start);
         placementContext.StartIndex = start;
         placementContext.Commit();
-        // PlacedCount counts parts that are still unplaced, and SelectedIndex counts sheets that have been
-        // committed.
-        PlacedCount -= placementContext.GetPlacedCount();
+        // SelectedIndex counts sheets that have been committed.
+        RemainingCount -= placementContext.GetPlacedCount();
         SelectedIndex += placementContext.Segments.Count();
         for (int i = start; i < start + placementContext.Segments.Count(); i++)
         {
@@ -466,7 +465,7 @@ public class NestingOptimizer : NestingSolver
     private bool PlaceRange(int first, int last, int section, bool trim, NestingOptimizer.PlacementCandidate candidate)
     {
         candidateGroups.Clear();
-        if (PlacedCount == 0)
+        if (RemainingCount == 0)
         {
             return false;
         }
@@ -481,7 +480,7 @@ public class NestingOptimizer : NestingSolver
         if (group != null)
         {
             candidate.AddGroup(first, section, group, GetStocks());
-            PlacedCount -= group.SumCounts();
+            RemainingCount -= group.SumCounts();
             ApplyGroupToWorkers(group, true);
             return true;
         }
@@ -544,7 +543,7 @@ public class NestingOptimizer : NestingSolver
 
     private void CommitCandidate(NestingOptimizer.PlacementCandidate candidate)
     {
-        PlacedCount = GetParts().GetCount();
+        RemainingCount = GetParts().GetCount();
         NestingOptimizer.WeightedGroup entry;
         for (int i = 0; i < candidate.entries.Count; i++)
         {
@@ -638,15 +637,15 @@ public class NestingOptimizer : NestingSolver
         // The last section is trimmed only when there are several sections. A single section keeps
         // its whole group.
         PlaceRange(previous, GetStocks().GetCount() - 1, starts.GetCount() - 1, (starts.GetCount() > 1), candidate);
-        if (PlacedCount > 0)
+        if (RemainingCount > 0)
         {
             FillRemaining(0, 1, starts, candidate);
         }
         // The candidate is recorded when it is complete, or when IsMinWidthEnforced() is false, in which case
         // a partial result is also kept.
-        if (PlacedCount == 0 || !IsMinWidthEnforced())
+        if (RemainingCount == 0 || !IsMinWidthEnforced())
         {
-            candidate.remainingParts = PlacedCount;
+            candidate.remainingParts = RemainingCount;
             candidates.Add(candidate);
             double weight = candidate.GetTotalWeight();
             if (IsMinWidthEnforced() && starts.GetCount() > 1)
@@ -672,12 +671,12 @@ public class NestingOptimizer : NestingSolver
         {
             weightRatio *= 0.96;
             PlaceSections(index, step, starts, candidate, true);
-            if (PlacedCount == 0)
+            if (RemainingCount == 0)
             {
                 break;
             }
         }
-        if (PlacedCount > 0)
+        if (RemainingCount > 0)
         {
             weightRatio = 0.01;
             PlaceSections(index, step, starts, candidate, false);
@@ -718,7 +717,7 @@ public class NestingOptimizer : NestingSolver
         SegmentList group;
         ChainNode node;
         NestingOptimizer.PlacementCandidate copy = new NestingOptimizer.PlacementCandidate(source);
-        PlacedCount = copy.remainingParts;
+        RemainingCount = copy.remainingParts;
         for (int i = 0; i < copy.entries.Count; i++)
         {
             group = copy.entries[i].group;
@@ -726,13 +725,13 @@ public class NestingOptimizer : NestingSolver
             if (group.Count() > 0 && group.GetWeights().Get(last) < ToolSpacing)
             {
                 node = group.GetItem(last);
-                PlacedCount += node.CountParts();
+                RemainingCount += node.CountParts();
                 ApplyNodeToWorkers(node, false);
                 group.RemoveItemAt(last);
             }
         }
         PlaceSections(index, step, starts, copy, true);
-        if (PlacedCount == 0 && copy.GetTotalWeight() < bestTotal)
+        if (RemainingCount == 0 && copy.GetTotalWeight() < bestTotal)
         {
             copy.remainingParts = 0;
             candidates.Add(copy);

@@ -195,10 +195,10 @@ public class NestingSolver : LineSolver
     {
         RouteNode node = base.RootNode;
         this.bestExtent = this.GetStartBound();
-        int partsBefore = this.PlacedCount;
+        int partsBefore = this.RemainingCount;
         this.InitializeArea(this.span, remaining);
         this.RowCount = 0;
-        while (this.PlacedCount > 0 && remaining > 0)
+        while (this.RemainingCount > 0 && remaining > 0)
         {
             this.CurrentNode = new RouteNode();
             node.SetFirstChild(this.CurrentNode);
@@ -214,7 +214,7 @@ public class NestingSolver : LineSolver
             if (!placed)
             {
                 node.CopyFrom(this.CurrentNode);
-                this.GetCurrentSheet().SetCanRotate(partsBefore > this.PlacedCount);
+                this.GetCurrentSheet().SetCanRotate(partsBefore > this.RemainingCount);
                 return;
             }
             this.CommitRow();
@@ -225,7 +225,7 @@ public class NestingSolver : LineSolver
             this.CloseRow();
             this.FillProfile(this.CurrentLevel);
             remaining = this.stripLimit - this.CurrentLevel;
-            if (this.PlacedCount > 0 && remaining > 0)
+            if (this.RemainingCount > 0 && remaining > 0)
             {
                 node.Start.X = this.GetStartBound();
                 node.Start.Y = this.CurrentLevel;
@@ -239,7 +239,7 @@ public class NestingSolver : LineSolver
         this.UsedLength = this.CurrentLevel;
         // SetCanRotate is reused as the flag telling the caller that the strip placed at least one
         // part.
-        this.GetCurrentSheet().SetCanRotate(partsBefore > this.PlacedCount);
+        this.GetCurrentSheet().SetCanRotate(partsBefore > this.RemainingCount);
     }
 
     protected virtual void RecordStripResult()
@@ -266,7 +266,7 @@ public class NestingSolver : LineSolver
         this.GetCutTree().ClearAll();
         this.GetCutTree().SetNodeCount(this.GetStocks().GetCount());
         this.ScratchNode = new RouteNode();
-        while (this.PlacedCount > 0)
+        while (this.RemainingCount > 0)
         {
             this.RecalculateStrip();
             this.RootNode = new RouteNode();
@@ -293,7 +293,7 @@ public class NestingSolver : LineSolver
             // required.
             if (!this.TryNextStock())
             {
-                if (this.PlacedCount > 0 && this.IsMinWidthEnforced())
+                if (this.RemainingCount > 0 && this.IsMinWidthEnforced())
                 {
                     this.ErrorMessage = this.GetWasteMode() != ObjectiveKind.MinimizeSheets ? "Could not place all parts. Try to relax the waste part sizes restrictions and run agian." : "Could not place all parts";
                     return false;
@@ -455,7 +455,7 @@ public class NestingSolver : LineSolver
             {
                 // A result is considered only if it leaves no more parts unplaced than the best
                 // run so far.
-                if (this.TryNestWithSheet(sheetIndex) && this.PlacedCount <= remainingBefore)
+                if (this.TryNestWithSheet(sheetIndex) && this.RemainingCount <= remainingBefore)
                 {
                     this.ApplySegmentSelection();
                     this.ComputeWaste();
@@ -465,7 +465,7 @@ public class NestingSolver : LineSolver
                         bestCost = this.GetWasteRatio();
                         found = true;
                     }
-                    remainingBefore = this.PlacedCount;
+                    remainingBefore = this.RemainingCount;
                 }
                 if (!this.TryFindNextPosition(ref sheetIndex, sheetOrder))
                     break;

@@ -40,7 +40,7 @@ public class ParallelSolver : NestingSolver
         RouteNode node = stripRoot;
         int limit = this.stripLimit;
         int panelStart = this.stripOffset;
-        int partsBefore = this.PlacedCount;
+        int partsBefore = this.RemainingCount;
         int precuts = 0;
         while (true)
         {
@@ -49,9 +49,9 @@ public class ParallelSolver : NestingSolver
             this.RootNode = new RouteNode();
             this.FillProfile(panelStart);
             this.CurrentLevel = panelStart;
-            int partsInPanel = this.PlacedCount;
+            int partsInPanel = this.RemainingCount;
             base.LayoutStrip(this.stripLimit - panelStart);
-            if (precut && this.PlacedCount == partsInPanel && this.PlacedCount > 0)
+            if (precut && this.RemainingCount == partsInPanel && this.RemainingCount > 0)
             {
                 // No part fits a panel, so the rest of the sheet stays whole.
                 precuts = this.RepeatCount;
@@ -60,7 +60,7 @@ public class ParallelSolver : NestingSolver
             // The precut follows the panel's last row, but leaves the panel its minimum length.
             int end = Math.Max(this.CurrentLevel, panelStart + this.LeadInSteps);
             int next = end + this.PierceSteps;
-            if (!precut || this.PlacedCount == 0 || limit - next < Math.Max(this.RetractSteps, 1))
+            if (!precut || this.RemainingCount == 0 || limit - next < Math.Max(this.RetractSteps, 1))
             {
                 node.CopyFrom(this.RootNode);
                 break;
@@ -87,7 +87,7 @@ public class ParallelSolver : NestingSolver
         }
         this.stripLimit = limit;
         this.RootNode = stripRoot;
-        this.GetCurrentSheet().SetCanRotate(partsBefore > this.PlacedCount);
+        this.GetCurrentSheet().SetCanRotate(partsBefore > this.RemainingCount);
     }
 
     /// <summary>

@@ -62,7 +62,7 @@ public sealed class ScheduleBuilder : StockCutter
   {
     this.InitializeProfile();
     this.ResetSegments();
-    while (this.PlacedCount > 0)
+    while (this.RemainingCount > 0)
     {
       this.FindLowestRunCount();
       while (this.minRunLength > 0)

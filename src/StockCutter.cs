@@ -485,9 +485,8 @@ public partial class StockCutter : CuttingOptimizerBase {
 		}
 		this.changeMarker = 0;
 
-		// PlacedCount counts parts still to place. It starts at the total and goes down by one
-		// with each placement.
-		this.PlacedCount = this.nestParts.Length;
+		// RemainingCount starts at the total and goes down by one with each placement.
+		this.RemainingCount = this.nestParts.Length;
 	}
 	protected void InitializeProfile() {
 		// The array is sized to endBound, so positions below startBound exist but are never filled
@@ -732,7 +731,7 @@ public partial class StockCutter : CuttingOptimizerBase {
 	/// Updates totals and buffer.
 	/// </summary>
 	protected virtual void OnSegmentPlaced() {
-		this.PlacedCount--;
+		this.RemainingCount--;
 		AddSegmentToProfile();
 	}
 
@@ -747,7 +746,7 @@ public partial class StockCutter : CuttingOptimizerBase {
 	}
 	/// <summary>Updates totals and removes the current part from the profile.</summary>
 	protected virtual void OnSegmentRemoved() {
-		this.PlacedCount++;
+		this.RemainingCount++;
 		RemoveSegmentFromProfile();
 	}
 	protected virtual bool IsSegmentAllowed(int number) {

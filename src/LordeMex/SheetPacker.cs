@@ -133,7 +133,7 @@ namespace LordeMex
     {
       // Repeats until all parts are placed or the lowest run spans the whole width with nothing
       // placed, meaning the strip cannot take more.
-      while (this.PlacedCount > 0)
+      while (this.RemainingCount > 0)
       {
         bool placedAny = false;
         this.FindLowestRunCount();
@@ -218,7 +218,7 @@ namespace LordeMex
         if (part.Placed && part.Y >= this.stripStart)
         {
           part.Reset();
-          ++this.PlacedCount;
+          ++this.RemainingCount;
         }
       }
     }
@@ -285,7 +285,7 @@ namespace LordeMex
       for (int index = 0; index < this.bestIndexes.GetCount(); ++index)
         this.nestParts[this.bestIndexes.Values[index]].Placed = true;
       // ResetStripParts counted these parts as unplaced, so they are subtracted back here.
-      this.PlacedCount -= this.bestIndexes.GetCount();
+      this.RemainingCount -= this.bestIndexes.GetCount();
     }
 
     /// <summary>
@@ -316,7 +316,7 @@ namespace LordeMex
 
     private void PackStrip()
     {
-      int placedCount = this.PlacedCount;
+      int partsBefore = this.RemainingCount;
       long bestArea = 0;
       this.bestIndexes.SetCount(0);
       this.allowMirror = true;
@@ -330,7 +330,7 @@ namespace LordeMex
       }
       this.ApplyBestLayout();
       // Marks the sheet as used only when this strip placed at least one part.
-      this.GetCurrentSheet().SetCanRotate(placedCount > this.PlacedCount);
+      this.GetCurrentSheet().SetCanRotate(partsBefore > this.RemainingCount);
     }
 
     private bool PackAllStrips()
@@ -341,10 +341,10 @@ namespace LordeMex
       this.SelectedIndex = 0;
       this.stripStart = 0;
       this.stripLimit = 0;
-      this.PlacedCount = this.nestParts.Length;
+      this.RemainingCount = this.nestParts.Length;
       this.InitializeProfile();
       this.SelectStock(this.StepCount);
-      while (this.PlacedCount > 0)
+      while (this.RemainingCount > 0)
       {
         this.UpdateStripHeight();
         this.stripLimit = this.stripStart + this.stripHeight;
@@ -360,7 +360,7 @@ namespace LordeMex
         {
           // Running out of stock with parts left is an error only when minimum width is enforced;
           // otherwise the layout is kept partial.
-          if (this.PlacedCount <= 0 || !this.IsMinWidthEnforced())
+          if (this.RemainingCount <= 0 || !this.IsMinWidthEnforced())
             break;
           this.ErrorMessage = "Could not place all parts";
           return false;
@@ -422,7 +422,7 @@ namespace LordeMex
         while (stockIndex < this.GetStocks().GetCount())
         {
           // A candidate counts only if it places no fewer parts than the best try so far.
-          if (this.TryStockSize(stockIndex) && this.PlacedCount <= remainingBefore)
+          if (this.TryStockSize(stockIndex) && this.RemainingCount <= remainingBefore)
           {
             this.ComputeWaste();
             if (this.GetWasteRatio() < bestWaste)
@@ -431,7 +431,7 @@ namespace LordeMex
               bestWaste = this.GetWasteRatio();
               found = true;
             }
-            remainingBefore = this.PlacedCount;
+            remainingBefore = this.RemainingCount;
           }
           if (!this.TryFindNextPosition(ref stockIndex, breaks))
             break;
