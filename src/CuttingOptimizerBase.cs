@@ -286,8 +286,8 @@ public abstract class CuttingOptimizerBase
 				}
 				if (part.GetHeight() < this.GetMinimalWaste())
 				{
-					string name2 = ((!(part.GetName() == string.Empty)) ? part.GetName() : i.ToString());
-					this.ErrorMessage = $"Part {name2} (heigth={part.GetHeight()}) is less than minimal waste size ({this.GetMinimalWaste()})";
+					string name = ((!(part.GetName() == string.Empty)) ? part.GetName() : i.ToString());
+					this.ErrorMessage = $"Part {name} (heigth={part.GetHeight()}) is less than minimal waste size ({this.GetMinimalWaste()})";
 					return false;
 				}
 				continue;
@@ -296,17 +296,15 @@ public abstract class CuttingOptimizerBase
 			{
 				continue;
 			}
-			string name3;
+			string displayName;
 			if (part.GetName() == string.Empty)
 			{
-				name3 = i.ToString();
+				displayName = i.ToString();
 			}
 			else
 			{
-				string partName = part.GetName();
-				name3 = partName;
+				displayName = part.GetName();
 			}
-			string displayName = name3;
 			this.ErrorMessage = $"Part {displayName} is bigger than minimal and smaller than maximal waste sizes";
 			return false;
 		}

@@ -245,8 +245,7 @@ public sealed class SegmentPlanner : PlacementListBase
 		{
 			// Scaled areas are rounded up so no eligible piece gets weight zero; FillStrip later
 			// casts these to int, which is why they are kept near or below 2e9.
-			double area = Math.Ceiling(this.itemAreas[i] / this.areaScale);
-			this.itemAreas[i] = area;
+			this.itemAreas[i] = Math.Ceiling(this.itemAreas[i] / this.areaScale);
 		}
 	}
 
