@@ -50,7 +50,7 @@ public sealed class LayoutSolver : SolverBase
 		selector.Widths = this.widths;
 		selector.Heights = this.heights;
 		selector.Priorities = this.priorities;
-		selector.UsedCounts = this.order;
+		selector.UsedCounts = this.usedCounts;
 		return selector;
 	}
 	private void CreateSelectors()

@@ -23,7 +23,7 @@ public abstract class SolverBase
 	/// <summary>
 	/// Uses per part, committed ones included; the selectors read it as UsedCounts.
 	/// </summary>
-	protected IntList order = new IntList();
+	protected IntList usedCounts = new IntList();
 
 	protected IntList widths = new IntList();
 
@@ -102,17 +102,17 @@ public abstract class SolverBase
 	public void Initialize()
 	{
 		this.committed.SetCount(this.parts.Length);
-		this.order.SetCount(this.parts.Length);
+		this.usedCounts.SetCount(this.parts.Length);
 		for (int i = 0; i < this.parts.Length; i++)
 		{
 			this.committed.Set(i, 0);
-			this.order.Set(i, 0);
+			this.usedCounts.Set(i, 0);
 		}
 	}
 
 	public bool IsAvailable(int part)
 	{
-		return !this.parts[part].Placed && this.order.Get(part) <= 0;
+		return !this.parts[part].Placed && this.usedCounts.Get(part) <= 0;
 	}
 
 	/// <summary>
@@ -121,7 +121,7 @@ public abstract class SolverBase
 	public void ReleasePart(int part, bool used)
 	{
 		this.committed.Set(part, used ? 1 : 0);
-		this.order.Set(part, used ? 1 : 0);
+		this.usedCounts.Set(part, used ? 1 : 0);
 	}
 
 	public SearchMode GetMaxDepth()
@@ -165,7 +165,7 @@ public abstract class SolverBase
 	/// </summary>
 	protected TreeNode CreateNode(int part, bool rotated)
 	{
-		this.order.Set(part, this.order.Get(part) + 1);
+		this.usedCounts.Set(part, this.usedCounts.Get(part) + 1);
 		this.remainingCount--;
 		return new TreeNode(part, rotated);
 	}
@@ -183,7 +183,7 @@ public abstract class SolverBase
 		if (!node.CheckFlag())
 		{
 			int part = node.GetIndex();
-			this.order.Set(part, this.order.Get(part) + (use ? 1 : -1));
+			this.usedCounts.Set(part, this.usedCounts.Get(part) + (use ? 1 : -1));
 			this.remainingCount += use ? -1 : 1;
 		}
 		this.UpdateUsage(node.GetSibling(), use, true);
@@ -229,7 +229,7 @@ public abstract class SolverBase
 	{
 		for (int i = 0; i < this.parts.Length; i++)
 		{
-			this.order.Set(i, this.committed.Get(i));
+			this.usedCounts.Set(i, this.committed.Get(i));
 		}
 	}
 
