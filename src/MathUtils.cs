@@ -211,7 +211,7 @@ public sealed class MathUtils {
   // Проверяет вещественные числа на равенство с точносью 10^-15
   //
   public static bool ApproximatelyEquals(double first, double second) {
-    return MathUtils.WithinTolerance(first, second, (double)1e-15);
+    return MathUtils.WithinTolerance(first, second, 1e-15);
   }
 
 
